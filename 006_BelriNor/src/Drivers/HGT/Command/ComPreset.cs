@@ -1,0 +1,184 @@
+namespace BelriNor.Drivers.HGT.Command
+{
+    using System;
+    using System.Linq;
+
+    /// <summary>
+    /// プリセット実行指令用クラス
+    /// </summary>
+    [Serializable]
+    public class ComPreset : CommandBase
+    {
+        #region - Constructor -
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        public ComPreset()
+        {
+            // アドレス設定
+            this.Header = HeaderTypes.Normal;
+            this.CommandDataCode = DataCodeTypes.Data;
+            // Preset execution lives in the single register 1128.
+            this.FirstWordNo = 1128;
+            this.LastWordNo = 1128;
+            this.StartAddres = 1128;
+            this.RegisterCount = 1;
+        }
+
+        #endregion
+
+        #region - Property -
+        /// <summary>
+        /// Set : Preset
+        /// </summary>
+        public Boolean PresetState { get; set; }
+        /// <summary>
+        /// Get:ModbusのFunctionコード
+        /// </summary>
+        protected override FunctionCodeTypes CodeType
+        {
+            get
+            {
+                // A write code selects a single-register write; any other code reads the register.
+                if (this.Code == CommandCodeTypes.WD)
+                {
+                    return FunctionCodeTypes.PresetSingleRegister;
+                }
+                else
+                {
+                    return FunctionCodeTypes.ReadHoldingRegister;
+                }
+
+            }
+        }
+        #endregion
+
+        #region - Method -
+        /// <summary>
+        /// Get:データ部分の送信用のデータ作成
+        /// </summary>
+        /// <returns>データ部分の送信用のデータ</returns>
+        public override byte[] GetDataSection()
+        {
+            byte[] data = new byte[this.DataSectionSize];
+
+            //書き込み命令時
+            if (this.Code == CommandCodeTypes.WD)
+            {
+                // GetBytes on a bool yields one byte, 1 for true and 0 for false, placed in the
+                // low byte of the word.
+                byte[] setData = BitConverter.GetBytes(this.PresetState);
+                data[1] = setData[0];
+            }
+            else
+            {
+                // Only the write path builds a data section; callers get null for reads.
+                return null;
+            }
+
+            return data;
+        }
+
+        /// <summary>
+        /// Set:所定のバイト列からデータ部分のフィールドに値を設定
+        /// </summary>
+        /// <param name="data">设置するDataデータ</param>
+        /// <returns>true 成功,false 失敗</returns>
+        public override bool SetDataSection(byte[] data)
+        {
+            // 読み込み命令時
+            if (this.Code == CommandCodeTypes.RD)
+            {
+                // 受信データ編集
+                if (BitConverter.IsLittleEndian)
+                {
+                    Array.Reverse(data);
+                }
+                // After reversal, any non-zero byte at index 0 reads as true.
+                this.PresetState = BitConverter.ToBoolean(data, 0);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Get:送信用データ作成
+        /// </summary>
+        /// <returns>送信用データを作成</returns>
+        public override byte[] GetData()
+        {
+            // 送信用データ領域を確保する
+            Byte[] sendByteAry;
+
+            // 書き込み命令時
+            if (this.Code == CommandCodeTypes.WD)
+            {
+                sendByteAry = CreateCommandBuffer(4);
+
+                // ASCIIに変換
+                char[] writeData = BitConverter.ToString(BitConverter.GetBytes(this.PresetState)).ToCharArray();
+                sendByteAry[17] = (Byte)writeData[0];
+                sendByteAry[18] = (Byte)writeData[1];
+
+                // The high byte is always sent as "00", making the word "0100" or "0000" in
+                // character order.
+                sendByteAry[19] = 0x30;
+                sendByteAry[20] = 0x30;
+            }
+            else
+            {
+                sendByteAry = CreateCommandBuffer(0);
+            }
+
+            // フッター部分を作成
+            WriteFotter(ref sendByteAry);
+
+            // 返却
+            return sendByteAry;
+        }
+
+        /// <summary>
+        /// Set:受信データをByte[]フィールドに設定
+        /// </summary>
+        /// <param name="data">设置データ</param>
+        /// <returns>true 成功,false 失敗</returns>
+        public override bool SetData(byte[] data)
+        {
+            // フッター・ヘッダーの設定
+            if (!base.SetData(data))
+            {
+                return false;
+            }
+
+            // 読み込み命令時
+            if (this.Code == CommandCodeTypes.RD)
+            {
+                // データ欄格納位置
+                int mptr = 6;
+
+                // 下位バイトの取得
+                byte lower = Convert.ToByte(System.Text.Encoding.ASCII.GetString(data, mptr, 1), 16);
+                lower <<= 4;
+                mptr++;
+                lower |= Convert.ToByte(System.Text.Encoding.ASCII.GetString(data, mptr, 1), 16);
+
+                // Any non-zero byte from the first two hex characters means true.
+                this.PresetState = Convert.ToBoolean(lower);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// ダミー変更
+        /// </summary>
+        public override void DummyResponse()
+        {
+            // Draws one value from the range starting at 0 with a bound of 1 so the dummy state is
+            // random rather than fixed.
+            int[] dummyAry = UniqueRandomArray(0, 1, 1).ToArray();
+            this.PresetState = Convert.ToBoolean(dummyAry[0]);
+        }
+        #endregion
+    }
+}

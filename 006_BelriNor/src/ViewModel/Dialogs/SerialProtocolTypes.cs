@@ -1,0 +1,22 @@
+using BelriNor.Utilities.Attributes;
+using BelriNor.Utilities.Conversion;
+
+namespace BelriNor.ViewModel.Dialogs
+{
+	/// <summary>
+	/// 表示<see cref="SerialProtocolTypes"/>
+	/// </summary>
+	public enum SerialProtocolTypes :int
+	{
+		/// <summary>
+		/// 表示<see cref="SerialProtocolTypes.MODBUS"/>
+		/// </summary>
+		[EnumDisplayName("SerialProtocolTypesModbus")]
+		MODBUS = 0,
+		/// <summary>
+		/// 表示<see cref="SerialProtocolTypes.MEWTOCOL"/>
+		/// </summary>
+		[EnumDisplayName("SerialProtocolTypesMewtocol")]
+		MEWTOCOL = 1,
+	}
+}

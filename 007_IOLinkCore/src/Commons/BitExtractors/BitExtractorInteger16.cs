@@ -1,0 +1,140 @@
+using System;
+using System.Text;
+
+namespace IOLinkCore.Commons.BitExtractors
+{
+    /// <summary>
+    /// bit extractor of Integer16 type
+    /// </summary>
+    public class BitExtractorInteger16 : BitExtractorBase
+    {
+        /// <summary>defines the valid min bit length</summary>
+        private const int ValidMinBitLength = 9;
+
+        /// <summary>defines the valid min bit length</summary>
+        private const int ValidMaxBitLength = 16;
+
+        /// <summary>the minimum value to be able to accept</summary>
+        private Int16 minValue = 0;
+
+        /// <summary>the maximum value to be able to accept</summary>
+        private Int16 maxValue = 0;
+
+        /// <summary>the mask to check the sign</summary>
+        private Int16 signedMask = 0;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="BitExtractorInteger16" /> class.
+        /// </summary>
+        /// <param name="bitLength">Length of the bit.</param>
+        /// <param name="bitOffset">The bit offset.</param>
+        /// <param name="defaultData">The default data.</param>
+        /// <exception cref="System.ArgumentException">
+        /// For Integer16 type, specify 9~16 for BitLength. BitLength was {bitLength}
+        /// </exception>
+        public BitExtractorInteger16(int bitLength, int bitOffset, byte[] defaultData = null)
+            : base(bitLength, bitOffset, defaultData)
+        {
+            if (bitLength < ValidMinBitLength || bitLength > ValidMaxBitLength)
+            {
+                throw new ArgumentException($"For Integer16 type, specify {ValidMinBitLength}~{ValidMaxBitLength} for BitLength. BitLength was {bitLength}");
+            }
+
+            this.InitBytes = BitConverter.GetBytes((Int16)~(this.Mask << this.BitShift));
+            this.minValue = this.CalcMinValue(bitLength);
+            this.maxValue = this.CalcMaxValue(bitLength);
+            this.signedMask = this.minValue;
+        }
+
+        /// <summary>
+        /// Sets the value.
+        /// </summary>
+        /// <param name="value">The value.</param>
+        /// <exception cref="System.ArgumentException">Decimal values are not allowed</exception>
+        /// <exception cref="System.ArgumentException">Not supported {value.GetType().Name}</exception>
+        public override void SetValue(object value)
+        {
+            if ((value is Double && (Double)value % 1 != 0) || (value is Decimal && (Decimal)value % 1 != 0))
+            {
+                throw new ArgumentException("Decimal values are not allowed");
+            }
+
+            if (value is SByte || value is Int16 || value is Int32 || value is Int64 || value is Double || value is Decimal)
+            {
+                this.SetValue(Convert.ToInt16(value));
+                return;
+            }
+
+            if (value is String)
+            {
+                this.SetValue(Int16.Parse(value.ToString()));
+                return;
+            }
+
+            throw new ArgumentException("Not supported " + value.GetType().Name);
+        }
+
+        /// <summary>
+        /// Extracts this instance.
+        /// </summary>
+        /// <returns></returns>
+        protected override object Extract()
+        {
+            Int16 result = (Int16)((BitConverter.ToInt16(this.Data, this.ByteOffset) >> this.BitShift) & this.Mask);
+            return (result & this.signedMask) != 0 ? (Int16)(result | this.signedMask) : (Int16)result;
+        }
+
+        /// <summary>
+        /// Sets the value.
+        /// </summary>
+        /// <param name="value">The value.</param>
+        /// <exception cref="System.ArgumentException">Invalid value specified, valid values are {this.minValue}~{this.maxValue}</exception>
+        private void SetValue(Int16 value)
+        {
+            if (value < this.minValue || this.maxValue < value)
+            {
+                throw new ArgumentException($"Invalid value specified, valid values are {this.minValue}~{this.maxValue}");
+            }
+
+            var values = BitConverter.GetBytes((Int16)((value & this.Mask) << this.BitShift));
+            for (int i = 1; i >= 0; i--)
+            {
+                this.Data[this.ByteOffset + i] &= this.InitBytes[i];    // clear the parts applicable to the own item in the underlying byte array
+                this.Data[this.ByteOffset + i] |= values[i];            // set the n th byte to be set to 1
+            }
+        }
+
+        /// <summary>
+        /// Calculates the value of the minimum.
+        /// </summary>
+        /// <param name="bitLength">Length of the bit.</param>
+        /// <returns></returns>
+        private Int16 CalcMinValue(int bitLength)
+        {
+            Int16 result = -1;
+            for (int i = 1; i < bitLength; i++)
+            {
+                result <<= 1;
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Calculates the value of the maximum.
+        /// </summary>
+        /// <param name="bitLength">Length of the bit.</param>
+        /// <returns></returns>
+        private Int16 CalcMaxValue(int bitLength)
+        {
+            Int16 result = 0;
+            for (int i = 1; i < bitLength; i++)
+            {
+                result <<= 1;
+                result |= 1;
+            }
+
+            return result;
+        }
+    }
+}

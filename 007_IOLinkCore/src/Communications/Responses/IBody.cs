@@ -1,0 +1,10 @@
+namespace IOLinkCore.Communications.Responses
+{
+    /// <summary>
+    /// Body of a response, exposed as raw bytes.
+    /// </summary>
+    internal interface IBody
+    {
+        byte[] Bytes { get; }
+    }
+}
