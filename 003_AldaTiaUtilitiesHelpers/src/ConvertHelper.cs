@@ -15,16 +15,16 @@ namespace AldaTia.Utilities.Helpers
 	/// <summary>
 	/// -- 180/180-M 통신을 위한 헬퍼 함수 (변환 및 특정 추출 등)
 	/// </summary>
-	public class ConvertHelper
+	public static class ConvertHelper
 	{
 		#region byte[] <--> Type
 		// 2바이트 C타입 (short) --------------------------------
-		public static short ToShort(byte[] bytes, bool isBigEndian)
+		public static short ToShort(this byte[] bytes, bool isBigEndian)
 		{
 			return ToShort(bytes, 0, isBigEndian);
 		}
 
-		public static short ToShort(byte[] bytes, int startIndex, bool isBigEndian)
+		public static short ToShort(this byte[] bytes, int startIndex, bool isBigEndian)
 		{
 			// Reads exactly sizeof(short) = 2 bytes starting at startIndex, so a buffer shorter
 			// than startIndex + 2 cannot yield a value.
@@ -35,7 +35,7 @@ namespace AldaTia.Utilities.Helpers
 			return BitConverter.ToInt16(val, 0);
 		}
 
-		public static byte[] ToBytes(short value, bool isBigEndian)
+		public static byte[] ToBytes(this short value, bool isBigEndian)
 		{
 			// The same ByteHelper.Reverse call used on reads, so a value written with one flag
 			// reads back unchanged with that flag.
@@ -43,63 +43,63 @@ namespace AldaTia.Utilities.Helpers
 		}
 
 		// 2바이트 C타입 (unsigned short) --------------------------------
-		public static ushort ToUshort(byte[] bytes, bool isBigEndian)
+		public static ushort ToUshort(this byte[] bytes, bool isBigEndian)
 		{
 			return ToUshort(bytes, 0, isBigEndian);
 		}
 
 		// 2바이트 C타입 (unsigned short) --------------------------------
-		public static ushort ToUshort(byte[] bytes, int startIndex, bool isBigEndian)
+		public static ushort ToUshort(this byte[] bytes, int startIndex, bool isBigEndian)
 		{
 			var val = ByteHelper.GetSubArray(bytes, startIndex, sizeof(ushort));
 			val = ByteHelper.Reverse(val, isBigEndian);
 			return BitConverter.ToUInt16(val, 0);
 		}
 
-		public static byte[] ToBytes(ushort value, bool isBigEndian)
+		public static byte[] ToBytes(this ushort value, bool isBigEndian)
 		{
 			return ByteHelper.Reverse(BitConverter.GetBytes(value), isBigEndian);
 		}
 
 		// 4바이트 C타입 (int) --------------------------------
-		public static int ToInt(byte[] bytes, bool isBigEndian)
+		public static int ToInt(this byte[] bytes, bool isBigEndian)
 		{
 			return ToInt(bytes, 0, isBigEndian);
 		}
 
 		// 4바이트 C타입 (int) --------------------------------
-		public static int ToInt(byte[] bytes, int startIndex, bool isBigEndian)
+		public static int ToInt(this byte[] bytes, int startIndex, bool isBigEndian)
 		{
 			var val = ByteHelper.GetSubArray(bytes, startIndex, sizeof(int));
 			val = ByteHelper.Reverse(val, isBigEndian);
 			return BitConverter.ToInt32(val, 0);
 		}
 
-		public static byte[] ToBytes(int value, bool isBigEndian)
+		public static byte[] ToBytes(this int value, bool isBigEndian)
 		{
 			return ByteHelper.Reverse(BitConverter.GetBytes(value), isBigEndian);
 		}
 
 		// 4바이트 C타입 (unsigned long) --------------------------------
-		public static uint ToUint(byte[] bytes, bool isBigEndian)
+		public static uint ToUint(this byte[] bytes, bool isBigEndian)
 		{
 			return ToUint(bytes, 0, isBigEndian);
 		}
 
 		// 4바이트 C타입 (unsigned int) --------------------------------
-		public static uint ToUint(byte[] bytes, int startIndex, bool isBigEndian)
+		public static uint ToUint(this byte[] bytes, int startIndex, bool isBigEndian)
 		{
 			var val = ByteHelper.GetSubArray(bytes, startIndex, sizeof(uint));
 			val = ByteHelper.Reverse(val, isBigEndian);
 			return BitConverter.ToUInt32(val, 0);
 		}
 
-		public static byte[] ToBytes(uint value, bool isBigEndian)
+		public static byte[] ToBytes(this uint value, bool isBigEndian)
 		{
 			return ByteHelper.Reverse(BitConverter.GetBytes(value), isBigEndian);
 		}
 
-        public static double ToRoundDown(double dValue, int iDigits)
+        public static double ToRoundDown(this double dValue, int iDigits)
         {       
             // With iDigits = 2, dCoef is 100, so 3.456 becomes floor(345.6) / 100 = 3.45 and
             // -3.456 becomes ceil(-345.6) / 100 = -3.45.
@@ -117,7 +117,7 @@ namespace AldaTia.Utilities.Helpers
             }
         }
 
-        public static double ToRoundUp(double dValue, int iDigits)
+        public static double ToRoundUp(this double dValue, int iDigits)
         {
             // Rounds away from zero: 3.451 with 2 digits gives 3.46, and -3.451 gives -3.46.
             double dCoef = System.Math.Pow(10, iDigits);
@@ -133,13 +133,13 @@ namespace AldaTia.Utilities.Helpers
         }
 
       		// 문자열 (string) 텍스트 처리에 공통적으로 사용하기 때문에 encoding 방식을 외부에서 처리 할 수 있도록 함
-		public static string ToString(byte[] bytes, Encoding encoding)
+		public static string ToString(this byte[] bytes, Encoding encoding)
 		{		
 			return encoding.GetString(bytes, 0, bytes.Length);
 		}
 
 		// SecureString을 문자열 (string)로 변환하여 반환
-		public static string ToString(SecureString secureStr)
+		public static string ToString(this SecureString secureStr)
 		{			
 			// The plain text sits in unmanaged memory only inside this try block, and the finally
 			// block zeroes it before freeing, even if the string copy throws.
@@ -154,12 +154,12 @@ namespace AldaTia.Utilities.Helpers
 			}
 		}
 		
-		public static byte[] ToBytes(string value, Encoding encoding)
+		public static byte[] ToBytes(this string value, Encoding encoding)
 		{
 			return encoding.GetBytes(value);
 		}
 
-		public static bool ToSecureString(string value, out SecureString sStr)
+		public static bool ToSecureString(this string value, out SecureString sStr)
 		{
 			// Every character of value is appended in order; an empty string gives an empty
 			// SecureString, and the method always returns true.
@@ -175,12 +175,12 @@ namespace AldaTia.Utilities.Helpers
 
 		public static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-		public static DateTime ToDateTime(byte[] bytes, bool isLocalize, bool isBigEndian)
+		public static DateTime ToDateTime(this byte[] bytes, bool isLocalize, bool isBigEndian)
 		{
 			return ToDateTime(ToUint(bytes, isBigEndian), isLocalize);
 		}
 
-		public static DateTime ToDateTime(uint unixTime, bool isLocalize)
+		public static DateTime ToDateTime(this uint unixTime, bool isLocalize)
 		{
 			TimeSpan span = TimeSpan.Zero;
 
@@ -196,7 +196,7 @@ namespace AldaTia.Utilities.Helpers
 			return UnixEpoch.AddSeconds((double)unixTime + span.TotalSeconds);
 		}
 
-		public static uint ToUnixTime(DateTime value, bool isLocalize)
+		public static uint ToUnixTime(this DateTime value, bool isLocalize)
 		{
 			TimeSpan span = TimeSpan.Zero;
 
@@ -215,18 +215,18 @@ namespace AldaTia.Utilities.Helpers
 			return (uint)result.TotalSeconds;
 		}
 
-		public static byte[] ToBytes(DateTime value, bool isLocalize, bool isBigEndian)
+		public static byte[] ToBytes(this DateTime value, bool isLocalize, bool isBigEndian)
 		{
 			uint result = ToUnixTime(value, isLocalize);
 			return ToBytes(result, isBigEndian);
 		}
 
-		public static IPAddress ToIPAddress(byte[] bytes)
+		public static IPAddress ToIPAddress(this byte[] bytes)
 		{
 			return new IPAddress(bytes);
 		}
 
-		public static IPAddress ToIPAddress(string value)
+		public static IPAddress ToIPAddress(this string value)
 		{
 			IPAddress address = IPAddress.Parse(value);
 			return address;
@@ -237,7 +237,7 @@ namespace AldaTia.Utilities.Helpers
 		/// </summary>
 		/// <param name="address"></param>
 		/// <returns></returns>
-		public static byte[] ToBytes(IPAddress address)
+		public static byte[] ToBytes(this IPAddress address)
 		{
             return address.GetAddressBytes();
 		}		
@@ -247,7 +247,7 @@ namespace AldaTia.Utilities.Helpers
 		/// </summary>
 		/// <param name="bytes"></param>
 		/// <returns></returns>
-		public static PhysicalAddress ToMacAddress(byte[] bytes)
+		public static PhysicalAddress ToMacAddress(this byte[] bytes)
 		{
 			return new PhysicalAddress(bytes);
 		}
@@ -257,7 +257,7 @@ namespace AldaTia.Utilities.Helpers
 		/// </summary>
 		/// <param name="value"></param>
 		/// <returns></returns>
-		public static PhysicalAddress ToMacAddress(string value)
+		public static PhysicalAddress ToMacAddress(this string value)
 		{
 			// Colons are removed because PhysicalAddress.Parse accepts hex digits grouped by
 			// dashes or ungrouped, but not colons.
@@ -271,7 +271,7 @@ namespace AldaTia.Utilities.Helpers
 		/// </summary>
 		/// <param name="address"></param>
 		/// <returns></returns>
-		public static byte[] ToBytes(PhysicalAddress address)
+		public static byte[] ToBytes(this PhysicalAddress address)
 		{
 			return address.GetAddressBytes();
 		}
@@ -281,7 +281,7 @@ namespace AldaTia.Utilities.Helpers
 		/// </summary>
 		/// <param name="address"></param>
 		/// <returns></returns>
-		public static string ToString(PhysicalAddress address)
+		public static string ToString(this PhysicalAddress address)
 		{
 			StringBuilder sb = new StringBuilder();
 			
@@ -307,7 +307,7 @@ namespace AldaTia.Utilities.Helpers
            , [MarshalAs(UnmanagedType.LPTStr)] StringBuilder buffer
            , int bufferSize);
 
-        public static string ToFileSize(long length)
+        public static string ToFileSize(this long length)
         {
             StringBuilder sb = new StringBuilder(32);
             // The buffer holds 32 characters; the shell formats the size into it, for example 1536
@@ -334,7 +334,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString());
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString());
                 return false;
             }
         }

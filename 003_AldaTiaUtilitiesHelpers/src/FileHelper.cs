@@ -5,6 +5,7 @@ namespace AldaTia.Utilities.Helpers
     using System.Collections.Generic;
     using System.Drawing.Imaging;
     using System.IO;
+    using System.IO.Compression;
     using System.Linq;
     using System.Management;
     using System.Runtime.Serialization;
@@ -43,7 +44,11 @@ namespace AldaTia.Utilities.Helpers
             /// <summary>
             /// ハッシュ値自身のみ非保存
             /// </summary>
-            Non
+            Non,
+
+            HashFileCheckOk = Match,
+            HashFileIllegal = Mismatch,
+            HashFileEmpty = Non
         }
 
         /// <summary>
@@ -94,7 +99,21 @@ namespace AldaTia.Utilities.Helpers
             /// <summary>
             /// 不明なエラー
             /// </summary>
-            Unknown
+            Unknown,
+
+            /// <summary>
+            /// ファイルバージョンを読めない
+            /// </summary>
+            FileVersionError,
+
+            /// <summary>
+            /// ファイルのデータ形式が不明
+            /// </summary>
+            UnknowFileDataFormat,
+
+            None = Success,
+            NONE = Success,
+            HashVerificationError = DetectionProtected
         }
 
         /// <summary>
@@ -120,7 +139,14 @@ namespace AldaTia.Utilities.Helpers
             /// <summary>
             /// 暗号化したバイナリファイル形式
             /// </summary>
-            EncryptoBinary
+            EncryptoBinary,
+
+            /// <summary>
+            /// gzip 圧縮した XMLファイル形式
+            /// </summary>
+            Gzip,
+
+            Normal = Xml
         }
         #endregion
 
@@ -142,7 +168,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(
+                ConetLog.Print(
                     LogLevels.Error,
                     LogTypes.AldaTia,
                     "SHA1ハッシュ値の取得に失敗しました。\n" + ex.Message,
@@ -198,7 +224,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, "ファイルの読み込みに失敗しました。\n" + ex.Message, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, "ファイルの読み込みに失敗しました。\n" + ex.Message, 2);
             }
 
             return false;
@@ -228,7 +254,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, "ファイルの読み込みに失敗しました。\n" + ex.Message, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, "ファイルの読み込みに失敗しました。\n" + ex.Message, 2);
             }
 
             return true;
@@ -250,7 +276,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, "[" + filePath + "]テキストファイルの読み込みに失敗しました。\n" + ex.Message, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, "[" + filePath + "]テキストファイルの読み込みに失敗しました。\n" + ex.Message, 2);
             }
 
             return string.Empty;
@@ -269,7 +295,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, "[" + filePath + "]バイナリファイルの読み込みに失敗しました。\n" + ex.Message, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, "[" + filePath + "]バイナリファイルの読み込みに失敗しました。\n" + ex.Message, 2);
             }
 
             return new byte[1];
@@ -291,7 +317,7 @@ namespace AldaTia.Utilities.Helpers
             catch (Exception ex)
             {
                 // 変換に失敗した場合エラー文表示
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, "バイト配列からBase64への変換に失敗しました。\n" + ex.Message, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, "バイト配列からBase64への変換に失敗しました。\n" + ex.Message, 2);
             }
 
             return body;
@@ -312,7 +338,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Critical, LogTypes.AldaTia, "[" + filePath + "]へ読み取り専用属性の追加に失敗しました。\n" + ex.StackTrace, 2);
+                ConetLog.Print(LogLevels.Critical, LogTypes.AldaTia, "[" + filePath + "]へ読み取り専用属性の追加に失敗しました。\n" + ex.StackTrace, 2);
                 return false;
             }
 
@@ -339,7 +365,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, "読み取り専用属性の削除に失敗しました。\n" + ex.Message, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, "読み取り専用属性の削除に失敗しました。\n" + ex.Message, 2);
                 return false;
             }
         }
@@ -369,7 +395,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
             }
 
             return false;
@@ -422,7 +448,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
             }
 
             return false;
@@ -458,7 +484,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
             }
 
             return false;
@@ -526,7 +552,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
             }
 
             return returnStringList;
@@ -551,7 +577,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, "PDFのページ数取得処理で例外が発生。 " + ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, "PDFのページ数取得処理で例外が発生。 " + ex.ToString(), 2);
                 return 0;
             }
         }
@@ -600,7 +626,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
                 return false;
             }
             finally
@@ -657,11 +683,11 @@ namespace AldaTia.Utilities.Helpers
                     return true;
                 }
 
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, we.ToString(), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, we.ToString(), 2);
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
             }
 
             return false;
@@ -719,7 +745,7 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
             }
 
             return -1;
@@ -918,7 +944,10 @@ namespace AldaTia.Utilities.Helpers
             try
             {
                 // XmlファイルのDocumentロード
-                document.Load(filePath);
+                using (Stream stream = OpenXml(filePath))
+                {
+                    document.Load(stream);
+                }
 
                 // RootElement 確定
                 XmlElement rootElememt = document.DocumentElement;
@@ -978,6 +1007,7 @@ namespace AldaTia.Utilities.Helpers
                 {
                     case SerializeFormat.Xml: // プロジェクトファイル以外
                     case SerializeFormat.ProtectedXml:
+                    case SerializeFormat.Gzip:
                         using (FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
                             XmlWriterSettings settings = new XmlWriterSettings() { Indent = true };
@@ -1028,7 +1058,7 @@ namespace AldaTia.Utilities.Helpers
                     // バイナリ形式の場合はここで処理終了
                     return true;
                 }
-                else if (fileVersion == null && toolVersion == null && format != SerializeFormat.ProtectedXml)
+                else if (fileVersion == null && toolVersion == null && format != SerializeFormat.ProtectedXml && format != SerializeFormat.Gzip)
                 {
                     return true;
                 }
@@ -1071,11 +1101,22 @@ namespace AldaTia.Utilities.Helpers
                 // ファイル記入物完成
                 document.Save(filePath);
 
+                // gzip 形式は書き上がった XML を圧縮して置き換える
+                if (format == SerializeFormat.Gzip)
+                {
+                    var xml = File.ReadAllBytes(filePath);
+                    using (FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                    using (GZipStream gzip = new GZipStream(stream, CompressionMode.Compress))
+                    {
+                        gzip.Write(xml, 0, xml.Length);
+                    }
+                }
+
                 return true;
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.AldaTia, ex.ToString(), 2);
                 return false;
             }
         }
@@ -1151,7 +1192,7 @@ namespace AldaTia.Utilities.Helpers
                 DataContractSerializer deserializer = (knownTypes == null) ? new DataContractSerializer(typeof(T)) : new DataContractSerializer(typeof(T), knownTypes);
 
                 // ファイル操作開始
-                if (format == SerializeFormat.Xml || format == SerializeFormat.ProtectedXml)
+                if (format == SerializeFormat.Xml || format == SerializeFormat.ProtectedXml || format == SerializeFormat.Gzip)
                 {
                     // プロテクト指定時は、はじめにハッシュ値の整合性チェックしておく
                     if (format == SerializeFormat.ProtectedXml)
@@ -1197,7 +1238,7 @@ namespace AldaTia.Utilities.Helpers
                         }
                     }
 
-                    using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.None))
+                    using (Stream stream = OpenXml(filename))
                     {
                         deserializeResult = deserializer.ReadObject(stream);
 
@@ -1250,10 +1291,38 @@ namespace AldaTia.Utilities.Helpers
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
+                ConetLog.Print(LogLevels.Warning, LogTypes.AldaTia, ex.ToString(), 2);
                 serializeErrors = DeserializeErrors.DeserializeException;
                 return serializeErrors;
             }
+        }
+
+        /// <summary>
+        /// デシリアライズ (out で結果を受け取る)
+        /// </summary>
+        public static DeserializeErrors Deserialize<T>(string filename, out object deserializeResult, SerializeFormat format = SerializeFormat.Xml, Version checkFileVersion = null)
+        {
+            return Deserialize<T>(filename, out deserializeResult, null, format, checkFileVersion);
+        }
+
+        /// <summary>
+        /// デシリアライズ (out で結果を受け取る、継承先タイプリスト指定)
+        /// </summary>
+        public static DeserializeErrors Deserialize<T>(string filename, out object deserializeResult, List<Type> knownTypes, SerializeFormat format = SerializeFormat.Xml, Version checkFileVersion = null)
+        {
+            deserializeResult = null;
+            return Deserialize<T>(filename, ref deserializeResult, knownTypes, format, checkFileVersion, string.Empty);
+        }
+
+        /// <summary>
+        /// XMLファイルを開く (gzip 圧縮されていれば展開して読む)
+        /// </summary>
+        private static Stream OpenXml(string filePath)
+        {
+            var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            var isGzip = stream.ReadByte() == 0x1F && stream.ReadByte() == 0x8B;
+            stream.Position = 0;
+            return isGzip ? (Stream)new GZipStream(stream, CompressionMode.Decompress) : stream;
         }
 
         /// <summary>

@@ -10,17 +10,17 @@ namespace DordeLin {
 		/// </summary>
 		[Conditional("DEBUG")]
 		public static void PrintInfo(object msg) {
-			SolriroLog.Print(LogLevels.INFO, LogTypes.DEV_DB, msg, 2);
+			ConetLog.Print(LogLevels.INFO, LogTypes.DEV_DB, msg, 2);
 		}
 
 		[Conditional("DEBUG")]
 		public static void PrintWarning(object msg) {
-			SolriroLog.Print(LogLevels.WARNING, LogTypes.DEV_DB, msg, 2);
+			ConetLog.Print(LogLevels.WARNING, LogTypes.DEV_DB, msg, 2);
 		}
 
 		[Conditional("DEBUG")]
 		public static void PrintError(object msg) {
-			SolriroLog.Print(LogLevels.HIGH, LogTypes.DEV_DB, msg, 2);
+			ConetLog.Print(LogLevels.HIGH, LogTypes.DEV_DB, msg, 2);
 		}
 
 		/// <summary>
@@ -28,7 +28,7 @@ namespace DordeLin {
 		/// builds too, unlike the three methods above.
 		/// </summary>
 		public static void PrintCritical(object msg) {
-			SolriroLog.Print(LogLevels.MAXIMUM, LogTypes.DEV_DB, msg, 2);
+			ConetLog.Print(LogLevels.MAXIMUM, LogTypes.DEV_DB, msg, 2);
 		}
 
 		[Conditional("DEBUG")]
