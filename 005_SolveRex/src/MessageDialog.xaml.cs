@@ -67,18 +67,31 @@ namespace SolveRex {
 
 		}
 
+		/// <summary>
+		/// Button sets, and message kinds that imply a button set and an icon (see ButtonsOf, IconOf).
+		/// </summary>
 		public enum MessageTypes{
 			None,
 			OK,
 			YesNo,
 			OkCancel,
-			YesNoCancel
+			YesNoCancel,
+			Message = OK,
+			TwoButtonWithMessage = YesNo,
+			ThreeButtonsWithCancel = YesNoCancel,
+			Error,
+			Warning,
+			Information,
+			Notice = Information,
+			Question,
+			Confirm = Question
 		}
 
 		public enum DefaultButton{
 			Yes,
 			No,
-			Cancel
+			Cancel,
+			Default
 		}
 
 		/// <summary>
@@ -131,6 +144,7 @@ namespace SolveRex {
 			InitializeComponent();
 			Owner = owner;
 			this.Loaded += MessageDialog_Loaded;
+			type = ButtonsOf(type);
 
 			switch (type) {
 				// With no commands, every button is collapsed, and the dialog can only be closed
@@ -276,7 +290,7 @@ namespace SolveRex {
                 message = { Text = message }
             };
 
-            SetDialogIcon(d, iconType);
+            SetDialogIcon(d, iconType == MessageBoxIcon.None ? IconOf(type) : iconType);
 
             d.ShowDialog();
             return d.Result;
@@ -293,9 +307,9 @@ namespace SolveRex {
         {
             MessageDialog d = new MessageDialog(type, owner, DefaultButton.Yes);
             d.message.Text = message;
-            SetDialogIcon(d, iconType);
+            SetDialogIcon(d, iconType == MessageBoxIcon.None ? IconOf(type) : iconType);
 
-            switch (type)
+            switch (d.messageTypes)
             {
                 case MessageTypes.OK:
                     if (buttonContents.Length >= 1 && buttonContents[0] != String.Empty)
@@ -422,6 +436,41 @@ namespace SolveRex {
 			SetNoResize();
 		}
 		
+		/// <summary>
+		/// The button set of a message kind: errors, warnings and information have OK, questions
+		/// Yes and No. A button set stands for itself.
+		/// </summary>
+		private static MessageTypes ButtonsOf(MessageTypes type){
+			switch (type){
+				case MessageTypes.Error:
+				case MessageTypes.Warning:
+				case MessageTypes.Information:
+					return MessageTypes.OK;
+				case MessageTypes.Question:
+					return MessageTypes.YesNo;
+				default:
+					return type;
+			}
+		}
+
+		/// <summary>
+		/// The icon of a message kind; a plain button set has none.
+		/// </summary>
+		private static MessageBoxIcon IconOf(MessageTypes type){
+			switch (type){
+				case MessageTypes.Error:
+					return MessageBoxIcon.Error;
+				case MessageTypes.Warning:
+					return MessageBoxIcon.Warning;
+				case MessageTypes.Information:
+					return MessageBoxIcon.Information;
+				case MessageTypes.Question:
+					return MessageBoxIcon.Question;
+				default:
+					return MessageBoxIcon.None;
+			}
+		}
+
 		private static void SetDialogIcon(MessageDialog dialog, MessageBoxIcon iconType){
 			// Both images start collapsed, so None, or any value without a case, shows no icon
 			// column content.

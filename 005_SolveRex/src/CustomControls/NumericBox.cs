@@ -256,7 +256,7 @@ namespace SolveRex.CustomControls
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.Trace, string.Format("Exception in Microsoft.VisualBasic.Strings.StrConv(Current LCID:{0})\n{1}\n{2}", System.Threading.Thread.CurrentThread.CurrentCulture.LCID.ToString(), ex.Message, ex.StackTrace), 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.Trace, string.Format("Exception in Microsoft.VisualBasic.Strings.StrConv(Current LCID:{0})\n{1}\n{2}", System.Threading.Thread.CurrentThread.CurrentCulture.LCID.ToString(), ex.Message, ex.StackTrace), 2);
                 return false;
             }
 

@@ -70,7 +70,7 @@ namespace SolveRex.Utilities.Helpers
                 // None and any value without a mapped resource reach here; the caller gets null,
                 // so the result must be null-checked.
                 default:
-                    SolriroLog.Print(LogLevels.Error, LogTypes.UserOp, "未実装のアニメーションが指定されました。");
+                    ConetLog.Print(LogLevels.Error, LogTypes.UserOp, "未実装のアニメーションが指定されました。");
                     return null;
             }
         }

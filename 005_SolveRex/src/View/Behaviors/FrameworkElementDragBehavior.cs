@@ -255,8 +255,8 @@ namespace SolveRex.View.Behaviors
             {
                 // Errors are logged and not rethrown, so a failed drag does not escape the input
                 // event.
-                SolriroLog.Print(LogLevels.Error, LogTypes.Exception, "===== FrameworkElementDragBehavior.AssociatedObject_MouseMove =====", 2);
-                SolriroLog.Print(LogLevels.Error, LogTypes.Exception, ex, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.Exception, "===== FrameworkElementDragBehavior.AssociatedObject_MouseMove =====", 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.Exception, ex, 2);
             }
         }
 
@@ -279,8 +279,8 @@ namespace SolveRex.View.Behaviors
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.Exception, "===== FrameworkElementDragBehavior.AssociatedObject_TouchMove =====", 2);
-                SolriroLog.Print(LogLevels.Error, LogTypes.Exception, ex, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.Exception, "===== FrameworkElementDragBehavior.AssociatedObject_TouchMove =====", 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.Exception, ex, 2);
             }
         }
 
@@ -305,8 +305,8 @@ namespace SolveRex.View.Behaviors
             }
             catch (Exception ex)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.Exception, "===== FrameworkElementDragBehavior.DragScope_PreviewDragOver =====", 2);
-                SolriroLog.Print(LogLevels.Error, LogTypes.Exception, ex, 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.Exception, "===== FrameworkElementDragBehavior.DragScope_PreviewDragOver =====", 2);
+                ConetLog.Print(LogLevels.Error, LogTypes.Exception, ex, 2);
             }
         }
 
