@@ -128,10 +128,10 @@ namespace Tests
                 ConetLog.LogFilePath = null;
             }
 
+            // Tests running beside this one may log into the same file meanwhile.
             var lines = File.ReadAllLines(Path.Combine(this.folder, DateTime.Now.ToString("yyyyMMdd") + ".log"));
-            Assert.Equal(2, lines.Length);
-            Assert.Contains("Error\tApplication", lines[0]);
-            Assert.EndsWith("Assert: second", lines[1]);
+            Assert.Contains(lines, x => x.Contains("Error\tApplication") && x.EndsWith("first"));
+            Assert.Contains(lines, x => x.EndsWith("Assert: second"));
         }
     }
 }

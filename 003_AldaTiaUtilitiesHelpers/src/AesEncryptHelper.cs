@@ -2,7 +2,9 @@ namespace AldaTia.Utilities.Helpers
 {
     #region List of usings
     using System;
+    using System.Linq;
     using System.Security.Cryptography;
+    using System.Text;
     #endregion
 
     /// <summary>
@@ -87,11 +89,14 @@ namespace AldaTia.Utilities.Helpers
             MD5,
         }
 
+        /// <summary>
+        /// ハッシュ値を16進文字列 (小文字) の ASCII バイト列で返す (MD5 は 32 バイト)
+        /// </summary>
         public static byte[] ComputeHashToBytes(byte[] data, HashAlgorithmTypes type)
         {
             using (var algorithm = HashAlgorithm.Create(type.ToString()))
             {
-                return algorithm.ComputeHash(data);
+                return Encoding.ASCII.GetBytes(string.Concat(algorithm.ComputeHash(data).Select(x => x.ToString("x2"))));
             }
         }
     }
