@@ -76,14 +76,14 @@ namespace ZentaVexIoTUnit
                 }
                 catch (WebException we)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
                     // Both failure paths return null, so callers cannot tell a network error from
                     // a parse error.
                     return null;
                 }
                 catch (Exception e)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
                     return null;
                 }
             }
@@ -124,12 +124,12 @@ namespace ZentaVexIoTUnit
                 }
                 catch (WebException we)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
                     return null;
                 }
                 catch (Exception e)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
                     return null;
                 }
             }
@@ -172,12 +172,12 @@ namespace ZentaVexIoTUnit
                 }
                 catch (WebException we)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
                     return false;
                 }
                 catch (Exception e)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
                     return false;
                 }
             }
@@ -214,12 +214,12 @@ namespace ZentaVexIoTUnit
                 }
                 catch (WebException we)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + we.Message);
                     return false;
                 }
                 catch (Exception e)
                 {
-                    SolriroLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
+                    ConetLog.Print(LogLevels.ERROR, LogTypes.DEBUG, "WeibAPIアクセスに失敗\n" + e.Message);
                     return false;
                 }
             }

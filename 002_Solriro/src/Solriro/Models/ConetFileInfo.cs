@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Logs;
 
 namespace Solriro.Models {

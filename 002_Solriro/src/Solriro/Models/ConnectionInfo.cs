@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace Solriro.Models{
 	/// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using Solriro.Models.Managers;
 using AldaTia.Logs;
 using System.Security;

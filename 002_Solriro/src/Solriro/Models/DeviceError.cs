@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace Solriro.Models{
 	[DataContract(IsReference = true)]

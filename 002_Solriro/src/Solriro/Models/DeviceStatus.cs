@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using AldaTia.Models.Managers;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace Solriro.Models{
 	/// <summary>

@@ -23,6 +23,11 @@ namespace Solriro.Models {
         Notification = 1,
         Attention = 2,
         Error = 3,
-        Unsupported = 4
+        Unsupported = 4,
+        // Names the HG IoT flag read (ComIoTFlg) gives the levels 0..3
+        None = Normal,
+        Pass = Notification,
+        Over = Attention,
+        Under = Error
     }
 }

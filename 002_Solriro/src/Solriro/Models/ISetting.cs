@@ -46,13 +46,13 @@ namespace Solriro.Models {
     /// Banks start at 1, so zero is not a valid bank number.
     /// </summary>
     public enum BankNumbers : byte {
-        [Conet.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank1")]
+        [Solriro.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank1")]
         Bank1 = 0x1,
-        [Conet.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank2")]
+        [Solriro.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank2")]
         Bank2 = 0x2,
-        [Conet.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank3")]
+        [Solriro.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank3")]
         Bank3 = 0x3,
-        [Conet.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank4")]
+        [Solriro.Utilities.Attributes.ConetEnumDisplayName("EnumBankNumbersBank4")]
         Bank4 = 0x4
     }
 }

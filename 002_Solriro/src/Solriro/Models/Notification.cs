@@ -1,6 +1,6 @@
 using System;
 using Solriro.Types;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace Solriro.Models{
 	public class Notification{

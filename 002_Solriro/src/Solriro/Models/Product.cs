@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AldaTia.Utilities;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Utilities.Helpers;
 
 namespace Solriro.Models{

@@ -7,7 +7,7 @@ using System.Security.Principal;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using Solriro.Types;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace Solriro.Models {
 	public class SecurityInfo {

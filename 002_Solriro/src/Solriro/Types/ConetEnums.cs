@@ -32,6 +32,7 @@ namespace Solriro.Types {
 			Br460800bps		= 9,
 			[ConetEnumDisplayName("EnumBaudratesBr921600bps")]
 			Br921600bps		= 10,
+			Br300bps		= 11,
 			/// <summary>
 			/// 255 marks an unsupported rate; this spelling is shared by the other serial enums.
 			/// </summary>
@@ -62,8 +63,12 @@ namespace Solriro.Types {
 			SimpleSearch_Res= 0x03,
 			RegRead			= 0x06,
 			RegRead_Res		= 0x07,
+			/// <summary>RegRead と同じ</summary>
+			RegisterRead	= RegRead,
 			RegWrite		= 0x08,
 			RegWrite_Res	= 0x09,
+			/// <summary>RegWrite と同じ</summary>
+			RegisterWrite	= RegWrite,
 			FileUpload		= 0x10,
 			FileUpload_Res	= 0x11,
 			FileDownload	= 0x12,
@@ -72,6 +77,14 @@ namespace Solriro.Types {
 			FileGetList_Res	= 0x15,
 			FileDelete		= 0x16,
 			FileDelete_Res	= 0x17,
+			/// <summary>ファイルセキュリティ定義のコマンド: 読み出し (FileDownload と同じ)</summary>
+			FileRead		= FileDownload,
+			/// <summary>ファイルセキュリティ定義のコマンド: 読み出し要求 (FileGetList と同じ)</summary>
+			FileReadRequest	= FileGetList,
+			/// <summary>ファイルセキュリティ定義のコマンド: 書き込み (FileUpload と同じ)</summary>
+			FileWrite		= FileUpload,
+			/// <summary>ファイルセキュリティ定義のコマンド: 書き込み要求 (FileDelete と同じ)</summary>
+			FileWriteRequest= FileDelete,
 			Link			= 0x20,
 			SimpleLink		= 0x22
 		}
@@ -112,6 +125,8 @@ namespace Solriro.Types {
 			Disconnecting	= 2,
 			[ConetEnumDisplayName("EnumConnectionStatusTypesDisconnected")]
 			Disconnected	= 3,
+			Unknown		= 4,
+			Online_Unknown	= 5,
 			[ConetEnumDisplayName("EnumConnectionStatusTypesUnsupported")]
 			Unsupported		= 255
 		}
@@ -151,7 +166,13 @@ namespace Solriro.Types {
 			[ConetEnumDisplayName("EnumConnectionTypesCCLinkIEField")]
 			CCLinkIEField	= 0x1000,
 			[ConetEnumDisplayName("EnumConnectionTypesEtherNetIp")]
-			EtherNetIp		= 0x2000
+			EtherNetIp		= 0x2000,
+			Unknown		= 0x0000,
+			Mode			= 0x4000,
+			IOLinkRs485		= 0x10000,
+			TypeCutoffUsb	= 0x20000,
+			PC_HLG_DLT		= 0x40000,
+			HLGController	= 0x80000
 		}
 
 		public enum DataBits : byte {
@@ -188,7 +209,10 @@ namespace Solriro.Types {
 			Other			= 0x01,
 			Mock			= 0x02,
 			Wd				= 0x04,
-			Conet			= 0x08
+			Conet			= 0x08,
+			IOControl		= 0x10,
+			Sensor			= 0x20,
+			OTOMO			= 0x40
 		}
 
 		public enum DhcpMode : byte {
@@ -232,7 +256,13 @@ namespace Solriro.Types {
 			UnSupported		= 0,
 			Non				= 1,
 			NormalLink		= 2,
-			SelectedLink	= 3
+			SelectedLink	= 3,
+			Loose			= 4
+		}
+
+		/// <summary>Kind of a SimpleLink entry.</summary>
+		public enum LinkTypes : byte {
+			DeviceMap		= 0
 		}
 
 		public enum OpenMethodTypes : byte {
@@ -285,6 +315,7 @@ namespace Solriro.Types {
 			Hlc2			= 12,
 			ModbusRTU		= 13,
 			ModbusASCII		= 14,
+			Tp1_Lt		= 15,
 			Other			= 254,
 			Unsupported		= 255
 		}
@@ -324,6 +355,8 @@ namespace Solriro.Types {
 
 		public enum RegisterResult : int {
 			Success			= 0,
+			/// <summary>Success と同じ</summary>
+			OK				= Success,
 			Unknown			= 1,
 			Format			= 2,
 			RegisterId		= 3,
@@ -377,6 +410,7 @@ namespace Solriro.Types {
 			OnePointFive	= 1,
 			[ConetEnumDisplayName("EnumStopBitsTwo")]
 			Two				= 2,
+			Default			= 3,
 			Unuspported		= 255
 		}
 
@@ -403,7 +437,9 @@ namespace Solriro.Types {
 			SetReadV101		= 0x52,
 			SetWriteV101	= 0x53,
 			SearchRes		= 0xC0,
-			IpRes			= 0xC1
+			IpRes			= 0xC1,
+			/// <summary>Ip と同じ</summary>
+			IpSetting		= Ip
 		}
 
 		/// <summary>

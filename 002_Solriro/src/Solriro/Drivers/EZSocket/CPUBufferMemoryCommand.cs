@@ -51,7 +51,7 @@ namespace Solriro.Drivers.EZSocket
 
             // For example, XyTop 10 and FirstWordNo 100 give "Ua\G100". The unit number is
             // lowercase hex, and the address is decimal.
-            if (Code == CommandTypes.Read)
+            if (Code == CommandCodeTypes.Read)
             {
                 data.Append("U");
                 data.Append(Convert.ToString(XyTop, 16));
@@ -77,7 +77,7 @@ namespace Solriro.Drivers.EZSocket
             // The source must hold at least WordSize entries, one word per entry.
             if (data.Length < WordSize)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem, $"CPUBufferMemoryCommand data.Length is LengthError L:{data.Length} S:{WordSize}");
+                ConetLog.Assert(false, LogTypes.EcatSystem, $"CPUBufferMemoryCommand data.Length is LengthError L:{data.Length} S:{WordSize}");
                 return false;
             }
 
@@ -97,7 +97,7 @@ namespace Solriro.Drivers.EZSocket
         /// <param name="serialNo"></param>
         public override void DummyResponse(string serialNo)
         {
-            if (Code == CommandTypes.Read)
+            if (Code == CommandCodeTypes.Read)
             {
                 // The simulated read returns 14 zero bytes with byte 1 set to 0x08.
                 Data = new byte[14];

@@ -1,5 +1,4 @@
 using System.Net.Sockets;
-using AldaTia.ExtensionMethod;
 using AldaTia.Logs;
 
 namespace Solriro.Drivers.EZSocket
@@ -21,7 +20,11 @@ namespace Solriro.Drivers.EZSocket
             /// 0x16E3	ブロック読み出し要求
             /// 0x16E4	ブロック書き込み要求	
             /// </summary>
-            WD
+            WD,
+            /// <summary>読み出し (RD と同じ)</summary>
+            Read = RD,
+            /// <summary>書き込み (WD と同じ)</summary>
+            Write = WD
         }
 
         /// <summary>
@@ -40,7 +43,13 @@ namespace Solriro.Drivers.EZSocket
             /// <summary>
             /// SLMP二重ポートメモリ
             /// </summary>
-            SLMPDualPortMemory
+            SLMPDualPortMemory,
+            /// <summary>CPUバッファメモリ (BufferMemory と同じ)</summary>
+            CpuBuffer = BufferMemory,
+            /// <summary>SLMPセッション (SLMPDualPortMemory と同じ)</summary>
+            Session = SLMPDualPortMemory,
+            /// <summary>SLMPタグ (SLMPISDU と同じ)</summary>
+            Tag = SLMPISDU
         }
 
         // 表示エラー系

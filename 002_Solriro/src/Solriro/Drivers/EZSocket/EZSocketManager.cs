@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using EZSocketWrapper;
-using Utility;
 
 namespace Solriro.Drivers.EZSocket{
 public class EZSocketManager{
@@ -90,11 +89,11 @@ public class EZSocketManager{
 		/// </summary>
 		internal void AllAttach(){
 			if( this.eswComm != null && this.eswCpuSys != null ) this.eswCpuSys.Attach(this.eswComm);
-			if( this.eswComm != null && this.eswCpuSysW != null ) this.eswCpuSysW.Attach(this.eswCommW);
-			if( this.eswComm != null && this.eswDevRndW != null ) this.eswDevRndW.Attach(this.eswCommW );
+			if( this.eswCommW != null && this.eswCpuSysW != null ) this.eswCpuSysW.Attach(this.eswCommW);
+			if( this.eswCommW != null && this.eswDevRndW != null ) this.eswDevRndW.Attach(this.eswCommW );
 			if( this.eswComm != null && this.eswDevBlk != null ) this.eswDevBlk.Attach(this.eswComm );
-			if( this.eswComm != null && this.eswDevBlkW != null ) this.eswDevBlkW.Attach(this.eswCommW );
-			if( this.eswComm != null && this.eswSpuW != null ) this.eswSpuW.Attach(this.eswCommW);
+			if( this.eswCommW != null && this.eswDevBlkW != null ) this.eswDevBlkW.Attach(this.eswCommW );
+			if( this.eswCommW != null && this.eswSpuW != null ) this.eswSpuW.Attach(this.eswCommW);
 		}
 		internal bool EZSocketOpen(EZSocketWrapper.CPUINFO cpuinfo){
 			bool ret = false;
@@ -113,7 +112,7 @@ public class EZSocketManager{
 				EZSocketWrapper.ECMOPEN ecmOpen = new EZSocketWrapper.ECMOPEN(cpuinfo);
 				// iQ-R series CPUs open through the W communication object and all other series
 				// through the older one.
-				if (cpuinfo.SeriesType == EZSocketWrapper.SeriesType.SeriesTypeIQR)
+				if (cpuinfo.SeriesType == EZSocketWrapper.SeriesType.IQR)
 				{
 					if (this.eswCommW.Open(ecmOpen) == 0) ret = true;
 				}
@@ -144,7 +143,7 @@ public class EZSocketManager{
 		//string strDevice				デバイス名（I10他）
 		//ref ulong[] arrayValue		取得した値の配列
 		//bool bitDevice				取得するのがビットデバイスかどうか(trueならビットデバイス､falseならワードデバイス)
-		internal int EZDeviceBlockReadDirect(bool isIQR,uint dwLength, string strDevice, ref ulong[] arrayValue,bool bitDevice){
+		public int EZDeviceBlockReadDirect(bool isIQR,uint dwLength, string strDevice, ref ulong[] arrayValue,bool bitDevice){
 			// The wrapper's return code is passed through unchanged.
 			int ret = 0;
 			lock(this.LockObject){
@@ -164,7 +163,7 @@ public class EZSocketManager{
 		//string strDevice				デバイス名（I10他）
 		//ref ulong[] arrayValue		設定する値の配列
 		//bool bitDevice				設定するのがビットデバイスかどうか(trueならビットデバイス､falseならワードデバイス)
-		internal int EZDeviceBlockWriteDirect(bool isIQR,string strDevice, ref ulong[] arrayValue, bool bitDevice){
+		public int EZDeviceBlockWriteDirect(bool isIQR,string strDevice, ref ulong[] arrayValue, bool bitDevice){
 			int ret = 0;
 			lock(this.LockObject){
 				if (isIQR)
@@ -179,6 +178,57 @@ public class EZSocketManager{
 				}
 			}
 			return ret;
+		}
+		//CPUINFO cpuinfo				ユニットのあるCPU（開いていなければ開く）
+		//int xyTop						ユニットの先頭入出力番号
+		//uint offset, uint size		バッファメモリのアドレスとワード数
+		public int ReadBufferMemory(EZSocketWrapper.CPUINFO cpuinfo, int xyTop, uint offset, uint size, ref ulong[] arrayValue){
+			lock(this.LockObject){
+				if (!EZSocketOpen(cpuinfo)) return -1;
+				// Buffer memory of the unit is the device "U<start I/O / 16, hex>\G<address>".
+				return EZDeviceBlockReadDirect(IsIQR(cpuinfo), size, string.Format("U{0:X}\\G{1}", xyTop >> 4, offset), ref arrayValue, false);
+			}
+		}
+		//SLMP：局（networkNo, stationNo, unitIO）の二重ポートメモリ読出し。失敗時はnull
+		public ushort[] SLMP_DualPortMemoryRead(EZSocketWrapper.CPUINFO cpuinfo, uint address, ushort words, int networkNo, int stationNo, int unitIO, out ushort endCode){
+			endCode = 0;
+			ushort[] data = null;
+			lock(this.LockObject){
+				if (!EZSocketOpen(cpuinfo) || Comm(cpuinfo).SlmpDualPortMemoryRead(networkNo, stationNo, unitIO, address, words, ref data, ref endCode) != 0) return null;
+			}
+			return data;
+		}
+		//SLMP：局の二重ポートメモリ書込み
+		public void SLMP_DualPortMemoryWrite(EZSocketWrapper.CPUINFO cpuinfo, uint address, ushort words, ushort[] data, int networkNo, int stationNo, int unitIO, out ushort endCode){
+			endCode = 0;
+			lock(this.LockObject){
+				if (EZSocketOpen(cpuinfo)) Comm(cpuinfo).SlmpDualPortMemoryWrite(networkNo, stationNo, unitIO, address, words, data, ref endCode);
+			}
+		}
+		//SLMP：局のポート（1～）に繋がるIO-Linkデバイスからの ISDU 読出し。失敗時はnull
+		public byte[] SLMP_ISDURead(EZSocketWrapper.CPUINFO cpuinfo, ushort port, ushort index, byte subindex, int networkNo, int stationNo, int unitIO, out byte errorCode, out byte errorInfo){
+			errorCode = 0;
+			errorInfo = 0;
+			byte[] data = null;
+			lock(this.LockObject){
+				if (!EZSocketOpen(cpuinfo) || Comm(cpuinfo).SlmpIsduRead(networkNo, stationNo, unitIO, port, index, subindex, ref data, ref errorCode, ref errorInfo) != 0) return null;
+			}
+			return data;
+		}
+		//SLMP：局のポート（1～）に繋がるIO-Linkデバイスへの ISDU 書込み
+		public void SLMP_ISDUWrite(EZSocketWrapper.CPUINFO cpuinfo, ushort port, ushort index, byte subindex, byte[] value, int networkNo, int stationNo, int unitIO, out byte errorCode, out byte errorInfo){
+			errorCode = 0;
+			errorInfo = 0;
+			lock(this.LockObject){
+				if (EZSocketOpen(cpuinfo)) Comm(cpuinfo).SlmpIsduWrite(networkNo, stationNo, unitIO, port, index, subindex, value, ref errorCode, ref errorInfo);
+			}
+		}
+		private static bool IsIQR(EZSocketWrapper.CPUINFO cpuinfo){
+			return cpuinfo.SeriesType == EZSocketWrapper.SeriesType.IQR;
+		}
+		//EZSocketOpenと同じく、iQ-RはW、それ以外は旧オブジェクト
+		private EZSocketWrapper.ESWCommunication Comm(EZSocketWrapper.CPUINFO cpuinfo){
+			return IsIQR(cpuinfo) ? this.eswCommW : this.eswComm;
 		}
 	}
 }

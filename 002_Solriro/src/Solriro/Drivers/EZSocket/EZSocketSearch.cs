@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Logs;
 using Solriro.Models;
 using EZSocketWrapper;
-using Conet.Extensions;
 using System.Text;
 
 namespace Solriro.Drivers.EZSocket
@@ -249,10 +248,11 @@ namespace Solriro.Drivers.EZSocket
                             if(!ezSocketCommSlave.SLMP_DualPortMemory(command))
 							{
                                 ConetLog.Assert(false, LogTypes.Error, "IOLinkMasterLG2 ReadPortsDeviceStatus SendCommandに失敗しました");
+                                continue;
                             }
                             // Reads six hex pairs (12 characters) from the serial, e.g. a serial
-                            // of 12 digits fills pids[6]..pids[11]; the loop still runs when the
-                            // command above failed.
+                            // of 12 digits fills pids[6]..pids[11]; a station whose serial could
+                            // not be read is skipped above.
                             var ii = 6;
                             var nn = 0;
                             while(ii < 12){

@@ -157,7 +157,7 @@ namespace Solriro.Drivers.EZSocket
             // Both branches build the same 19-byte header. Only the command code and the payload
             // after the 6-byte address/size block differ.
             byte[] reqCmd;
-            if (Code == CommandTypes.Read)
+            if (Code == CommandCodeTypes.Read)
             {
                 // 送信コマンド生成
                 var reqDeviceSetting = new byte[]
@@ -218,9 +218,8 @@ namespace Solriro.Drivers.EZSocket
                 writeDatas[0] = (byte)(Port + 1);
                 writeDatas[1] = (byte)PortModeDetail;
                 writeDatas[2] = (byte)PortMode;
-                // The IODD version is mapped to CRID by enum name, ignoring case. A version with
-                // no CRID member of the same name makes Enum.Parse throw.
-                writeDatas[3] = (byte)(CRID)Enum.Parse(typeof(CRID), IoddVersion.ToString(), ignoreCase: true);
+                // The IODD version is sent as its revision id, the CRID value (0x10 = V10).
+                writeDatas[3] = (byte)(CRID)(byte)IoddVersion;
                 writeDatas[4] = (byte)DataStorageType;
                 writeDatas[5] = Synchronisation;
 
@@ -297,11 +296,11 @@ namespace Solriro.Drivers.EZSocket
             // A null frame throws here, before any later null check.
             if (data.Length < MinFrameSize)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortConfigCommand SetData 解析するコマンドが規定サイズを下回っています size:{data.Length}");
+                ConetLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortConfigCommand SetData 解析するコマンドが規定サイズを下回っています size:{data.Length}");
                 return false;
             }
 
-            if (Code == CommandTypes.Read) //Readで取ってきた値が該当
+            if (Code == CommandCodeTypes.Read) //Readで取ってきた値が該当
             {
                 var fType = BitConverter.ToUInt16(data, 0);
                 var serialNo = BitConverter.ToUInt16(data, 2);
@@ -317,12 +316,12 @@ namespace Solriro.Drivers.EZSocket
                 // A non-zero end code fails the frame before the header fields are checked.
                 if (endCode != 0x00)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, "IOLinkParameterCommand SetData エラーが発生しています");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, "IOLinkParameterCommand SetData エラーが発生しています");
                     return false;
                 }
                 if (dataLenght < MinimumResDataLength)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortConfigCommand SetData 解析するコマンドの応答データが規定サイズを下回っています size:{data.Length}");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortConfigCommand SetData 解析するコマンドの応答データが規定サイズを下回っています size:{data.Length}");
                     return false;
                 }
 
@@ -341,35 +340,35 @@ namespace Solriro.Drivers.EZSocket
                 }
                 if (fType != CorrectFType)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData FTypeが違っています");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData FTypeが違っています");
                     return false;
                 }
 
                 if (serialNo != 0)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData SerialNoが違っています");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData SerialNoが違っています");
                     return false;
                 }
                 if (netWorkNo != 0)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData NetNoが違っています");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData NetNoが違っています");
                     return false;
                 }
                 if (nodeNo != 0)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData NodeNoが違っています");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData NodeNoが違っています");
                     return false;
                 }
                 if (dstProcNo != 0)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData DstProcNoが違っています");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData DstProcNoが違っています");
                     return false;
                 }
                 // The payload must be exactly the 32 bytes requested; shorter or padded frames are
                 // rejected.
                 if (dataValue.Length != WordSize * 2)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortConfigCommand SetData サイズ異常 size:{dataValue.Length}");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortConfigCommand SetData サイズ異常 size:{dataValue.Length}");
                     return false;
                 }
                 //各ポート配置ごとに割り当てを明確にする
@@ -386,9 +385,8 @@ namespace Solriro.Drivers.EZSocket
                 //１つの配列から各ビット・バイト安電単位に数字を取り出していく。
                 PortModeDetail = (PortModeDetails)bytes[PortModeDetailsIndex];
                 PortMode = (PortModes)bytes[PortModeIndex];
-                // This is the reverse of the write mapping: the CRID name must exist in
-                // IODDVersion, or Enum.Parse throws.
-                IoddVersion = (IODDVersion)Enum.Parse(typeof(IODDVersion), ((CRID)bytes[IoddVersionIndex]).ToString(), ignoreCase: true);
+                // This is the reverse of the write mapping: the revision id is the IODDVersion value.
+                IoddVersion = (IODDVersion)(CRID)bytes[IoddVersionIndex];
                 DataStorageType = (DataStorageTypes)bytes[DataStorageIndex];
                 Synchronisation = bytes[SyncronisationIndex];
                 ValidationAndBackupType = (ValidationAndBackupTypes)bytes[ValidationAndBackupTypeIndex];
@@ -448,7 +446,7 @@ namespace Solriro.Drivers.EZSocket
                 var endCode = BitConverter.ToUInt16(data, 13);
                 if (endCode != 0x00)
                 {
-                    SolriroLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData エラーが発生しています");
+                    ConetLog.Assert(false, LogTypes.EcatSystem, "IOLinkPortConfigCommand SetData エラーが発生しています");
                     return false;
                 }
                 if (dataLenght < MinimumResDataLength)
@@ -467,11 +465,11 @@ namespace Solriro.Drivers.EZSocket
         /// <param name="serialNo"></param>
         public override void DummyResponse(string serialNo)
         {
-            if (Code == CommandTypes.Read)
+            if (Code == CommandCodeTypes.Read)
             {
              // Index 0 of the returned values is not used. Indices 1 to 6 are mode, device ID,
              // vendor ID, validation, input length and output length.
-             var responseValue = Solriro.Drivers.EZSocket.ComObject.Instance.GetScLg2CEFPortConfig(serialNo, Port + 1);
+             var responseValue = global::Solriro.Drivers.ComObject.Instance.GetScLg2CEFPortConfig(serialNo, Port + 1);
 
                 // An unrecognised mode string leaves PortMode at its previous value.
                 if (responseValue[1] == "IO-Link")

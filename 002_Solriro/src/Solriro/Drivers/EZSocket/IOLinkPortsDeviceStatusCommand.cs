@@ -115,7 +115,7 @@ namespace Solriro.Drivers.EZSocket
         {
             if (data.Length < MinFrameSize)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortsDeviceStatusCommand SetData 解析するコマンドが規定サイズを下回っています size:{data.Length}");
+                ConetLog.Assert(false, LogTypes.EcatSystem, $"IOLinkPortsDeviceStatusCommand SetData 解析するコマンドが規定サイズを下回っています size:{data.Length}");
                 return false;
             }
 
@@ -133,7 +133,7 @@ namespace Solriro.Drivers.EZSocket
             // which are asserted.
             if (endCode != 0x00)
             {
-                SolriroLog.Print(LogLevels.WARN, LogTypes.EcatSystem,
+                ConetLog.Print(LogLevels.WARN, LogTypes.EcatSystem,
                     "IOLinkPortsDeviceStatusCommand SetData エラーが発生しています");
                 return false;
             }
@@ -154,38 +154,38 @@ namespace Solriro.Drivers.EZSocket
 
             if (fType != CorrectFType)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem,
+                ConetLog.Assert(false, LogTypes.EcatSystem,
                     "IOLinkPortsDeviceStatusCommand SetData FTypeが違っています");
                 return false;
             }
 
             if (serialNo != 0)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem,
+                ConetLog.Assert(false, LogTypes.EcatSystem,
                     "IOLinkPortsDeviceStatusCommand SetData SerialNoが違っています");
                 return false;
             }
             if (netWorkNo != 0)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem,
+                ConetLog.Assert(false, LogTypes.EcatSystem,
                     "IOLinkPortsDeviceStatusCommand SetData NetNoが違っています");
                 return false;
             }
             if (nodeNo != 0)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem,
+                ConetLog.Assert(false, LogTypes.EcatSystem,
                     "IOLinkPortsDeviceStatusCommand SetData NodeNoが違っています");
                 return false;
             }
             if (dstProcNo != 0)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem,
+                ConetLog.Assert(false, LogTypes.EcatSystem,
                     "IOLinkPortsDeviceStatusCommand SetData DstProcNoが違っています");
                 return false;
             }
             if (dataValue.Length != WordSize * 2)
             {
-                SolriroLog.Assert(false, LogTypes.EcatSystem,
+                ConetLog.Assert(false, LogTypes.EcatSystem,
                     $"IOLinkPortsDeviceStatusCommand SetData サイズ異常 size:{dataValue.Length}");
                 return false;
             }
@@ -236,7 +236,7 @@ namespace Solriro.Drivers.EZSocket
             {
                 // Index 0 of the returned values is not used. Indices 1 to 6 are mode, master
                 // cycle, comm mode, sensor state, vendor ID and device ID.
-                var responseValue = Solriro.Drivers.EZSocket.ComObject.Instance.GetScLg2CEFDeviceStatus(serialNo, i + 1);
+                var responseValue = global::Solriro.Drivers.ComObject.Instance.GetScLg2CEFDeviceStatus(serialNo, i + 1);
 
                 var devicestatus = new IOLinkDeviceStatus();
                 // An unrecognised string in the mode, comm mode or sensor state leaves that field

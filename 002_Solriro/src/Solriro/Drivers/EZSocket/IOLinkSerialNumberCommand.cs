@@ -235,7 +235,7 @@ namespace Solriro.Drivers.EZSocket
             // any field is parsed.
             if (data.Length < MinFrameSize)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, String.Format("IOLinkPortConfigCommand SetData 解析するコマンドが規定サイズを下回っています size:{0}", data.Length));
+                ConetLog.Assert(false, LogTypes.Communication, String.Format("IOLinkPortConfigCommand SetData 解析するコマンドが規定サイズを下回っています size:{0}", data.Length));
                 return false;
             }
 
@@ -253,13 +253,13 @@ namespace Solriro.Drivers.EZSocket
             // A non-zero end code means the device refused the request; no data follows.
             if (endCode != 0)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, "IOLinkParameterCommand SetData エラーが発生しています");
+                ConetLog.Assert(false, LogTypes.Communication, "IOLinkParameterCommand SetData エラーが発生しています");
                 return false;
             }
 
             if (resLen < MinimumResDataLength)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, String.Format("IOLinkPortConfigCommand SetData 解析するコマンドの応答データが規定サイズを下回っています size:{0}", data.Length));
+                ConetLog.Assert(false, LogTypes.Communication, String.Format("IOLinkPortConfigCommand SetData 解析するコマンドの応答データが規定サイズを下回っています size:{0}", data.Length));
                 return false;
             }
 
@@ -281,32 +281,32 @@ namespace Solriro.Drivers.EZSocket
 
             if (ftype != CorrectFType)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData FTypeが違っています");
+                ConetLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData FTypeが違っています");
                 return false;
             }
 
 
             if (serialNo != 0)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData SerialNoが違っています");
+                ConetLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData SerialNoが違っています");
                 return false;
             }
 
             if (networkNo != 0)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData NetNoが違っています");
+                ConetLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData NetNoが違っています");
                 return false;
             }
 
             if (stationNo != 0)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData NodeNoが違っています");
+                ConetLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData NodeNoが違っています");
                 return false;
             }
 
             if (dstprocno != 0)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData DstProcNoが違っています");
+                ConetLog.Assert(false, LogTypes.Communication, "IOLinkPortConfigCommand SetData DstProcNoが違っています");
                 return false;
             }
 
@@ -314,7 +314,7 @@ namespace Solriro.Drivers.EZSocket
             // past the array.
             if (data_ResPortConfig.Length != 784)
             {
-                SolriroLog.Assert(false, LogTypes.Communication, String.Format("IOLinkPortConfigCommand SetData サイズ異常 size:{0}", data_ResPortConfig.Length));
+                ConetLog.Assert(false, LogTypes.Communication, String.Format("IOLinkPortConfigCommand SetData サイズ異常 size:{0}", data_ResPortConfig.Length));
                 return false;
             }
 

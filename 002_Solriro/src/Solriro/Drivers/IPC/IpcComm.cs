@@ -50,7 +50,7 @@ namespace Solriro.Drivers.IPC
         /// <summary>
         /// 製品情報
         /// </summary>
-        private System.Collections.Generic.Dictionary<int, Product> ProductInfo { get { return Managers.ConetManager.Instance.ProductInfo; } }
+        private System.Collections.Generic.Dictionary<int, Product> ProductInfo { get { return Models.Managers.ConetManager.Instance.ProductInfo; } }
         
         /// <summary>
         /// 選択中の機器が変更されたことに対応したイベント

@@ -51,12 +51,12 @@ namespace Solriro.Drivers.Solriro
         /// <summary>
         /// セキュリティ情報
         /// </summary>
-        public ConetSecurityArea SecurityArea{ get; private set; }
+        public SolriroSecurityArea SecurityArea{ get; private set; }
         
         /// <summary>
         /// 送信時のセキュリティ情報
         /// </summary>
-        private ConetSecurityArea.TSendParameters sendSecurityParams;
+        private SolriroSecurityArea.TSendParameters sendSecurityParams;
         
         /// <summary>
         /// 暗号化パラメータ
@@ -76,7 +76,7 @@ namespace Solriro.Drivers.Solriro
 
         public abstract ConetEnums.ConetCommandCode GetCommandCode();
         
-        protected ConetCommandBase( DeviceId dstId, DeviceId srcId, ConetSecurityArea.TSendParameters security, AESParameters encryption ){
+        protected ConetCommandBase( DeviceId dstId, DeviceId srcId, SolriroSecurityArea.TSendParameters security, AESParameters encryption ){
             this.dstDeviceId = dstId;
             this.srcDeviceId = srcId;
             this.sendSecurityParams = security;
@@ -121,7 +121,7 @@ namespace Solriro.Drivers.Solriro
 
             dataBody = encryptedData;
 
-            ConetSecurityArea securityArea = new ConetSecurityArea( sendSecurityParams );
+            SolriroSecurityArea securityArea = new SolriroSecurityArea( sendSecurityParams );
 
             ConetCommandHeader header = new ConetCommandHeader();
             header.CodeBottom = GetCommandCode();
@@ -168,8 +168,8 @@ namespace Solriro.Drivers.Solriro
                     Header = new ConetCommandHeader( stream.Read( ConetHeaderSize ) );
                     var securityOption = (ConetEnums.SecurityOptions)(byte)stream.ReadByte();
                     stream.Seek(-1, SeekOrigin.Current );
-                    byte[] responseBytes = stream.Read( ConetSecurityArea.GetResponseSize( securityOption ) );
-                    SecurityArea = new ConetSecurityArea( responseBytes );
+                    byte[] responseBytes = stream.Read( SolriroSecurityArea.GetResponseSize( securityOption ) );
+                    SecurityArea = new SolriroSecurityArea( responseBytes );
                     
                     // 結果がNG
                     if( (byte)SecurityArea.RecvParameters.SecurityResult != 0x00 ){

@@ -26,7 +26,7 @@ namespace Solriro.Drivers.Solriro
         /// </summary>
         /// <param name="code">文字コードEnum</param>
         /// <returns>文字コード情報</returns>
-        public static System.Text.Encoding GetEncoding( ConetEnums.CharacterCodes code ){
+        public static System.Text.Encoding GetEncoding( this ConetEnums.CharacterCodes code ){
             switch( code ){
                 case ConetEnums.CharacterCodes.Shift_JIS:
                     return System.Text.Encoding.GetEncoding( "Shift_JIS" );

@@ -24,7 +24,7 @@ namespace Solriro.Drivers.Solriro
         /// <param name="param">File receipt command data. Related to the sending you specified.</param>
         /// <param name="security">特定のセキュリティオプションを表す</param>
         /// <param name="encryption">そのグローバルパラメータ設定クラス（パスフレーズ、IV データ）を表す。</param>
-        public ConetFileDeleteCommand( DeviceId dstId, DeviceId srcId, TSendParameters param, ConetSecurityArea.TSendParameters security
+        public ConetFileDeleteCommand( DeviceId dstId, DeviceId srcId, TSendParameters param, SolriroSecurityArea.TSendParameters security
                                         , AESParameters encryption = null ) :  base( dstId, srcId, security, encryption){
             this.SendParameters = param;
         }

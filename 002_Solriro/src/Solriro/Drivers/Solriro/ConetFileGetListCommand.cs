@@ -24,7 +24,7 @@ namespace Solriro.Drivers.Solriro
         /// <param name="srcId">Setting source world di</param>
         /// <param name="security">Represents a specific security option</param>
         /// <param name="encryption">Represents the global parameter setting class (passphrase and IV data).</param>
-        public ConetFileGetListCommand( DeviceId dstId, DeviceId srcId, TSendParameters param, ConetSecurityArea.TSendParameters security
+        public ConetFileGetListCommand( DeviceId dstId, DeviceId srcId, TSendParameters param, SolriroSecurityArea.TSendParameters security
                                         , AESParameters encryption = null ) :  base( dstId, srcId, security, encryption){
             this.SendParameters = param;
         }

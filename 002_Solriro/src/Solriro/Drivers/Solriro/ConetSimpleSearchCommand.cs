@@ -16,7 +16,7 @@ namespace Solriro.Drivers.Solriro
         /// Request side: the destination is DeviceId.MaxValue, so the search goes to every device
         /// rather than to one id.
         /// </summary>
-        public ConetSimpleSearchCommand(DeviceId srcId, byte[] responceFilter, ConetSecurityArea.TSendParameters security)
+        public ConetSimpleSearchCommand(DeviceId srcId, byte[] responceFilter, SolriroSecurityArea.TSendParameters security)
             : base(DeviceId.MaxValue, srcId, security, null)
         {
             // Sent unchanged as the request body by GetRequestDataBytes.

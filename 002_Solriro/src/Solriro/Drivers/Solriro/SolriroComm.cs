@@ -27,10 +27,11 @@ namespace Solriro.Drivers.Solriro
         Dictionary<ushort, object> recvQueueLockObjects = new Dictionary<ushort, object>();
 
         /// <summary>
-        /// Every command goes to the limited broadcast address on port 9090; replies are accepted
+        /// Every command goes to the limited broadcast address on port 9090 (the setting
+        /// ConetManager.BroadcastEndPoint, taken when the comm is created); replies are accepted
         /// from any sender.
         /// </summary>
-        IPEndPoint remoteEp = new IPEndPoint(IPAddress.Broadcast, 9090);
+        IPEndPoint remoteEp = global::Solriro.Models.Managers.ConetManager.Instance.BroadcastEndPoint;
 
         public IPAddress IPAddress
         {
@@ -44,17 +45,17 @@ namespace Solriro.Drivers.Solriro
         /// </summary>
         public SolriroComm()
         {
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.WdCommandCode.Search));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.WdCommandCode.IpSetting));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.WdCommandCode.Search));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.WdCommandCode.IpSetting));
 
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.Search));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.SimpleSearch));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.RegisterWrite));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.RegisterRead));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileGetList));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileDownload));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileUpload));
-            CreateRecvQueue(GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileDelete));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.Search));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.SimpleSearch));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterWrite));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterRead));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileGetList));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDownload));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileUpload));
+            CreateRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDelete));
         }
 
         public bool Start(string localIp)
@@ -63,7 +64,7 @@ namespace Solriro.Drivers.Solriro
             IPAddress localIpAddress = new IPAddress(0);
             if (IPAddress.TryParse(localIp, out localIpAddress) == false)
             {
-                SolriroLog.Print(LogLevels.Err, LogTypes.Communication,
+                ConetLog.Print(LogLevels.Err, LogTypes.Communication,
                     $"IP Addressが有効ではありません。[IP Address]:{localIp}");
                 return false;
             }
@@ -72,7 +73,7 @@ namespace Solriro.Drivers.Solriro
             // interface the socket is bound to.
             if (IPAddress.IsLoopback(localIpAddress) || localIpAddress.AddressFamily != AddressFamily.InterNetwork)
             {
-                SolriroLog.Print(LogLevels.Err, LogTypes.Communication,
+                ConetLog.Print(LogLevels.Err, LogTypes.Communication,
                     "IP Addressが\"ローカルホスト\"、または\"IPv4\"ありません。" +
                     $"[IP Address]:{localIpAddress}");
                 return false;
@@ -84,7 +85,7 @@ namespace Solriro.Drivers.Solriro
                 client = new UdpClient(new IPEndPoint(localIpAddress, 0));
                 if (client == null || client.Client == null)
                 {
-                    SolriroLog.Print(LogLevels.Err, LogTypes.Communication,
+                    ConetLog.Print(LogLevels.Err, LogTypes.Communication,
                         "UdpClientがnull、またはUdpClient.clientがnullのため、クライアントを正しく生成されませんでした。");
                     return false;
                 }
@@ -99,7 +100,7 @@ namespace Solriro.Drivers.Solriro
             }
             catch (Exception exception)
             {
-                SolriroLog.Print(LogLevels.Err, LogTypes.Communication,
+                ConetLog.Print(LogLevels.Err, LogTypes.Communication,
                     $"UdpClient生成中にExceptionが発生しました。\n" + exception.Message);
                 return false;
             }
@@ -132,32 +133,32 @@ namespace Solriro.Drivers.Solriro
             sendQueue.Enqueue(c);
         }
 
-        public BroadcastCommand DeqeueRecvQueue(SolriroEnums.SolriroCommandCode code)
+        public BroadcastCommand DeqeueRecvQueue(ConetEnums.ConetCommandCode code)
         {
             return DeqeueRecvQueue(GetQueueAccessKey(code));
         }
 
-        public BroadcastCommand DeqeueRecvQueue(SolriroEnums.WdCommandCode code)
+        public BroadcastCommand DeqeueRecvQueue(ConetEnums.WdCommandCode code)
         {
             return DeqeueRecvQueue(GetQueueAccessKey(code));
         }
 
-        public int GetRecvQueueCount(SolriroEnums.SolriroCommandCode code)
+        public int GetRecvQueueCount(ConetEnums.ConetCommandCode code)
         {
             return GetRecvQueueCount(GetQueueAccessKey(code));
         }
 
-        public int GetRecvQueueCount(SolriroEnums.WdCommandCode code)
+        public int GetRecvQueueCount(ConetEnums.WdCommandCode code)
         {
             return GetRecvQueueCount(GetQueueAccessKey(code));
         }
 
-        public void ClearRecvQueue(SolriroEnums.SolriroCommandCode code)
+        public void ClearRecvQueue(ConetEnums.ConetCommandCode code)
         {
             ClearRecvQueue(GetQueueAccessKey(code));
         }
 
-        public void ClearRecvQueue(SolriroEnums.WdCommandCode code)
+        public void ClearRecvQueue(ConetEnums.WdCommandCode code)
         {
             ClearRecvQueue(GetQueueAccessKey(code));
         }
@@ -206,12 +207,12 @@ namespace Solriro.Drivers.Solriro
             }
         }
 
-        private ushort GetQueueAccessKey(SolriroEnums.SolriroCommandCode code)
+        private ushort GetQueueAccessKey(ConetEnums.ConetCommandCode code)
         {
             // Example: code 0x05 gives key 0x3005.
             return (ushort) (0x3000 | (byte) code);
         }
-        private ushort GetQueueAccessKey(SolriroEnums.WdCommandCode code)
+        private ushort GetQueueAccessKey(ConetEnums.WdCommandCode code)
         {
             // Example: code 0x05 gives key 0x0500.
             return (ushort) ((byte) code << 8);
@@ -228,7 +229,7 @@ namespace Solriro.Drivers.Solriro
             catch
             {
                 // V6対応未対応
-                SolriroLog.Print(LogLevels.Error, LogTypes.Communication,
+                ConetLog.Print(LogLevels.Error, LogTypes.Communication,
                     "IPv6機器は未対応");
             }
         }
@@ -258,53 +259,53 @@ namespace Solriro.Drivers.Solriro
                         {
                             // Enqueues without taking the key's lock object, while the Dequeue,
                             // Count and Clear methods do take it.
-                            recvQueues[GetQueueAccessKey(SolriroEnums.WdCommandCode.Search)]
+                            recvQueues[GetQueueAccessKey(ConetEnums.WdCommandCode.Search)]
                                 .Enqueue(new WdSearchCommand(receive, receiveTime));
                         }
                         else if (WdIpSettingCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.WdCommandCode.IpSetting)]
+                            recvQueues[GetQueueAccessKey(ConetEnums.WdCommandCode.IpSetting)]
                                 .Enqueue(new WdIpSettingCommand(receive, receiveTime));
                         }
                         else if (SolriroSearchCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.Search)]
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.Search)]
                                 .Enqueue(new SolriroSearchCommand(receive, receiveTime));
                         }
-                        else if (SolriroSimpleSearchCommand.ValidResponse(receive))
+                        else if (ConetSimpleSearchCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.SimpleSearch)]
-                                .Enqueue(new SolriroSimpleSearchCommand(receive, receiveTime));
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.SimpleSearch)]
+                                .Enqueue(new ConetSimpleSearchCommand(receive, receiveTime));
                         }
                         else if (SolriroRegisterWriteCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.RegisterWrite)]
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterWrite)]
                                 .Enqueue(new SolriroRegisterWriteCommand(receive, receiveTime));
                         }
                         else if (SolriroRegisterReadCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.RegisterRead)]
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterRead)]
                                 .Enqueue(new SolriroRegisterReadCommand(receive, receiveTime));
                         }
-                        else if (SolriroFileGetListCommand.ValidResponse(receive))
+                        else if (ConetFileGetListCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileGetList)]
-                                .Enqueue(new SolriroFileGetListCommand(receive, receiveTime));
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileGetList)]
+                                .Enqueue(new ConetFileGetListCommand(receive, receiveTime));
                         }
-                        else if (SolriroFileDownloadCommand.ValidResponse(receive))
+                        else if (ConetFileDownloadCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileDownload)]
-                                .Enqueue(new SolriroFileDownloadCommand(receive, receiveTime));
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDownload)]
+                                .Enqueue(new ConetFileDownloadCommand(receive, receiveTime));
                         }
-                        else if (SolriroFileUploadCommand.ValidResponse(receive))
+                        else if (ConetFileUploadCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileUpload)]
-                                .Enqueue(new SolriroFileUploadCommand(receive, receiveTime));
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileUpload)]
+                                .Enqueue(new ConetFileUploadCommand(receive, receiveTime));
                         }
-                        else if (SolriroFileDeleteCommand.ValidResponse(receive))
+                        else if (ConetFileDeleteCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(SolriroEnums.SolriroCommandCode.FileDelete)]
-                                .Enqueue(new SolriroFileDeleteCommand(receive, receiveTime));
+                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDelete)]
+                                .Enqueue(new ConetFileDeleteCommand(receive, receiveTime));
                         }
 
                     }
@@ -320,12 +321,12 @@ namespace Solriro.Drivers.Solriro
                     // Any exception while Stop has not run is logged and the loop keeps going.
                     if (thread == null && client == null)
                     {
-                        SolriroLog.Print(LogLevels.Err, LogTypes.Communication,
+                        ConetLog.Print(LogLevels.Err, LogTypes.Communication,
                             $"スレッドが終了しているのでループ関数を抜けます。");
                         break;
                     }
 
-                    SolriroLog.Print(LogLevels.Err, LogTypes.Communication,
+                    ConetLog.Print(LogLevels.Err, LogTypes.Communication,
                         exception.Message);
                 }
             }

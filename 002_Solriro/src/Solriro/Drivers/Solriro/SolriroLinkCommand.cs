@@ -10,7 +10,7 @@ namespace Solriro.Drivers.Solriro
     /// <summary>
     /// LINK要求コマンドを生成します。
     /// </summary>
-    internal class SolriroLinkCommand : SolriroCommandBase
+    internal class SolriroLinkCommand : ConetCommandBase
     {
         private byte[] respFilter;  // コマンド応答フィルタ
         private List<DeviceId> linkSelectedDevices;  //　応答待ちデバイス
@@ -44,15 +44,15 @@ namespace Solriro.Drivers.Solriro
         /// <summary>
         /// リンクのモード
         /// </summary>
-        internal SolriroEnums.LinkModes LinkMode { get; private set; }
+        internal ConetEnums.LinkModes LinkMode { get; private set; }
         /// <summary>
         /// リザーブ(使用不可)
         /// </summary>
         internal byte Reserved { get; private set; }
 
-        public override Types.SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override Types.ConetEnums.ConetCommandCode GetCommandCode()
         {
-            return SolriroEnums.SolriroCommandCode.Link;
+            return ConetEnums.ConetCommandCode.Link;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Solriro.Drivers.Solriro
                     // リンクするデバイスID
                     ms.Write(item.DeviceCode);
                     // リンクモード
-                    ms.Write((byte)SolriroEnums.LinkModes.Loose);
+                    ms.Write((byte)ConetEnums.LinkModes.Loose);
                     // 予備
                     ms.Write(0);
                 }

@@ -69,7 +69,7 @@ namespace Solriro.Drivers.Solriro
             /// <summary>
             /// 文字コード
             /// </summary>
-            public SolriroEnums.CharacterCodes CharacterCode { get; set; }
+            public ConetEnums.CharacterCodes CharacterCode { get; set; }
             /// <summary>
             /// ファイル転送のフラグメントサイズ
             /// </summary>
@@ -93,7 +93,7 @@ namespace Solriro.Drivers.Solriro
 
         public struct TRegSecurityDefinition
         {
-            public Dictionary<SolriroEnums.RegisterId,SecurityInfo.TRegSecurity> Definitions{get;set;}
+            public Dictionary<ConetEnums.RegisterId,SecurityInfo.TRegSecurity> Definitions{get;set;}
         }
         /// <summary>
         /// TotalCount is the ushort header. Each entry in Definitions pairs raw file-name bytes
@@ -104,7 +104,7 @@ namespace Solriro.Drivers.Solriro
         {
             public ushort TotalCount { get; set; }
             
-            public List<Tuple<byte[],List<Tuple<SolriroEnums.SolriroCommandCode,SolriroEnums.SecurityOptions?>>>> Definitions { get; set; }
+            public List<Tuple<byte[],List<Tuple<ConetEnums.ConetCommandCode,ConetEnums.SecurityOptions?>>>> Definitions { get; set; }
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace Solriro.Drivers.Solriro
         /// <summary>
         /// 動作状態情報
         /// </summary>
-        public SolriroEnums.OperationTypes OperationStatus { get; set; }
+        public ConetEnums.OperationTypes OperationStatus { get; set; }
 
 
         /// <summary>

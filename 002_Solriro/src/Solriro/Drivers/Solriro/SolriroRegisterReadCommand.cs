@@ -12,7 +12,7 @@ namespace Solriro.Drivers.Solriro
     /// <summary>
     /// ネットワークユニット コマンド：レジスタ読み出し
     /// </summary>
-    internal class SolriroRegisterReadCommand : SolriroCommandBase
+    internal class SolriroRegisterReadCommand : ConetCommandBase
     {
         #region 構造体
 
@@ -26,7 +26,7 @@ namespace Solriro.Drivers.Solriro
             /// <summary>
             /// レジスタID
             /// </summary>
-            public SolriroEnums.RegisterId RegisterId { get; set; }
+            public ConetEnums.RegisterId RegisterId { get; set; }
             /// <summary>
             /// 開始位置
             /// </summary>
@@ -50,11 +50,11 @@ namespace Solriro.Drivers.Solriro
             /// <summary>
             /// レジスタID
             /// </summary>
-            public SolriroEnums.RegisterId RegisterId { get; set; }
+            public ConetEnums.RegisterId RegisterId { get; set; }
             /// <summary>
             /// 読み出し結果
             /// </summary>
-            public SolriroEnums.RegisterResult ResultStatus { get; set; }
+            public ConetEnums.RegisterResult ResultStatus { get; set; }
             /// <summary>
             /// レジスタの読み出しデータ
             /// </summary>
@@ -115,9 +115,9 @@ namespace Solriro.Drivers.Solriro
             return false;
         }
 
-        public override SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override ConetEnums.ConetCommandCode GetCommandCode()
         {
-            return SolriroEnums.SolriroCommandCode.RegRead;
+            return ConetEnums.ConetCommandCode.RegRead;
         }
 
         /// <summary>
@@ -158,12 +158,12 @@ namespace Solriro.Drivers.Solriro
                 // 結果を確認して、結果を格納する
 
                 // レジスタ番号
-                result.RegisterId = (SolriroEnums.RegisterId)ms.ReadToUshort();
+                result.RegisterId = (ConetEnums.RegisterId)ms.ReadToUshort();
                 // 　リード結果
-                result.ResultStatus = (SolriroEnums.RegisterResult)(ms.ReadByte());
+                result.ResultStatus = (ConetEnums.RegisterResult)(ms.ReadByte());
 
                 // OKの場合はレジスタの中身
-                if (result.ResultStatus == SolriroEnums.RegisterResult.OK)
+                if (result.ResultStatus == ConetEnums.RegisterResult.OK)
                 {
                     // Everything after the result byte belongs to the register, so this reads to
                     // the end of the data.
@@ -181,14 +181,14 @@ namespace Solriro.Drivers.Solriro
         /// </summary>
         /// <param name="regId"></param>
         /// <returns></returns>
-        private byte[] CreateRequestOption(SolriroEnums.RegisterId regId)
+        private byte[] CreateRequestOption(ConetEnums.RegisterId regId)
         {
             switch (regId)
             {
                 // These registers take a ushort start index and a ushort count, 4 bytes in all.
-                case SolriroEnums.RegisterId.ErrorInfo:
-                case SolriroEnums.RegisterId.WarningInfo:
-                case SolriroEnums.RegisterId.FileSecurityDefinitions:
+                case ConetEnums.RegisterId.ErrorInfo:
+                case ConetEnums.RegisterId.WarningInfo:
+                case ConetEnums.RegisterId.FileSecurityDefinitions:
                     using (var ms = new CustomControls.CustomMemoryStream(true))
                     {
                         // 開始位置
@@ -202,8 +202,8 @@ namespace Solriro.Drivers.Solriro
 
                 // Log registers take a ushort event ID instead of an index, followed by the ushort
                 // count.
-                case SolriroEnums.RegisterId.PushInfo:
-                case SolriroEnums.RegisterId.EventLog:
+                case ConetEnums.RegisterId.PushInfo:
+                case ConetEnums.RegisterId.EventLog:
                     using (var ms = new CustomControls.CustomMemoryStream(true))
                     {
                         // イベントID
@@ -217,7 +217,7 @@ namespace Solriro.Drivers.Solriro
 
                 // The key goes out length-prefixed with a ushort; a 64-byte key gives a prefix of
                 // 64. A null PublicKey throws here.
-                case SolriroEnums.RegisterId.AesSessionKey:
+                case ConetEnums.RegisterId.AesSessionKey:
                     using (var ms = new CustomControls.CustomMemoryStream(true))
                     {
                         var bytes = sendParams.PublicKey;
@@ -238,22 +238,22 @@ namespace Solriro.Drivers.Solriro
         /// <param name="regId">レジスタID</param>
         /// <param name="regDataBytes">レジスタの中身</param>
         /// <returns></returns>
-        private SolriroRegisterDataObject BytesToRegister(SolriroEnums.RegisterId regId, byte[] regDataBytes)
+        private SolriroRegisterDataObject BytesToRegister(ConetEnums.RegisterId regId, byte[] regDataBytes)
         {
             // Each case returns a new object with only its own register's property set.
             switch (regId)
             {
                 // Layout is a charset byte, a name-length byte (0-255), and then that many bytes
                 // decoded with the charset's encoding.
-                case SolriroEnums.RegisterId.Name:
+                case ConetEnums.RegisterId.Name:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         // 文字エンコード
-                        var charCode = (SolriroEnums.CharacterCodes)ms.ReadByte();
+                        var charCode = (ConetEnums.CharacterCodes)ms.ReadByte();
                         // 名称長
                         var nameLength = (byte)ms.ReadByte();
                         // 表示用名称
-                        var name = ms.ReadToString(nameLength, SolriroCommandConverter.GetEncoding(charCode));
+                        var name = ms.ReadToString(nameLength, ConetCommandConverter.GetEncoding(charCode));
                         
                         return new SolriroRegisterDataObject()
                         {
@@ -262,7 +262,7 @@ namespace Solriro.Drivers.Solriro
                     }
 
 
-                case SolriroEnums.RegisterId.HardwareInfo:
+                case ConetEnums.RegisterId.HardwareInfo:
 
                     // 32 bytes in all: a 4-byte system version, 4 reserved bytes that are skipped,
                     // and six 4-byte version fields. The skip keeps the later fields aligned.
@@ -295,7 +295,7 @@ namespace Solriro.Drivers.Solriro
                     }
 
                 // Only the first two bytes are kept. Any further bytes are ignored.
-                case SolriroEnums.RegisterId.ResponceFilter:
+                case ConetEnums.RegisterId.ResponceFilter:
 
                     
                     // コマンド応答フィルタ
@@ -305,17 +305,17 @@ namespace Solriro.Drivers.Solriro
                     };
                 
                 // Only the first byte carries the state.
-                case SolriroEnums.RegisterId.OperationStatus:
+                case ConetEnums.RegisterId.OperationStatus:
                     // 現在の動作状態
 
                     return new SolriroRegisterDataObject()
                     {
-                        OperationStatus = (SolriroEnums.OperationTypes)regDataBytes[0]
+                        OperationStatus = (ConetEnums.OperationTypes)regDataBytes[0]
                     };
 
                 // A count byte comes first, then records until the data ends. The count does not
                 // limit the loop.
-                case SolriroEnums.RegisterId.ErrorInfo:
+                case ConetEnums.RegisterId.ErrorInfo:
                     // エラー
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
@@ -339,7 +339,7 @@ namespace Solriro.Drivers.Solriro
                             // yields one empty string.
                             var strArray = Encoding.ASCII.GetString(msgBytes).Split(',');
                             
-                            list.Add(new DeviceError(pid, id, level, strArray, SolriroEnums.DeviceNotifyTypes.Error));
+                            list.Add(new DeviceError(pid, id, level, strArray, ConetEnums.DeviceNotifyTypes.Error));
                         }
 
                         return new SolriroRegisterDataObject()
@@ -356,7 +356,7 @@ namespace Solriro.Drivers.Solriro
                     }
 
                 // Same record layout as ErrorInfo, but tagged as a warning.
-                case SolriroEnums.RegisterId.WarningInfo:
+                case ConetEnums.RegisterId.WarningInfo:
 
                     // ワーニング
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
@@ -373,7 +373,7 @@ namespace Solriro.Drivers.Solriro
                             var msgBytes = ms.Read(CheckReadLength(ms, length - 3));
                             var strArray = Encoding.ASCII.GetString(msgBytes).Split(',');
 
-                            list.Add(new DeviceError(pid, id, level, strArray, SolriroEnums.DeviceNotifyTypes.Warning));
+                            list.Add(new DeviceError(pid, id, level, strArray, ConetEnums.DeviceNotifyTypes.Warning));
                         }
 
                         return new SolriroRegisterDataObject()
@@ -390,7 +390,7 @@ namespace Solriro.Drivers.Solriro
                     }
 
                 // PushInfo and EventLog share one layout and one decoder.
-                case SolriroEnums.RegisterId.PushInfo:
+                case ConetEnums.RegisterId.PushInfo:
                     return new SolriroRegisterDataObject()
                     {
                         PushLogInfo = AnalyzeLogRegisterData(regDataBytes)
@@ -398,7 +398,7 @@ namespace Solriro.Drivers.Solriro
 
                 // Layout is a uint run time followed by the clock, read by ReadToDateTime with
                 // false, the same way as the log clock.
-                case SolriroEnums.RegisterId.TimeInfo:
+                case ConetEnums.RegisterId.TimeInfo:
                     // 時刻情報
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
@@ -420,15 +420,15 @@ namespace Solriro.Drivers.Solriro
                 // Layout is a state byte, an address-type byte, a fixed 256-byte ASCII address and
                 // a ushort time-zone offset. Trailing NUL padding is trimmed from the address, so
                 // a short address still fills the 256 bytes.
-                case SolriroEnums.RegisterId.Sntp:
+                case ConetEnums.RegisterId.Sntp:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         return new SolriroRegisterDataObject()
                         {
                             Sntp = new Sntp
                             {
-                                State = (SolriroEnums.SntpState)(byte)ms.ReadByte(),
-                                AddressType = (SolriroEnums.SntpAddressTypes)(byte)ms.ReadByte(),
+                                State = (ConetEnums.SntpState)(byte)ms.ReadByte(),
+                                AddressType = (ConetEnums.SntpAddressTypes)(byte)ms.ReadByte(),
                                 Address = ms.ReadToString(256,ASCIIEncoding.ASCII).TrimEnd(new Char[1]),
                                 TimeZoneOffset = ms.ReadToUshort(),
                             }
@@ -436,10 +436,10 @@ namespace Solriro.Drivers.Solriro
                     }
 
                 // Three bytes: the charset, then the ushort fragment size.
-                case SolriroEnums.RegisterId.FileTransferInfo:
+                case ConetEnums.RegisterId.FileTransferInfo:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
-                        var charCode = (SolriroEnums.CharacterCodes)ms.ReadByte();
+                        var charCode = (ConetEnums.CharacterCodes)ms.ReadByte();
                         var fragSize = ms.ReadToUshort();
 
                         // オブジェクトの生成
@@ -456,18 +456,18 @@ namespace Solriro.Drivers.Solriro
                 // Here the count byte does bound the loop. Each entry is 4 bytes: a ushort
                 // register ID and two option bytes. A duplicate register ID makes Dictionary.Add
                 // throw ArgumentException.
-                case SolriroEnums.RegisterId.RegisterSecurityDefinitions:
+                case ConetEnums.RegisterId.RegisterSecurityDefinitions:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         var count = (byte)ms.ReadByte();
-                        var defDict = new Dictionary<SolriroEnums.RegisterId,SecurityInfo.TRegSecurity>();
+                        var defDict = new Dictionary<ConetEnums.RegisterId,SecurityInfo.TRegSecurity>();
                         for (int i = 0; i < count; i++)
                         {
-                            var regId = (SolriroEnums.RegisterId)ms.ReadToUshort();
-                            var option = (SolriroEnums.SecurityOptions)(byte)ms.ReadByte();
-                            var option2 = (SolriroEnums.SecurityOptions)(byte)ms.ReadByte();
+                            var defRegId = (ConetEnums.RegisterId)ms.ReadToUshort();
+                            var option = (ConetEnums.SecurityOptions)(byte)ms.ReadByte();
+                            var option2 = (ConetEnums.SecurityOptions)(byte)ms.ReadByte();
 
-                            defDict.Add(regId,new SecurityInfo.TRegSecurity(option,option2));
+                            defDict.Add(defRegId,new SecurityInfo.TRegSecurity(option,option2));
                         }
 
                         return new SolriroRegisterDataObject()
@@ -479,26 +479,26 @@ namespace Solriro.Drivers.Solriro
                         };
                     }
 
-                case SolriroEnums.RegisterId.FileSecurityDefinitions:
+                case ConetEnums.RegisterId.FileSecurityDefinitions:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
-                        var defList = new List<Tuple<Byte[],List<Tuple<SolriroEnums.SolriroCommandCode, SolriroEnums.SecurityOptions?>>>>();
+                        var defList = new List<Tuple<Byte[],List<Tuple<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>>>>();
                         // The count is stored as TotalCount, but entries are read until the data
                         // ends.
                         var count = ms.ReadToUshort();
                         while (ms.Length > ms.Position)
                         {
-                            var def = new List<Tuple<SolriroEnums.SolriroCommandCode, SolriroEnums.SecurityOptions?>>();
+                            var def = new List<Tuple<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>>();
                             
                             // The entry length is only consumed. The end of the entry is found by
                             // parsing the mode, option and name fields in order.
                             var length = ms.ReadToUshort();
                             byte mode = (byte)ms.ReadByte();
-                            var commands = new List<SolriroEnums.SolriroCommandCode> { 
-                                SolriroEnums.SolriroCommandCode.FileRead,
-                                SolriroEnums.SolriroCommandCode.FileReadRequest,
-                                SolriroEnums.SolriroCommandCode.FileWrite,
-                                SolriroEnums.SolriroCommandCode.FileWriteRequest,
+                            var commands = new List<ConetEnums.ConetCommandCode> { 
+                                ConetEnums.ConetCommandCode.FileRead,
+                                ConetEnums.ConetCommandCode.FileReadRequest,
+                                ConetEnums.ConetCommandCode.FileWrite,
+                                ConetEnums.ConetCommandCode.FileWriteRequest,
                             };
 
                             byte m;
@@ -519,11 +519,11 @@ namespace Solriro.Drivers.Solriro
                                 {
                                     if ((m & 0x55) > 0)
                                     {
-                                        def.Add(new Tuple<SolriroEnums.SolriroCommandCode, SolriroEnums.SecurityOptions?>(commands[i], (SolriroEnums.SecurityOptions)(byte)ms.ReadByte()));
+                                        def.Add(new Tuple<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>(commands[i], (ConetEnums.SecurityOptions)(byte)ms.ReadByte()));
                                     }
                                     else if ((m & 0xAA) > 0)
                                     {
-                                        def.Add(new Tuple<SolriroEnums.SolriroCommandCode, SolriroEnums.SecurityOptions?>(commands[i], null));
+                                        def.Add(new Tuple<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>(commands[i], null));
                                     }
                                 }
                             }
@@ -531,7 +531,7 @@ namespace Solriro.Drivers.Solriro
                             // bytes. The length is checked against the remaining data.
                             var len = ms.ReadToUshort();
                             var fileName = ms.Read(CheckReadLength(ms, len));
-                            defList.Add(new Tuple<byte[], List<Tuple<SolriroEnums.SolriroCommandCode, SolriroEnums.SecurityOptions?>>>(fileName, def));
+                            defList.Add(new Tuple<byte[], List<Tuple<ConetEnums.ConetCommandCode, ConetEnums.SecurityOptions?>>>(fileName, def));
                         }
 
                         return new SolriroRegisterDataObject()
@@ -546,7 +546,7 @@ namespace Solriro.Drivers.Solriro
 
 
                 // Only the status byte is read. Any following bytes are ignored.
-                case SolriroEnums.RegisterId.AuthSetting:
+                case ConetEnums.RegisterId.AuthSetting:
 
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
@@ -564,7 +564,7 @@ namespace Solriro.Drivers.Solriro
 
                     }
 
-                case SolriroEnums.RegisterId.AesSessionKey:
+                case ConetEnums.RegisterId.AesSessionKey:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         // The key comes back length-prefixed with a ushort. A length beyond the
@@ -580,24 +580,24 @@ namespace Solriro.Drivers.Solriro
                 // Layout is a DHCP byte, IPv4 address, subnet and gateway, a DNS byte, two DNS
                 // addresses, the MAC, and two 5-byte port blocks. The fields must be read in this
                 // order.
-                case SolriroEnums.RegisterId.IPv4_Main:
+                case ConetEnums.RegisterId.IPv4_Main:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         var data = new EthernetOptions();
 
-                        data.Dhcp = (SolriroEnums.DhcpMode)ms.ReadByte();
+                        data.Dhcp = (ConetEnums.DhcpMode)ms.ReadByte();
                         data.IpAddress = ms.ReadToIPv4Address().ToString();
                         data.Subnet = ms.ReadToIPv4Address().ToString();
                         data.Gateway = ms.ReadToIPv4Address().ToString();
 
-                        data.Dns = (SolriroEnums.DnsMode)ms.ReadByte();
+                        data.Dns = (ConetEnums.DnsMode)ms.ReadByte();
                         data.PreferredDns = ms.ReadToIPv4Address().ToString();
                         data.AlternateDns = ms.ReadToIPv4Address().ToString();
 
                         data.MacAddress = ConvertHelper.ToString(ms.ReadToMacAddress());
 
-                        data.Port1 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
-                        data.Port2 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port1 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port2 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
 
                         
 
@@ -608,24 +608,24 @@ namespace Solriro.Drivers.Solriro
                     }
 
                 // Same layout as IPv4_Main.
-                case SolriroEnums.RegisterId.IPv4_Sub:
+                case ConetEnums.RegisterId.IPv4_Sub:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         var data = new EthernetOptions();
 
-                        data.Dhcp = (SolriroEnums.DhcpMode)ms.ReadByte();
+                        data.Dhcp = (ConetEnums.DhcpMode)ms.ReadByte();
                         data.IpAddress = ms.ReadToIPv4Address().ToString();
                         data.Subnet = ms.ReadToIPv4Address().ToString();
                         data.Gateway = ms.ReadToIPv4Address().ToString();
 
-                        data.Dns = (SolriroEnums.DnsMode)ms.ReadByte();
+                        data.Dns = (ConetEnums.DnsMode)ms.ReadByte();
                         data.PreferredDns = ms.ReadToIPv4Address().ToString();
                         data.AlternateDns = ms.ReadToIPv4Address().ToString();
 
                         data.MacAddress = ConvertHelper.ToString(ms.ReadToMacAddress());
 
-                        data.Port1 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
-                        data.Port2 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port1 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port2 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
 
 
 
@@ -635,27 +635,27 @@ namespace Solriro.Drivers.Solriro
                         };
                     }
 
-                case SolriroEnums.RegisterId.IPv6_Main:
+                case ConetEnums.RegisterId.IPv6_Main:
 
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         var data = new EthernetOptions();
 
-                        data.Dhcp = (SolriroEnums.DhcpMode)ms.ReadByte();
+                        data.Dhcp = (ConetEnums.DhcpMode)ms.ReadByte();
                         data.IpAddress = ms.ReadToIPv6Address().ToString();
                         // The IPv6 subnet is one prefix-length byte kept as decimal text, so 64
                         // becomes "64".
                         data.Subnet = ms.ReadByte().ToString();
                         data.Gateway = ms.ReadToIPv6Address().ToString();
 
-                        data.Dns = (SolriroEnums.DnsMode)ms.ReadByte();
+                        data.Dns = (ConetEnums.DnsMode)ms.ReadByte();
                         data.PreferredDns = ms.ReadToIPv6Address().ToString();
                         data.AlternateDns = ms.ReadToIPv6Address().ToString();
 
                         data.MacAddress = ConvertHelper.ToString(ms.ReadToMacAddress());
 
-                        data.Port1 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
-                        data.Port2 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port1 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port2 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
 
                         return new SolriroRegisterDataObject()
                         {
@@ -663,24 +663,24 @@ namespace Solriro.Drivers.Solriro
                         };
                     }
 
-                case SolriroEnums.RegisterId.IPv6_Sub:
+                case ConetEnums.RegisterId.IPv6_Sub:
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         var data = new EthernetOptions();
 
-                        data.Dhcp = (SolriroEnums.DhcpMode)ms.ReadByte();
+                        data.Dhcp = (ConetEnums.DhcpMode)ms.ReadByte();
                         data.IpAddress = ms.ReadToIPv6Address().ToString();
                         data.Subnet = ms.ReadByte().ToString();
                         data.Gateway = ms.ReadToIPv6Address().ToString();
 
-                        data.Dns = (SolriroEnums.DnsMode)ms.ReadByte();
+                        data.Dns = (ConetEnums.DnsMode)ms.ReadByte();
                         data.PreferredDns = ms.ReadToIPv6Address().ToString();
                         data.AlternateDns = ms.ReadToIPv6Address().ToString();
 
                         data.MacAddress = ConvertHelper.ToString(ms.ReadToMacAddress());
 
-                        data.Port1 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
-                        data.Port2 = SolriroCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port1 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
+                        data.Port2 = ConetCommandConverter.BytesToPortInfo(ms.Read(5));
 
                         return new SolriroRegisterDataObject()
                         {
@@ -691,16 +691,16 @@ namespace Solriro.Drivers.Solriro
 
 
                 // Four single-byte fields in order: baud rate, data bits, parity and stop bits.
-                case SolriroEnums.RegisterId.Serial:
+                case ConetEnums.RegisterId.Serial:
 
                     // シリアル情報
                     using (var ms = new CustomControls.CustomMemoryStream(regDataBytes, true))
                     {
                         SerialOptions options = new SerialOptions();
-                        options.Baundrate = (SolriroEnums.Baudrates)ms.ReadByte();
-                        options.DataBit = (SolriroEnums.DataBits)ms.ReadByte();
-                        options.ParityBit = (SolriroEnums.ParityBits)ms.ReadByte();
-                        options.StopBit = (SolriroEnums.StopBits)ms.ReadByte();
+                        options.Baundrate = (ConetEnums.Baudrates)ms.ReadByte();
+                        options.DataBit = (ConetEnums.DataBits)ms.ReadByte();
+                        options.ParityBit = (ConetEnums.ParityBits)ms.ReadByte();
+                        options.StopBit = (ConetEnums.StopBits)ms.ReadByte();
 
                         return new SolriroRegisterDataObject()
                         {
@@ -709,7 +709,7 @@ namespace Solriro.Drivers.Solriro
 
                     }
 
-                case SolriroEnums.RegisterId.EventLog:
+                case ConetEnums.RegisterId.EventLog:
                     return new SolriroRegisterDataObject()
                     {
                         PushLogInfo = AnalyzeLogRegisterData(regDataBytes)
@@ -717,7 +717,7 @@ namespace Solriro.Drivers.Solriro
                 // An unknown register is logged and yields null, so RegisterData can be null even
                 // when the result is OK.
                 default:
-                    AldaTia.Logs.SolriroLog.Print(AldaTia.Logs.LogLevels.ERROR,AldaTia.Logs.LogTypes.System,"定義されていないREGIDが選択されています。", 2);
+                    AldaTia.Logs.ConetLog.Print(AldaTia.Logs.LogLevels.ERROR,AldaTia.Logs.LogTypes.System,"定義されていないREGIDが選択されています。", 2);
                     return default(SolriroRegisterDataObject);
             }
 

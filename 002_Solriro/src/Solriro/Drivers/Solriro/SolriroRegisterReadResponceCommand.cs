@@ -10,7 +10,7 @@ namespace Solriro.Drivers.Solriro
     /// <summary>
     /// ネットワークカード コマンド：レジスタ読み出し応答
     /// </summary>
-    internal class SolriroRegisterReadResponceCommand : SolriroCommandBase
+    internal class SolriroRegisterReadResponceCommand : ConetCommandBase
     {
         private Device srcDev;
         private byte[] responce;
@@ -30,7 +30,7 @@ namespace Solriro.Drivers.Solriro
         /// Every override throws, so this object cannot be encoded or decoded through the base
         /// command path.
         /// </summary>
-        public override SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override ConetEnums.ConetCommandCode GetCommandCode()
         {
             throw new InvalidOperationException();
         }

@@ -13,7 +13,7 @@ namespace Solriro.Drivers.Solriro
     /// Builds a register-write request for one register and parses the device's reply, which echoes
     /// the register id and a result status.
     /// </summary>
-    internal class SolriroRegisterWriteCommand : SolriroCommandBase
+    internal class SolriroRegisterWriteCommand : ConetCommandBase
     {
         private TSendParameters sendParams;
 
@@ -34,9 +34,9 @@ namespace Solriro.Drivers.Solriro
 
         public TRecvParameters RecvParameters { get; private set; }
 
-        public override SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override ConetEnums.ConetCommandCode GetCommandCode()
         {
-            return SolriroEnums.SolriroCommandCode.RegWrite;
+            return ConetEnums.ConetCommandCode.RegWrite;
         }
 
         /// <summary>
@@ -76,8 +76,8 @@ namespace Solriro.Drivers.Solriro
             {
                 this.RecvParameters = new TRecvParameters()
                 {
-                    RegisterId = (SolriroEnums.RegisterId)stream.ReadToUshort(),
-                    ResultStatus = (SolriroEnums.RegisterResult)stream.ReadByte()
+                    RegisterId = (ConetEnums.RegisterId)stream.ReadToUshort(),
+                    ResultStatus = (ConetEnums.RegisterResult)stream.ReadByte()
                 };
             }
         }
@@ -86,17 +86,17 @@ namespace Solriro.Drivers.Solriro
         /// Serialises the payload for one register id; an id with no case here is logged and raises
         /// ArgumentException, so new writable registers need a case.
         /// </summary>
-        private byte[] GetRegisterToBytes(SolriroEnums.RegisterId registerId, SolriroRegisterDataObject data)
+        private byte[] GetRegisterToBytes(ConetEnums.RegisterId registerId, SolriroRegisterDataObject data)
         {
             switch (registerId)
             {
-                case SolriroEnums.RegisterId.Name:
+                case ConetEnums.RegisterId.Name:
                     {
                         using (CustomMemoryStream stream = new CustomMemoryStream(true))
                         {
                             // The character-code byte comes first so the receiver knows how to
                             // decode the name, and the name is encoded with that same code.
-                            var code = SolriroManager.Instance.CharacterCode;
+                            var code = ConetManager.Instance.CharacterCode;
                             byte[] nameBytes = data.Name.ToBytes(code.GetEncoding());
                             stream.Write((byte)code);
                             // The length is cast to a single byte, so a name that encodes to more
@@ -108,7 +108,7 @@ namespace Solriro.Drivers.Solriro
                         }
                     }
 
-                case SolriroEnums.RegisterId.HardwareInfo:
+                case ConetEnums.RegisterId.HardwareInfo:
                     {
                         using (var stream = new CustomMemoryStream(true))
                         {
@@ -126,9 +126,9 @@ namespace Solriro.Drivers.Solriro
                         }
                     }
 
-                case SolriroEnums.RegisterId.OperationStatus:
+                case ConetEnums.RegisterId.OperationStatus:
                     return new byte[] { (byte)data.OperationStatus };
-                case SolriroEnums.RegisterId.TimeInfo:
+                case ConetEnums.RegisterId.TimeInfo:
                     using (var stream = new CustomMemoryStream(true))
                     {
                         // Four leading zero bytes and one trailing zero byte surround the clock
@@ -139,7 +139,7 @@ namespace Solriro.Drivers.Solriro
                         return stream.ToArray();
                     }
 
-                case SolriroEnums.RegisterId.Sntp:
+                case ConetEnums.RegisterId.Sntp:
                     using (var stream = new CustomMemoryStream(true))
                     {
                         var sntp = data.Sntp;
@@ -157,7 +157,7 @@ namespace Solriro.Drivers.Solriro
                         return stream.ToArray();
                     }
 
-                case SolriroEnums.RegisterId.AuthSetting:
+                case ConetEnums.RegisterId.AuthSetting:
                     using (var stream = new CustomMemoryStream(true))
                     {
                         stream.Write(data.AuthSetting.AuthenticationStatus);
@@ -173,8 +173,8 @@ namespace Solriro.Drivers.Solriro
 
                 // The main and sub IPv4 registers share one case and both are serialised from
                 // data.IPv4Main.
-                case SolriroEnums.RegisterId.IPv4_Main:
-                case SolriroEnums.RegisterId.IPv4_Sub:
+                case ConetEnums.RegisterId.IPv4_Main:
+                case ConetEnums.RegisterId.IPv4_Sub:
                     using (var stream = new CustomMemoryStream(true))
                     {
                         stream.Write((byte)data.IPv4Main.Dhcp);
@@ -185,16 +185,16 @@ namespace Solriro.Drivers.Solriro
                         stream.Write(data.IPv4Main.PreferredDns.ToIPAddress().ToBytes());
                         stream.Write(data.IPv4Main.AlternateDns.ToIPAddress().ToBytes());
                         stream.Write(data.IPv4Main.MacAddress.ToMacAddress().ToBytes());
-                        stream.Write(SolriroCommandConverter.PortInfoToByte(data.IPv4Main.Port1));
-                        stream.Write(SolriroCommandConverter.PortInfoToByte(data.IPv4Main.Port2));
+                        stream.Write(ConetCommandConverter.PortInfoToByte(data.IPv4Main.Port1));
+                        stream.Write(ConetCommandConverter.PortInfoToByte(data.IPv4Main.Port2));
 
                         return stream.ToArray();
                     }
 
                 // The main and sub IPv6 registers share one case and both are serialised from
                 // data.IPv6Main.
-                case SolriroEnums.RegisterId.IPv6_Main:
-                case SolriroEnums.RegisterId.IPv6_Sub:
+                case ConetEnums.RegisterId.IPv6_Main:
+                case ConetEnums.RegisterId.IPv6_Sub:
                     using (var stream = new CustomMemoryStream(true))
                     {
                         stream.Write((byte)data.IPv6Main.Dhcp);
@@ -209,17 +209,17 @@ namespace Solriro.Drivers.Solriro
                         stream.Write(data.IPv6Main.PreferredDns.ToIPAddress().ToBytes());
                         stream.Write(data.IPv6Main.AlternateDns.ToIPAddress().ToBytes());
                         stream.Write(data.IPv6Main.MacAddress.ToMacAddress().ToBytes());
-                        stream.Write(SolriroCommandConverter.PortInfoToByte(data.IPv6Main.Port1));
-                        stream.Write(SolriroCommandConverter.PortInfoToByte(data.IPv6Main.Port2));
+                        stream.Write(ConetCommandConverter.PortInfoToByte(data.IPv6Main.Port1));
+                        stream.Write(ConetCommandConverter.PortInfoToByte(data.IPv6Main.Port2));
 
                         return stream.ToArray();
                     }
 
-                case SolriroEnums.RegisterId.ResponceFilter:
+                case ConetEnums.RegisterId.ResponceFilter:
                     // The response filter is sent as the raw byte array held in the data object,
                     // without any copy or length check.
                     return data.ResponceFilter;
-                case SolriroEnums.RegisterId.Serial:
+                case ConetEnums.RegisterId.Serial:
                     using (var stream = new CustomMemoryStream(true))
                     {
                         stream.Write((byte)data.Serial.Baundrate);
@@ -230,21 +230,21 @@ namespace Solriro.Drivers.Solriro
                     }
 
                 default:
-                    SolriroLog.Print(LogLevels.Error, LogTypes.Device, "書込みできないREGIDが選択されています。");
+                    ConetLog.Print(LogLevels.Error, LogTypes.Device, "書込みできないREGIDが選択されています。");
                     throw new ArgumentException("書込みできないREGIDが選択されています。");
             }
         }
 
         public struct TSendParameters
         {
-            public SolriroEnums.RegisterId RegisterId { get; set; }
+            public ConetEnums.RegisterId RegisterId { get; set; }
             public SolriroRegisterDataObject RegisterData { get; set; }
         }
 
         public struct TRecvParameters
         {
-            public SolriroEnums.RegisterId RegisterId { get; set; }
-            public SolriroEnums.RegisterResult ResultStatus { get; set; }
+            public ConetEnums.RegisterId RegisterId { get; set; }
+            public ConetEnums.RegisterResult ResultStatus { get; set; }
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Solriro.Drivers.Solriro
     /// Keeps the source device and raw response, but every protocol member throws
     /// NotSupportedException, so it cannot be used to build or parse a packet.
     /// </summary>
-    internal class SolriroRegisterWriteResponceCommand : SolriroCommandBase
+    internal class SolriroRegisterWriteResponceCommand : ConetCommandBase
     {
         private Device source;
         private byte[] responce;
@@ -24,7 +24,7 @@ namespace Solriro.Drivers.Solriro
             this.responce = responce;
         }
 
-        public override SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override ConetEnums.ConetCommandCode GetCommandCode()
         {
             throw new NotSupportedException();
         }

@@ -14,7 +14,7 @@ namespace Solriro.Drivers.Solriro
     /// Search is sent to DeviceId.MaxValue from srcId; a reply reports connection details,
     /// counters, status, name and attached IO-Link devices.
     /// </summary>
-    internal class SolriroSearchCommand : SolriroCommandBase
+    internal class SolriroSearchCommand : ConetCommandBase
     {
         private byte[] respFilter;
 
@@ -45,21 +45,21 @@ namespace Solriro.Drivers.Solriro
 
         public byte PushCounter { get; private set; }
 
-        public SolriroEnums.OperationTypes Operation { get; private set; }
+        public ConetEnums.OperationTypes Operation { get; private set; }
 
-        public SolriroEnums.ToolCtrlTypes ToolControl { get; private set; }
+        public ConetEnums.ToolCtrlTypes ToolControl { get; private set; }
 
         public byte AuthenticationStatus { get; private set; }
 
         public byte[] ResponceFilter { get; private set; }
 
-        public SolriroEnums.LinkModes LinkMode { get; private set; }
+        public ConetEnums.LinkModes LinkMode { get; private set; }
 
         public List<Tuple<byte, ushort, uint, string, byte>> IolDevices { get; private set; }
 
-        public override SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override ConetEnums.ConetCommandCode GetCommandCode()
         {
-            return SolriroEnums.SolriroCommandCode.Search;
+            return ConetEnums.ConetCommandCode.Search;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Solriro.Drivers.Solriro
                 // The fields are read in a fixed order, and each read moves the stream on, so
                 // reordering any read shifts every field after it.
                 this.ResponceFilter = stream.Read(2);
-                var type = (SolriroEnums.ConnectionTypes)stream.ReadToUshort();
+                var type = (ConetEnums.ConnectionTypes)stream.ReadToUshort();
                 var connectionBytes = stream.Read(32);
                 this.ConnectionInfo = this.BytesToConnectionInfo(type, connectionBytes);
 
@@ -111,12 +111,12 @@ namespace Solriro.Drivers.Solriro
                 // example 0x32 gives ErrorNum 3 and WarningNum 2.
                 this.ErrorNum = (byte)((warningErrorNum & 0xf0) >> 4);
                 this.WarningNum = (byte)(warningErrorNum & 0x0f);
-                this.Operation = (SolriroEnums.OperationTypes)(byte)stream.ReadByte();
-                this.ToolControl = (SolriroEnums.ToolCtrlTypes)(byte)stream.ReadByte();
+                this.Operation = (ConetEnums.OperationTypes)(byte)stream.ReadByte();
+                this.ToolControl = (ConetEnums.ToolCtrlTypes)(byte)stream.ReadByte();
                 this.AuthenticationStatus = (byte)stream.ReadByte();
-                this.LinkMode = (SolriroEnums.LinkModes)(byte)stream.ReadByte();
+                this.LinkMode = (ConetEnums.LinkModes)(byte)stream.ReadByte();
                 stream.ReadByte(); // reserved
-                SolriroEnums.CharacterCodes code = (SolriroEnums.CharacterCodes)(byte)stream.ReadByte();
+                ConetEnums.CharacterCodes code = (ConetEnums.CharacterCodes)(byte)stream.ReadByte();
                 var nameLength = (byte)stream.ReadByte();
                 this.Name = stream.ReadToString(nameLength, code.GetEncoding());
                 var num = stream.ReadByte();
@@ -124,9 +124,9 @@ namespace Solriro.Drivers.Solriro
                 for (int i = 0; i < num; i++)
                 {
                     stream.ReadToUshort(); // reserved
-                    // The list is created again on each outer pass, so only the devices of the
-                    // last group stay in IolDevices; with zero groups it stays null.
-                    this.IolDevices = new List<Tuple<byte, ushort, uint, string, byte>>();
+                    // The list is created on the first pass and collects the devices of every
+                    // group; with zero groups it stays null.
+                    this.IolDevices = this.IolDevices ?? new List<Tuple<byte, ushort, uint, string, byte>>();
                     var devNum = (byte)stream.ReadByte();
                     for (int j = 0; j < devNum; j++)
                     {
@@ -149,34 +149,34 @@ namespace Solriro.Drivers.Solriro
         /// serial, expansion and IO-Link; a type matching none of them is logged and throws
         /// ArgumentException.
         /// </summary>
-        private global::Solriro.Models.ConnectionInfo BytesToConnectionInfo(SolriroEnums.ConnectionTypes type, byte[] bytes)
+        private global::Solriro.Models.ConnectionInfo BytesToConnectionInfo(ConetEnums.ConnectionTypes type, byte[] bytes)
         {
             global::Solriro.Models.ConnectionInfo info = new global::Solriro.Models.ConnectionInfo();
             info.Type = type;
 
-            if (type.HasFlag(SolriroEnums.ConnectionTypes.IPv4))
+            if (type.HasFlag(ConetEnums.ConnectionTypes.IPv4))
             {
                 info.IPv4[0] = this.BytesToIpv4(bytes);
             }
-            else if (type.HasFlag(SolriroEnums.ConnectionTypes.IPv6))
+            else if (type.HasFlag(ConetEnums.ConnectionTypes.IPv6))
             {
                 info.IPv6[0] = this.BytesToSerchIpv6(bytes);
             }
-            else if (type.HasFlag(SolriroEnums.ConnectionTypes.Rs232c | SolriroEnums.ConnectionTypes.Usb))
+            else if (type.HasFlag(ConetEnums.ConnectionTypes.Rs232c) || type.HasFlag(ConetEnums.ConnectionTypes.Usb))
             {
                 info.SerialOptions = this.BytesToSerchSerial(bytes);
             }
-            else if (type.HasFlag(SolriroEnums.ConnectionTypes.Expantion))
+            else if (type.HasFlag(ConetEnums.ConnectionTypes.Expantion))
             {
-                info.ExpantionDispPos = (SolriroEnums.ExpantionDispPosTypes)bytes[0];
+                info.ExpantionDispPos = (ConetEnums.ExpantionDispPosTypes)bytes[0];
             }
-            else if (type.HasFlag(SolriroEnums.ConnectionTypes.IoLink))
+            else if (type.HasFlag(ConetEnums.ConnectionTypes.IoLink))
             {
                 info.IoLinkPortNumber = (byte)bytes[0];
             }
             else
             {
-                SolriroLog.Print(LogLevels.Warn, LogTypes.Device, "定義されていない接続タイプです。接続タイプ：" + type);
+                ConetLog.Print(LogLevels.Warn, LogTypes.Device, "定義されていない接続タイプです。接続タイプ：" + type);
                 throw new ArgumentException();
             }
 
@@ -196,14 +196,14 @@ namespace Solriro.Drivers.Solriro
             {
                 options.IpAddress = new System.Net.IPAddress(bytes.GetSubArray(pos, 4)).ToString();
                 pos += 4;
-                options.Port1 = SolriroCommandConverter.BytesToPortInfo(bytes.GetSubArray(pos, 5));
+                options.Port1 = ConetCommandConverter.BytesToPortInfo(bytes.GetSubArray(pos, 5));
                 pos += 5;
-                options.Port2 = SolriroCommandConverter.BytesToPortInfo(bytes.GetSubArray(pos, 5));
+                options.Port2 = ConetCommandConverter.BytesToPortInfo(bytes.GetSubArray(pos, 5));
                 pos += 5;
             }
             catch (Exception)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.Device, "バイト配列をIPv4情報に変換失敗");
+                ConetLog.Print(LogLevels.Error, LogTypes.Device, "バイト配列をIPv4情報に変換失敗");
                 options = null;
             }
 
@@ -230,7 +230,7 @@ namespace Solriro.Drivers.Solriro
             }
             catch (Exception)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.Device, "バイト配列をIPv6情報に変換失敗");
+                ConetLog.Print(LogLevels.Error, LogTypes.Device, "バイト配列をIPv6情報に変換失敗");
                 options = null;
             }
 
@@ -247,14 +247,14 @@ namespace Solriro.Drivers.Solriro
 
             try
             {
-                options.Baundrate = (SolriroEnums.Baudrates)bytes[pos++];
-                options.DataBit = (SolriroEnums.DataBits)bytes[pos++];
-                options.ParityBit = (SolriroEnums.ParityBits)bytes[pos++];
-                options.StopBit = (SolriroEnums.StopBits)bytes[pos++];
+                options.Baundrate = (ConetEnums.Baudrates)bytes[pos++];
+                options.DataBit = (ConetEnums.DataBits)bytes[pos++];
+                options.ParityBit = (ConetEnums.ParityBits)bytes[pos++];
+                options.StopBit = (ConetEnums.StopBits)bytes[pos++];
             }
             catch (Exception)
             {
-                SolriroLog.Print(LogLevels.Error, LogTypes.Device, "バイト配列をSerial情報に変換失敗");
+                ConetLog.Print(LogLevels.Error, LogTypes.Device, "バイト配列をSerial情報に変換失敗");
                 options = null;
             }
 

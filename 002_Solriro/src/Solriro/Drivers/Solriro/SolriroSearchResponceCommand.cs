@@ -8,7 +8,7 @@ namespace Solriro.Drivers.Solriro
     /// Keeps the source device and raw response, but every protocol member throws
     /// NotSupportedException.
     /// </summary>
-    internal class SolriroSearchResponceCommand : SolriroCommandBase
+    internal class SolriroSearchResponceCommand : ConetCommandBase
     {
         private Device srcDev;
         private byte[] responce;
@@ -20,7 +20,7 @@ namespace Solriro.Drivers.Solriro
             this.responce = responce;
         }
 
-        public override SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override ConetEnums.ConetCommandCode GetCommandCode()
         {
             throw new NotSupportedException();
         }

@@ -6,7 +6,6 @@ namespace Solriro.Drivers.Solriro
     using global::Solriro.Types;
     using AldaTia.CustomControls;
     using AldaTia.Logs;
-    using AldaTia.Utilities.Crypto;
     using AldaTia.Utilities.Helpers;
 
     /// <summary>
@@ -33,16 +32,16 @@ namespace Solriro.Drivers.Solriro
         /// Size of the outgoing header; with both Authentication and OfficialEncryption set it is
         /// 1+32+16+32 = 81 bytes.
         /// </summary>
-        public static int GetRequestSize(SolriroEnums.SecurityOptions option)
+        public static int GetRequestSize(ConetEnums.SecurityOptions option)
         {
             int length = 0;
             length += (int)TSendParameters.CommandSize.SecurityOption;
-            if (option.HasFlag(SolriroEnums.SecurityOptions.Authentication))
+            if (option.HasFlag(ConetEnums.SecurityOptions.Authentication))
             {
                 length += (int)TSendParameters.CommandSize.AuthDigest;
             }
 
-            if (option.HasFlag(SolriroEnums.SecurityOptions.OfficialEncryption))
+            if (option.HasFlag(ConetEnums.SecurityOptions.OfficialEncryption))
             {
                 length += (int)TSendParameters.CommandSize.InitialVector;
                 length += (int)TSendParameters.CommandSize.MACDigest;
@@ -55,19 +54,19 @@ namespace Solriro.Drivers.Solriro
         /// Incoming header size; Null also adds the 4-byte challenge, so with authentication and
         /// encryption it is 1+1+4+16+32 = 54 bytes.
         /// </summary>
-        public static int GetResponseSize(SolriroEnums.SecurityOptions option)
+        public static int GetResponseSize(ConetEnums.SecurityOptions option)
         {
             int length = 0;
             length += (int)TRecvParameters.CommandSize.SecurityOption;
             length += (int)TRecvParameters.CommandSize.SecurityResult;
 
-            if (option.HasFlag(SolriroEnums.SecurityOptions.Authentication) ||
-                option.HasFlag(SolriroEnums.SecurityOptions.Null))
+            if (option.HasFlag(ConetEnums.SecurityOptions.Authentication) ||
+                option.HasFlag(ConetEnums.SecurityOptions.Null))
             {
                 length += (int)TRecvParameters.CommandSize.AuthChallengeCode;
             }
 
-            if (option.HasFlag(SolriroEnums.SecurityOptions.OfficialEncryption))
+            if (option.HasFlag(ConetEnums.SecurityOptions.OfficialEncryption))
             {
                 length += (int)TRecvParameters.CommandSize.InitialVector;
                 length += (int)TRecvParameters.CommandSize.MACDigest;
@@ -86,12 +85,12 @@ namespace Solriro.Drivers.Solriro
                 // The optional fields follow the option byte in the same order that GetRequestSize
                 // counts, so the two must be changed together.
                 stream.Write((byte)SendParameters.SecurityOption);
-                if (SendParameters.SecurityOption.HasFlag(SolriroEnums.SecurityOptions.Authentication))
+                if (SendParameters.SecurityOption.HasFlag(ConetEnums.SecurityOptions.Authentication))
                 {
                     stream.Write(SendParameters.AuthDigest);
                 }
 
-                if (SendParameters.SecurityOption.HasFlag(SolriroEnums.SecurityOptions.OfficialEncryption))
+                if (SendParameters.SecurityOption.HasFlag(ConetEnums.SecurityOptions.OfficialEncryption))
                 {
                     stream.Write(SendParameters.InitialVector);
                     stream.Write(SendParameters.MACDigest);
@@ -107,19 +106,19 @@ namespace Solriro.Drivers.Solriro
             {
                 var recvParams = new TRecvParameters()
                 {
-                    SecurityOption = (SolriroEnums.SecurityOptions)(byte)stream.ReadByte(),
-                    SecurityResult = (SolriroEnums.SecurityResults)(byte)stream.ReadByte()
+                    SecurityOption = (ConetEnums.SecurityOptions)(byte)stream.ReadByte(),
+                    SecurityResult = (ConetEnums.SecurityResults)(byte)stream.ReadByte()
                 };
 
-                if (recvParams.SecurityOption.HasFlag(SolriroEnums.SecurityOptions.Authentication) ||
-                    recvParams.SecurityOption.HasFlag(SolriroEnums.SecurityOptions.Null))
+                if (recvParams.SecurityOption.HasFlag(ConetEnums.SecurityOptions.Authentication) ||
+                    recvParams.SecurityOption.HasFlag(ConetEnums.SecurityOptions.Null))
                 {
                     // The read sizes must match TRecvParameters.CommandSize, and the conditions
                     // must match GetResponseSize.
                     recvParams.AuthChallengeCode = stream.Read(4);
                 }
 
-                if (recvParams.SecurityOption.HasFlag(SolriroEnums.SecurityOptions.OfficialEncryption))
+                if (recvParams.SecurityOption.HasFlag(ConetEnums.SecurityOptions.OfficialEncryption))
                 {
                     recvParams.InitialVector = stream.Read(16);
                     recvParams.MACDigest = stream.Read(32);
@@ -139,7 +138,7 @@ namespace Solriro.Drivers.Solriro
                 MACDigest = 32,
             }
 
-            public SolriroEnums.SecurityOptions SecurityOption { get; set; }
+            public ConetEnums.SecurityOptions SecurityOption { get; set; }
 
             public byte[] AuthDigest { get; set; }
 
@@ -159,9 +158,9 @@ namespace Solriro.Drivers.Solriro
                 MACDigest = 32,
             }
 
-            public SolriroEnums.SecurityOptions SecurityOption { get; set; }
+            public ConetEnums.SecurityOptions SecurityOption { get; set; }
 
-            public SolriroEnums.SecurityResults SecurityResult { get; set; }
+            public ConetEnums.SecurityResults SecurityResult { get; set; }
 
             // 認証する場合はDigestValue、認証しない場合は認証チャレンジコードを格納
             public byte[] AuthChallengeCode { get; set; }

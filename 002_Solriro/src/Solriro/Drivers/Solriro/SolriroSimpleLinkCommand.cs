@@ -10,7 +10,7 @@ namespace Solriro.Drivers.Solriro
     /// Asks the chosen devices to link quickly; it is sent to DeviceId.MaxValue, and a reply is
     /// never parsed because SetResponseDataBytes throws.
     /// </summary>
-    internal class SolriroSimpleLinkCommand : SolriroCommandBase
+    internal class SolriroSimpleLinkCommand : ConetCommandBase
     {
         private byte[] respFilter;
         private List<DeviceId> linkSelectedDevices = null;
@@ -28,13 +28,13 @@ namespace Solriro.Drivers.Solriro
 
         internal byte[] ResponceFilter { get; private set; }
 
-        internal SolriroEnums.LinkModes LinkMode { get; private set; }
+        internal ConetEnums.LinkModes LinkMode { get; private set; }
 
         internal byte Reserved { get; private set; }
 
-        public override SolriroEnums.SolriroCommandCode GetCommandCode()
+        public override ConetEnums.ConetCommandCode GetCommandCode()
         {
-            return SolriroEnums.SolriroCommandCode.SimpleLink;
+            return ConetEnums.ConetCommandCode.SimpleLink;
         }
 
         protected override byte[] GetRequestDataBytes()
@@ -51,7 +51,7 @@ namespace Solriro.Drivers.Solriro
                 foreach (var dev in this.linkSelectedDevices)
                 {
                     stream.Write(dev.DeviceCode);
-                    stream.Write((byte)SolriroEnums.LinkTypes.DeviceMap);
+                    stream.Write((byte)ConetEnums.LinkTypes.DeviceMap);
                     // The literal 0 is an int, so the number of bytes written depends on the Write
                     // overload that CustomMemoryStream picks for int.
                     stream.Write(0);

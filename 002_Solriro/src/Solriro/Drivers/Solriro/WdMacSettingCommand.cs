@@ -1,7 +1,7 @@
 using Solriro.Types;
 using System;
 using System.Text;
-using static Solriro.Types.SolriroEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace Solriro.Drivers.Solriro
 {

@@ -6,7 +6,7 @@ using Solriro.Models;
 using Solriro.Models.Managers;
 using Solriro.Types;
 using System.Text;
-using static Solriro.Types.SolriroEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace Solriro.Drivers.Solriro
 {
@@ -212,9 +212,9 @@ namespace Solriro.Drivers.Solriro
 
             // 機種IDから機種ごとのDHCPサポート有無を判定する。
             ConnectionInfo.IPv4[0].Dhcp = DhcpMode.Unsupported;    // 初期値は未対応にしておく
-            if (SolriroManager.Instance.ProductInfo.ContainsKey(this.DeviceId.ProductId))
+            if (ConetManager.Instance.ProductInfo.ContainsKey(this.DeviceId.ProductId))
             {
-                if (SolriroManager.Instance.ProductInfo[this.DeviceId.ProductId].CommandVersion == 1)
+                if (ConetManager.Instance.ProductInfo[this.DeviceId.ProductId].CommandVersion == 1)
                 {
                     // WDがVersion.1相当だった場合の処理
                     if (response[3] == 0x01)
@@ -222,13 +222,13 @@ namespace Solriro.Drivers.Solriro
                         // 旧式WdではDHCPの有効はコマンド0x01で
                         ConnectionInfo.IPv4[0].Dhcp = DhcpMode.Enabled;
                     }
-                    else if (SolriroManager.Instance.ProductInfo[this.DeviceId.ProductId].IsDhcpSupport)
+                    else if (ConetManager.Instance.ProductInfo[this.DeviceId.ProductId].IsDhcpSupport)
                     {
                         // WdがVersion.1相当だがDHCP有効機種場合の処理
                         ConnectionInfo.IPv4[0].Dhcp = DhcpMode.Disabled;
                     }
                 }
-                else if (SolriroManager.Instance.ProductInfo[this.DeviceId.ProductId].CommandVersion == 2)
+                else if (ConetManager.Instance.ProductInfo[this.DeviceId.ProductId].CommandVersion == 2)
                 {
                     //正常メッセージのeEnum相当域でなければ、
                     if (!Enum.IsDefined(typeof(DhcpMode), response[3]))
@@ -246,13 +246,13 @@ namespace Solriro.Drivers.Solriro
 
             ConnectionInfo.IPv4[0].Port1.IsSupported = false;
             this.ConnectionInfo.IPv4[0].Port1.Number = (ushort)((response[24] << 8) + response[25]);
-            if (SolriroManager.Instance.ProductInfo.ContainsKey(this.DeviceId.ProductId) && SolriroManager.Instance.ProductInfo[this.DeviceId.ProductId].ToolPort == -2)
+            if (ConetManager.Instance.ProductInfo.ContainsKey(this.DeviceId.ProductId) && ConetManager.Instance.ProductInfo[this.DeviceId.ProductId].ToolPort == -2)
             {
                 ConnectionInfo.IPv4[0].Port1.IsSupported = true;
             }
 
-            bool isWDVer2 = SolriroManager.Instance.ProductInfo.ContainsKey(this.DeviceId.ProductId) &&
-                    SolriroManager.Instance.ProductInfo[this.DeviceId.ProductId].CommandVersion == 2;
+            bool isWDVer2 = ConetManager.Instance.ProductInfo.ContainsKey(this.DeviceId.ProductId) &&
+                    ConetManager.Instance.ProductInfo[this.DeviceId.ProductId].CommandVersion == 2;
 
             if (isWDVer2)
             {
@@ -294,7 +294,7 @@ namespace Solriro.Drivers.Solriro
             ////////////////////////////////////////////////////////////////////
             if (response.Length >= 32 + nameSize)
             {
-                if (SolriroManager.Instance.ProductInfo.ContainsKey(DeviceId.ProductId) && SolriroManager.Instance.ProductInfo[DeviceId.ProductId].CommandVersion == 2)
+                if (ConetManager.Instance.ProductInfo.ContainsKey(DeviceId.ProductId) && ConetManager.Instance.ProductInfo[DeviceId.ProductId].CommandVersion == 2)
                 {
                     byte encoding = response.Length > 32 ? response[32] : (byte)0;
                     System.Text.Encoding enc;
@@ -333,7 +333,7 @@ namespace Solriro.Drivers.Solriro
 
             // Serial2IPの場合、応答データ内にポート番号情報があるのでポート情報を取得する。 
             this.ConnectionInfo.IPv4[0].Port2.IsSupported = false;
-            if (SolriroManager.Instance.ProductInfo.ContainsKey(DeviceId.ProductId) && SolriroManager.Instance.ProductInfo[DeviceId.ProductId].CommPort == -2)
+            if (ConetManager.Instance.ProductInfo.ContainsKey(DeviceId.ProductId) && ConetManager.Instance.ProductInfo[DeviceId.ProductId].CommPort == -2)
             {
                 this.ConnectionInfo.IPv4[0].Port2.IsSupported = true;
             }
@@ -347,7 +347,7 @@ namespace Solriro.Drivers.Solriro
             // 製品情報のバージョン書式からバージョン文字列を取得する。
 
             Product product;
-            if (SolriroManager.Instance.ProductInfo.TryGetValue(this.DeviceId.ProductId, out product))
+            if (ConetManager.Instance.ProductInfo.TryGetValue(this.DeviceId.ProductId, out product))
             {
                 this.HardwareInfo.Version = versionAnalysisFuncs[product.VersionFormat]?.Invoke(response);
             }

@@ -117,7 +117,7 @@ namespace Solriro.Drivers.Solriro
             }
             catch (Exception)
             {
-                AldaTia.Logs.SolriroLog.Print(AldaTia.Logs.LogLevels.Error, AldaTia.Logs.LogTypes.System, "IPv4情報をバイト配列に変換失敗");
+                AldaTia.Logs.ConetLog.Print(AldaTia.Logs.LogLevels.Error, AldaTia.Logs.LogTypes.System, "IPv4情報をバイト配列に変換失敗");
                 cBuffer = null;
             }
 

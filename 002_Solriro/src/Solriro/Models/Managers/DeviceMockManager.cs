@@ -7,8 +7,6 @@ namespace Solriro.Models.Managers
     using System.Threading;
     using AldaTia.Logs;
     using AldaTia.Utilities.Helpers;
-    using AldaTia.Utilities.Extensions;
-    using EZSocketNet;
     using Solriro.Types;
     using static Solriro.Types.ConetEnums;
 
