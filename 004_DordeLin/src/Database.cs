@@ -220,7 +220,7 @@ namespace DordeLin
             catch (Exception e)
             {
                 result = false;
-                ConetDBLog.PrintCritical("DBのオープンに失敗しました。\n" + e.Message);
+                DordeLinLog.PrintCritical("DBのオープンに失敗しました。\n" + e.Message);
             }
             return result;
         }
@@ -248,7 +248,7 @@ namespace DordeLin
             }
 
             //失敗
-            ConetDBLog.PrintCritical("指定したID(" + id + ")の[Product]情報が存在しません。");
+            DordeLinLog.PrintCritical("指定したID(" + id + ")の[Product]情報が存在しません。");
             return null;
         }
 
@@ -286,7 +286,7 @@ namespace DordeLin
             }
 
             //失敗
-            ConetDBLog.PrintCritical("指定したKey(" + key + ")の[Tag]情報が存在しません。");
+            DordeLinLog.PrintCritical("指定したKey(" + key + ")の[Tag]情報が存在しません。");
             return null;
         }
 
@@ -326,7 +326,7 @@ namespace DordeLin
             }
 
             //失敗
-            ConetDBLog.PrintCritical("指定したKey(" + key + ")の[DbItem]情報が存在しません。");
+            DordeLinLog.PrintCritical("指定したKey(" + key + ")の[DbItem]情報が存在しません。");
             return null;
         }
 
@@ -962,7 +962,7 @@ namespace DordeLin
             }
             catch (Exception e)
             {
-                ConetDBLog.PrintCritical("Productsの取得に失敗しました。\n" + e.Message);
+                DordeLinLog.PrintCritical("Productsの取得に失敗しました。\n" + e.Message);
             }
             return bResult;
         }
@@ -1063,7 +1063,7 @@ namespace DordeLin
             }
             catch (Exception e)
             {
-                ConetDBLog.PrintCritical("Notificationsの取得に失敗しました。\n" + e.Message);
+                DordeLinLog.PrintCritical("Notificationsの取得に失敗しました。\n" + e.Message);
             }
             return bResult;
         }
@@ -1102,7 +1102,7 @@ namespace DordeLin
             }
             catch (Exception e)
             {
-                ConetDBLog.PrintCritical("Tagsの取得に失敗しました。\n" + e.Message);
+                DordeLinLog.PrintCritical("Tagsの取得に失敗しました。\n" + e.Message);
             }
             return bResult;
 
@@ -1152,7 +1152,7 @@ namespace DordeLin
             }
             catch (Exception e)
             {
-                ConetDBLog.PrintCritical("Itemsの取得に失敗しました。\n" + e.Message);
+                DordeLinLog.PrintCritical("Itemsの取得に失敗しました。\n" + e.Message);
             }
             return bResult;
         }
