@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using TEConcept.IOLink.Core;
 using IOLinkCore.IODD;
-using IOLinkCore.Devices;
 using IOLinkCore.Commons;
 using IOLinkCore.Commons.Tools;
 using IOLinkCore.Communications.Responses;
 
 using EZSocketWrapper;
-using EZSocket;
-using EZSocket.SlmpClient;
+using Solriro.Drivers.EZSocket;
 
 namespace IOLinkCore.Communications
 {
@@ -20,7 +17,7 @@ namespace IOLinkCore.Communications
         /// Only this end code is treated as transient and retried; any other non-zero code aborts
         /// at once.
         /// </summary>
-        public const UInt16 TryRetryErrorCode = 0x8209; //一時的なエラーのためリトライ
+        public const UInt16 TryRetryErrorCode = 0x82C9; //一時的なエラーのためリトライ
         public const Byte TryRetryCount = 20;           //リトライ回数
         /// <summary>
         /// Milliseconds between retries, so a persistent transient error blocks the caller for
@@ -69,6 +66,7 @@ namespace IOLinkCore.Communications
                 //なにもしない
                 return;
             }
+            IsConnected = false;
         }
         /// <summary>
         /// Connect only verifies that one mode entry per port can be read; it throws if the read
@@ -88,6 +86,7 @@ namespace IOLinkCore.Communications
             {
                 throw new Exception("CCLGWMaster Connect GetPortMode Missing");
             }
+            IsConnected = true;
         }
 
         public CCLGWMasterEvent GetEvent()
@@ -191,11 +190,11 @@ namespace IOLinkCore.Communications
 
                 if (endCode != 0)
                 {
-                    DebugLog.Output("CCLGWMaster GetMode SLMP_DualPortMemoryRead is Error Code:0x" + endCode.ToString("x"), AldaTia.Logs.LogLevels.Debug);
+                    DebugLog.Output("CCLGWMaster GetPortConfig SLMP_DualPortMemoryRead is Error Code:0x" + endCode.ToString("x"), AldaTia.Logs.LogLevels.Debug);
 
                     if (endCode == TryRetryErrorCode)
                     {
-						DebugLog.Output(string.Format("CCLGWMaster GetMode SLMP_DualPortMemoryRead is Error Code:0x{0} TryRetry Cnt:{1}", endCode.ToString("x"), tryCount + 1), AldaTia.Logs.LogLevels.Debug);
+						DebugLog.Output(string.Format("CCLGWMaster GetPortConfig SLMP_DualPortMemoryRead is Error Code:0x{0} TryRetry Cnt:{1}", endCode.ToString("x"), tryCount + 1), AldaTia.Logs.LogLevels.Debug);
 
                         Thread.Sleep(TryRetrySleepTime);
                     }

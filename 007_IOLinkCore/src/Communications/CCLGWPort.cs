@@ -3,7 +3,8 @@ using System.Text;
 using System.Threading;
 using IOLinkCore.Commons.Tools;
 using IOLinkCore.Communications.Requests;
-using EZSocket;
+using Solriro.Drivers.EZSocket;
+using EZSocket = Solriro.Drivers.EZSocket;
 using IOLinkCore.Communications.Responses;
 using AldaTia.Logs;
 
@@ -430,12 +431,12 @@ namespace IOLinkCore.Communications
             // the caller gets no signal.
             if (index > ushort.MaxValue)
             {
-                DebugLog.Output(string.Format("CCLGWPort Read index is OverSize No:{0} Size:{1}", Num + 1, index), LogLevels.Debug);
+                DebugLog.Output(string.Format("CCLGWPort Write index is OverSize No:{0} Size:{1}", Num + 1, index), LogLevels.Debug);
                 return;
             }
             if (subindex > byte.MaxValue)
             {
-                DebugLog.Output(string.Format("CCLGWPort Read subindex is OverSize No:{0} Size:{1}", Num + 1, subindex), LogLevels.Debug);
+                DebugLog.Output(string.Format("CCLGWPort Write subindex is OverSize No:{0} Size:{1}", Num + 1, subindex), LogLevels.Debug);
                 return;
             }
 
@@ -464,6 +465,8 @@ namespace IOLinkCore.Communications
         /// <param name="data">リクエストデータ</param>
         protected override void Request(byte[] data)
         {
+            // Frames do not go over CC-Link: fail at once instead of waiting for a reply.
+            throw new NotSupportedException("CCLGWPort takes no frame requests");
         }
 
         /// <summary>
@@ -515,12 +518,12 @@ namespace IOLinkCore.Communications
                 ulong[] readBuffer = new ulong[readCount];
                 EZSocket.EZSocketManager.Instance.ReadBufferMemory(Parent.Cpuinfo,
                                                     Parent.EZSocketInfo.XyTop,
-                                                    offset + ProcessDataStartBit + (ProccesDataBitInfo[0].ReadIndex),
+                                                    offset + ProcessDataStartBit + (ProccesDataBitInfo[inOutFlg].ReadIndex),
                                                     readCount,
                                                     ref readBuffer);
                 DebugLog.DOutputDebugStopWatch(string.Format("CCLG PDGet ReadBufferMemory End No:{0}", Num + 1));
 
-                response = new CCLGWPortProcessData(readBuffer, readCount, ProccesDataBitInfo[0]);
+                response = new CCLGWPortProcessData(readBuffer, readCount, ProccesDataBitInfo[inOutFlg]);
                 DebugLog.Output("CCLGWPort GetProcessData " + DebugLog.ByteCodeToString(response.ConverData), LogLevels.Debug);
                 DebugLog.DOutputDebugStopWatch(string.Format("CCLG PDGet new CCLGWPortProcessData End No:{0}", Num + 1));
             }

@@ -5,7 +5,6 @@ using IOLinkCore.Commons.Tools;
 using System.Net.NetworkInformation;
 using IOLinkCore.Communications.Requests;
 using IOLinkCore.Communications.Responses;
-using IOLinkCore.Commons.Security;
 using AldaTia.Logs;
 
 namespace IOLinkCore.Communications

@@ -49,6 +49,18 @@ namespace IOLinkCore.Communications
                 commandTimeoutDictionary.Add(HeaderCommand.PORTMODE, ReceiveTimeout);
                 commandTimeoutDictionary.Add(HeaderCommand.PORTSTATUS, ReceiveTimeout);
                 commandTimeoutDictionary.Add(HeaderCommand.LOCALEVENT, ReceiveTimeout);
+                // The replies GWPortBase waits for.
+                commandTimeoutDictionary.Add(HeaderCommand.GETMODE, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.SETPORTCONFIG, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.GETPORTCONFIG, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.ALREADCON, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.ALREADERR, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.ALWRITECON, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.ALWRITEERR, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.READPROCESSDATA, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.READPROCESSDATAOUTPUTS, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.WRITEPROCESSDATA, ReceiveTimeout);
+                commandTimeoutDictionary.Add(HeaderCommand.DS_COMMAND, ReceiveTimeout);
             }
             Name = name;
             PortCount = portCount;
@@ -145,7 +157,10 @@ namespace IOLinkCore.Communications
             }
             // Only the latest response per port and command is kept; a newer one overwrites the
             // older.
-            Results[response.Header.Port][response.Header.Command] = response;
+            lock (Results[response.Header.Port])
+            {
+                Results[response.Header.Port][response.Header.Command] = response;
+            }
             switch (response.Header.Command)
             {
                 case HeaderCommand.ALEVENTIND:

@@ -392,25 +392,32 @@ namespace IOLinkCore.Communications
                         var results = this.Parent.Results[Num];
                         // Stale replies for these commands are removed before sending, so an old
                         // reply cannot be matched to this request.
-                        expectedCommands.ForEach(expectedCommand => results.Remove(expectedCommand));
+                        lock (results)
+                        {
+                            expectedCommands.ForEach(expectedCommand => results.Remove(expectedCommand));
+                        }
 
                         this.Request(data);
 
-                        // Busy-polls the results table without sleeping until a reply appears or
+                        // Polls the results table every millisecond until a reply appears or
                         // the timeout sets the flag.
                         while (!isTaskCanceld)
                         {
-                            foreach (HeaderCommand command in expectedCommands)
+                            lock (results)
                             {
-                                if (results.ContainsKey(command))
+                                foreach (HeaderCommand command in expectedCommands)
                                 {
-                                    response = results[command];
-                                    // The reply is removed as it is taken, so the next request
-                                    // cannot pick up the same one.
-                                    results.Remove(command);
-                                    return;
+                                    if (results.ContainsKey(command))
+                                    {
+                                        response = results[command];
+                                        // The reply is removed as it is taken, so the next request
+                                        // cannot pick up the same one.
+                                        results.Remove(command);
+                                        return;
+                                    }
                                 }
                             }
+                            System.Threading.Thread.Sleep(1);
                         }
                     });
 

@@ -44,7 +44,7 @@ namespace IOLinkCore.Communications
         internal byte[] Bytes { get; }
 
         /// <summary>
-        /// ヘッダー以下の長さ
+        /// ヘッダーを含む全体の長さ
         /// </summary>
         internal ushort Length { get; }
 

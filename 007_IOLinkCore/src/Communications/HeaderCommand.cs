@@ -62,5 +62,36 @@ namespace IOLinkCore.Communications
 
         /// <summary>Device connection command.</summary>
         CONNECT = 0x99, // Always fixed value  : 153
+
+        // Names of the timeout table in GWMasterBase. This library neither sends nor awaits them;
+        // the values only keep them apart from the commands above.
+        /// <summary>AL initialisation.</summary>
+        ALINIT = 0x01,
+        /// <summary>ALEvent confirmation.</summary>
+        ALEVENTCONF = 0x05,
+        /// <summary>AL control.</summary>
+        ALCONTROL = 0x0C,
+        /// <summary>Port config.</summary>
+        PORTCONFIG = 0x12,
+        /// <summary>Port mode.</summary>
+        PORTMODE = 0x13,
+        /// <summary>Port status.</summary>
+        PORTSTATUS = 0x14,
+        /// <summary>AL read.</summary>
+        ALREAD = 0x16,
+        /// <summary>AL write.</summary>
+        ALWRITE = 0x17,
+        /// <summary>PD input read.</summary>
+        PDINPUTREAD = 0x18,
+        /// <summary>PD output write.</summary>
+        PDOUTPUTWRITE = 0x19,
+        /// <summary>PD read.</summary>
+        PDREAD = 0x1A,
+        /// <summary>PD write.</summary>
+        PDWRITE = 0x1B,
+        /// <summary>PD input valid.</summary>
+        PDINISVALED = 0x1C,
+        /// <summary>PD output valid.</summary>
+        PDOUTISVALID = 0x1D,
     }
 }

@@ -111,7 +111,7 @@ namespace IOLinkCore.IODD
                 return e;
             }
             if (Iodd.ErrorCollection == null) {
-                DebugLog.Output("IOLinkDeviceCatalog GetEvent ErrorCollection is null", AldaTia.Logs.LogLevels.Debug);
+                DebugLog.Output("IOLinkDeviceCatalog GetErrorType ErrorCollection is null", AldaTia.Logs.LogLevels.Debug);
                 return e;
             }
             e = Iodd.ErrorCollection.GetErrorType(errorCode, additionalCode);

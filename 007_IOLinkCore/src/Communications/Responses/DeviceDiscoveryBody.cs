@@ -25,8 +25,8 @@ namespace IOLinkCore.Communications.Responses
         /// <param name="body">受信したBodyの値（byte[]）</param>
         public DeviceDiscoveryBody(byte[] body)
         {
-            // Fixed offsets: flags at 0, MAC at 1 to 6, and the device id at 260 and 261. The body
-            // must hold at least 262 bytes.
+            // Fixed offsets: flags at 0, MAC at 1 to 6, and the device id at 261 and 262. The body
+            // must hold at least 263 bytes.
             this.Bytes = body;
 
             var index = 0;
