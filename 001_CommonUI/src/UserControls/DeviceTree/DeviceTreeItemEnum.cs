@@ -28,6 +28,11 @@ namespace CommonUI.UserControls.DeviceTree
 		Notification,
 		Event,
 		HiLo,
+		Go,
+		Alarm,
+		None = Non,
+		Warning = Warrning,
+		Warn = Warrning,
 	}
 
 	/// <summary>
@@ -38,7 +43,10 @@ namespace CommonUI.UserControls.DeviceTree
 		Unknown,
 		Parent,
 		Child,
-		MonitoringObject
+		MonitoringObject,
+		Device,
+		Unit,
+		IOLinkMaster
 	}
 
 	public enum DeviceTreeDeviceTypes
@@ -47,6 +55,9 @@ namespace CommonUI.UserControls.DeviceTree
 		PX321,
 		HLG2,
 		IOLink,
-		MonitoringObject
+		MonitoringObject,
+		Hg = HGT,
+		HLG = HLG2,
+		Monitouring = MonitoringObject
 	}
 }

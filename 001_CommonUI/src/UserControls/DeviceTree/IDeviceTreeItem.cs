@@ -62,12 +62,12 @@ namespace CommonUI.UserControls.DeviceTree
 		/// <summary>
 		/// 接続可否状態を取得する
 		/// </summary>
-		SolriroEnums.ConnectionTypes ConnectionType { get; }
+		ConetEnums.ConnectionTypes ConnectionType { get; }
 
 		/// <summary>
 		/// 接続状態を取得または設定する
 		/// </summary>
-		SolriroEnums.ConnectionStatus ConnectionState { get; set; }
+		ConetEnums.ConnectionStatus ConnectionState { get; set; }
 
 		/// <summary>
 		/// 子要素を持っているかを取得する

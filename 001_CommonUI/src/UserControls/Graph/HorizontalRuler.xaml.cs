@@ -245,10 +245,12 @@ namespace CommonUI.UserControls.Graph
                     // The label is added to the canvas before its left edge is shifted by half its
                     // width, so the label centres on the tick.
                     canvasValue.Children.Add(lb);
-                    Canvas.SetLeft(lb, Canvas.GetLeft(lb) - lb.Width / 2);
+                    // Width and Height are unset (NaN), so the label is measured to know its size.
+                    lb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                    Canvas.SetLeft(lb, Canvas.GetLeft(lb) - lb.DesiredSize.Width / 2);
 
                     Matrix matrix = new Matrix();
-                    matrix.ScaleAt(t2, 1, lb.Width / 2, lb.Height / 2);
+                    matrix.ScaleAt(t2, 1, lb.DesiredSize.Width / 2, lb.DesiredSize.Height / 2);
                     lb.RenderTransform = new MatrixTransform(matrix);
                     if (DetailMode)
                     {
@@ -260,10 +262,11 @@ namespace CommonUI.UserControls.Graph
                         lb = new Label {Content = t};
                         Canvas.SetLeft(lb, i * itw + j * unitDivisionWidth);
                         canvasValue.Children.Add(lb);
-                        Canvas.SetLeft(lb, Canvas.GetLeft(lb) - lb.Width / 2);
+                        lb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                        Canvas.SetLeft(lb, Canvas.GetLeft(lb) - lb.DesiredSize.Width / 2);
 
                         matrix = new Matrix();
-                        matrix.ScaleAt(t2, 1, lb.Width / 2, lb.Height / 2);
+                        matrix.ScaleAt(t2, 1, lb.DesiredSize.Width / 2, lb.DesiredSize.Height / 2);
                         lb.RenderTransform = new MatrixTransform(matrix);
                     }
                 }

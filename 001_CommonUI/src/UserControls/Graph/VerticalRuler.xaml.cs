@@ -263,10 +263,12 @@ namespace CommonUI.UserControls.Graph
                     // The label is added to the canvas before its top is shifted by half its
                     // height, so it centres on the tick.
                     canvasValue.Children.Add(lb);
-                    Canvas.SetTop(lb, Canvas.GetTop(lb) - lb.Height / 2);
+                    // Width and Height are unset (NaN), so the label is measured to know its size.
+                    lb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                    Canvas.SetTop(lb, Canvas.GetTop(lb) - lb.DesiredSize.Height / 2);
 
                     Matrix matrix = new Matrix();
-                    matrix.ScaleAt(1, t2, lb.Width / 2, lb.Height / 2);
+                    matrix.ScaleAt(1, t2, lb.DesiredSize.Width / 2, lb.DesiredSize.Height / 2);
                     lb.RenderTransform = new MatrixTransform(matrix);
 
                     if (DetailMode)
@@ -280,10 +282,11 @@ namespace CommonUI.UserControls.Graph
                         lb = new Label {Content = t};
                         Canvas.SetTop(lb, i * ith + j * unitDivisionHeight);
                         canvasValue.Children.Add(lb);
-                        Canvas.SetTop(lb, Canvas.GetTop(lb) - lb.Height / 2);
+                        lb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                        Canvas.SetTop(lb, Canvas.GetTop(lb) - lb.DesiredSize.Height / 2);
 
                         matrix = new Matrix();
-                        matrix.ScaleAt(1, t2, lb.Width / 2, lb.Height / 2);
+                        matrix.ScaleAt(1, t2, lb.DesiredSize.Width / 2, lb.DesiredSize.Height / 2);
                         lb.RenderTransform = new MatrixTransform(matrix);
                     }
                 }

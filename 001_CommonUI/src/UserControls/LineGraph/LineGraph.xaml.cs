@@ -11,11 +11,9 @@ namespace CommonUI.UserControls.LineGraph
     {
         #region Binding property
 
-        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register(
-            "Background",
-            typeof(Brush),
+        public static readonly new DependencyProperty BackgroundProperty = Control.BackgroundProperty.AddOwner(
             typeof(LineGraph),
-            new PropertyMetadata(new SolidColorBrush(Colors.White))
+            new FrameworkPropertyMetadata(new SolidColorBrush(Colors.White))
         );
 
         public static readonly DependencyProperty FontColorProperty = DependencyProperty.Register(
@@ -66,7 +64,7 @@ namespace CommonUI.UserControls.LineGraph
 
         #region Property
 
-        public Brush Background
+        public new Brush Background
         {
             get { return (Brush)GetValue(BackgroundProperty); }
             set { SetValue(BackgroundProperty, value); }
@@ -153,7 +151,7 @@ namespace CommonUI.UserControls.LineGraph
                 for (double drawPoint = maxHight; drawPoint > 0; drawPoint -= currentScale)
                 {
                     ctx.BeginFigure(new Point(0, drawPoint), false, true);
-                    ctx.LineTo(new Point(gridRootCanvas.RenderSize.Width, drawPoint), false, true);
+                    ctx.LineTo(new Point(gridRootCanvas.RenderSize.Width, drawPoint), true, true);
                 }
                 // Frozen after the context closes the figures list, letting the geometry be shared
                 // cheaply with the renderer.
@@ -174,7 +172,7 @@ namespace CommonUI.UserControls.LineGraph
                 for (double drawPoint = currentScale; drawPoint < gridRootCanvas.RenderSize.Width; drawPoint += currentScale)
                 {
                     ctx.BeginFigure(new Point(drawPoint, 0), false, true);
-                    ctx.LineTo(new Point(drawPoint, gridRootCanvas.RenderSize.Height), false, true);
+                    ctx.LineTo(new Point(drawPoint, gridRootCanvas.RenderSize.Height), true, true);
                 }
                 horizontalLine.Freeze();
                 gridVerticalLine.Data = horizontalLine;

@@ -20,7 +20,7 @@ namespace CommonUI.UserControls.PropertyGrid
 			if (item == null)
 			{
 				// Non-TreeViewItem input is logged and yields null rather than throwing.
-				SolriroLog.Assert(false, LogTypes.Application, "TreeViewItem以外のvalueが来ることは想定されていない。");
+				ConetLog.Assert(false, LogTypes.Application, "TreeViewItem以外のvalueが来ることは想定されていない。");
 				return null;
 			}
 
