@@ -8,7 +8,6 @@ using BelriNor.Model.Managers;
 using BelriNor.Properties;
 using BelriNor.View;
 using BelriNor.ViewModel;
-using Conet.Model;
 using Solriro.Models.Managers;
 using System.Windows.Threading;
 using System.Management;
@@ -67,7 +66,7 @@ namespace BelriNor
             if (ConetManager.Instance.ProductInfo == null)
             {
                 MessageDialog.ShowDialog(
-                              MessageDialog.MessageTypes.MESSAGE_INFO,
+                              MessageDialog.MessageTypes.Information,
                               BelriNor.Properties.Resources.MsgFailedGetProductInformation,
                               Current.MainWindow,
                               MessageDialog.DefaultButton.Default);
@@ -287,7 +286,7 @@ namespace BelriNor
             }
             Current.Dispatcher.Invoke(
                            () => ((ViewModel.MainWindowVm)App.Current.MainWindow.DataContext)
-                           .ShowMessageDialog(BelriNor.Properties.Resources.MsgErrorUnknown, MessageDialog.MessageTypes.MESSAGE_INFO));
+                           .ShowMessageDialog(BelriNor.Properties.Resources.MsgErrorUnknown, MessageDialog.MessageTypes.Information));
         }
 
         /// <summary>

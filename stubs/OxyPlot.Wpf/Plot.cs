@@ -1,8 +1,10 @@
 // Stand-in for the OxyPlot WPF renderer (OxyPlot.Wpf), which is not served: the Plot element with its
 // Axes, Series and Annotations, kept in an OxyPlot.Core PlotModel. It draws nothing and routes no input.
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -16,6 +18,8 @@ namespace OxyPlot.Wpf
     /// </summary>
     public class Plot : Control, IPlotView
     {
+        private List<object> logicalChildren = new List<object>();
+
         public Plot()
         {
             ActualModel = new PlotModel();
@@ -108,21 +112,7 @@ namespace OxyPlot.Wpf
 
         protected override IEnumerator LogicalChildren
         {
-            get
-            {
-                foreach (var axis in Axes)
-                {
-                    yield return axis;
-                }
-                foreach (var series in Series)
-                {
-                    yield return series;
-                }
-                foreach (var annotation in Annotations)
-                {
-                    yield return annotation;
-                }
-            }
+            get { return logicalChildren.GetEnumerator(); }
         }
 
         /// <summary>
@@ -130,19 +120,14 @@ namespace OxyPlot.Wpf
         /// </summary>
         private void OnElementsChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.OldItems != null)
+            foreach (var child in logicalChildren)
             {
-                foreach (var item in e.OldItems)
-                {
-                    RemoveLogicalChild(item);
-                }
+                RemoveLogicalChild(child);
             }
-            if (e.NewItems != null)
+            logicalChildren = Axes.Cast<object>().Concat(Series).Concat(Annotations).ToList();
+            foreach (var child in logicalChildren)
             {
-                foreach (var item in e.NewItems)
-                {
-                    AddLogicalChild(item);
-                }
+                AddLogicalChild(child);
             }
         }
     }

@@ -1,28 +1,21 @@
 using CommonUI.UserControls.DeviceTree;
-using Conet;
-using Conet.Comm;
-using Conet.Comm.Serial;
 using Solriro.Models;
 using Solriro.Types;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Logs;
 using AldaTia.Utilities.Attributes;
 using AldaTia.Utilities.Helpers;
-using AldaTia.Utilities.ProcessExec;
 using DordeLin;
 using SolveRex;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using BelriNor.Drivers.HLG;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model.Managers;
-using BelriNor.Model.Managers.Auth;
-using BelriNor.Model.Managers.Defines;
 using BelriNor.UserControls.MeasuredValueGraph;
 using BelriNor.ViewModel;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using IOLinkCore.Pqv1.Commands.Custom;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -422,7 +415,7 @@ namespace BelriNor.Model
       switch (DeviceInfo.ConnectionInfo.Type)
       {
         // Modbus/TCP時
-        case ConetEnums.ConnectionTypes.LAN:
+        case ConetEnums.ConnectionTypes.IPv4:
           comm = new HLGModbusTcpComm(device.ConnectionInfo);
           if (IsOnline)
           {
@@ -434,7 +427,7 @@ namespace BelriNor.Model
           break;
 
         // Modbus/RTU時
-        case ConetEnums.ConnectionTypes.ModbusRTU:
+        case ConetEnums.ConnectionTypes.Rs485:
           comm = new HLGModbusRtuComm(DeviceInfo.ConnectionInfo.SerialOptions);
           if (IsOnline)
           {
@@ -447,7 +440,7 @@ namespace BelriNor.Model
 
         //IO-Link時
         case ConetEnums.ConnectionTypes.IoLink:
-        case ConetEnums.ConnectionTypes.EIP:
+        case ConetEnums.ConnectionTypes.EtherNetIp:
         default:
           if (IsOnline)
           {
@@ -987,10 +980,10 @@ namespace BelriNor.Model
         {
           // HasFlag treats ConnectionTypes as flags. Any type other than LAN counts as ModbusRTU
           // here.
-          if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.LAN))
-            return ConnectionTypes.LAN;
+          if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.IPv4))
+            return ConnectionTypes.IPv4;
           else
-            return ConnectionTypes.ModbusRTU;
+            return ConnectionTypes.Rs485;
         }
         else
         {
@@ -1001,11 +994,11 @@ namespace BelriNor.Model
               ProductInfo.Key == productIdHLG212J ||
               ProductInfo.Key == productIdHLG225J)
           {
-            return ConnectionTypes.LAN;
+            return ConnectionTypes.IPv4;
           }
           else
           {
-            return ConnectionTypes.ModbusRTU;
+            return ConnectionTypes.Rs485;
           }
         }
       }

@@ -1,11 +1,10 @@
 using CommonUI.UserControls.DeviceTree;
 using Solriro.Models;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using BelriNor.Drivers.HGT;
 using BelriNor.Drivers.HGT.Command;
 using BelriNor.Model.Managers;
 using BelriNor.Utilities.Helpers;
-using BelriNor.ViewModel.HGTCatalogViewer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -100,7 +99,7 @@ namespace BelriNor.Model
             ConnectionType = connectionType;
             switch (ConnectionType)
             {
-                case ConnectionTypes.RS485:
+                case ConnectionTypes.Rs485:
                     comm = new Drivers.HGT.HgSerialPort(DeviceInfo.ConnectionInfo.SerialOptions);
                     try
                     {
@@ -116,7 +115,7 @@ namespace BelriNor.Model
                         SerialNo = GetUniqueId();
                     }                    
                     break;
-                case ConnectionTypes.HgUSB:
+                case ConnectionTypes.Usb:
                     // Protocols other than the three checked here leave comm null, and any later
                     // SendCommand that locks comm would then throw.
                     if (DeviceInfo.ConnectionInfo.SerialOptions.ProtocolType == ProtocolTypes.Tp1_Lt)
@@ -124,11 +123,11 @@ namespace BelriNor.Model
                         // 内蔵USBのコマンドはRS485の物と等価
                         comm = new Drivers.HGT.HgSerialPort(DeviceInfo.ConnectionInfo.SerialOptions);
                     }
-                    else if (DeviceInfo.ConnectionInfo.SerialOptions.ProtocolType == ProtocolTypes.RtuMaster)
+                    else if (DeviceInfo.ConnectionInfo.SerialOptions.ProtocolType == ProtocolTypes.ModbusRTU)
                     {
                         comm = new HGModbusRtuComm(DeviceInfo.ConnectionInfo.SerialOptions);
                     }
-                    else if (DeviceInfo.ConnectionInfo.SerialOptions.ProtocolType == ProtocolTypes.AsciiMaster)
+                    else if (DeviceInfo.ConnectionInfo.SerialOptions.ProtocolType == ProtocolTypes.ModbusASCII)
                     {
                         comm = new HGModbusAsciiComm(DeviceInfo.ConnectionInfo.SerialOptions);
                     }
@@ -138,7 +137,7 @@ namespace BelriNor.Model
                     break;
             }
             // The state is set to Online even when no comm could be chosen.
-            DeviceInfo.ConnectionInfo.ConnectionState = ConnectionStatus.Online;
+            DeviceInfo.ConnectionInfo.ConnectionState = ConnectionStatus.Connected;
 
         }
 
@@ -240,7 +239,7 @@ namespace BelriNor.Model
             {
                 if (!IsOnline)
                 {
-                    return ConnectionStatus.Offline;
+                    return ConnectionStatus.Disconnected;
                 }
                 return DeviceInfo.ConnectionInfo.ConnectionState;
             }
@@ -451,7 +450,7 @@ namespace BelriNor.Model
 
 
             //RS485の場合はここでバージョンを取得する。
-            if (ConnectionType == ConnectionTypes.RS485)
+            if (ConnectionType == ConnectionTypes.Rs485)
             {
                 var cmdLoopVersion = new ComUnitVersion()
                 {
@@ -470,7 +469,7 @@ namespace BelriNor.Model
             for (int conCount = 0; conCount < controllerCount; conCount++)
             {
                 Int32 modelCode = 0;
-                if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.CloudGateway))
+                if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.Cloud))
                 {
                     // 一番最初は512、以後、偶数なら513、奇数なら255を割り当てる。
                     if (conCount == 0)
@@ -657,12 +656,12 @@ namespace BelriNor.Model
                 HGController controller = child as HGController;
                 // This stops at the first recording controller, so the later controllers are not
                 // polled on that call.
-                if (controller.ReadLoggingValue() == LoggingStatus.Recording)
+                if (controller.ReadLoggingValue() == LoggingStatus.Continue)
                 {
-                    return LoggingStatus.Recording;
+                    return LoggingStatus.Continue;
                 }
             }
-            return LoggingStatus.Stopping;
+            return LoggingStatus.Stop;
         }
 
         public void ClearLoggingValue()
@@ -804,10 +803,10 @@ namespace BelriNor.Model
         /// <returns>true成功/false失敗</returns>
         private bool SendCommand(CommandBase command)
         {
-            ConnectionStatus connectionState = ConnectionStatus.Online;
+            ConnectionStatus connectionState = ConnectionStatus.Connected;
             var isSuccess = true;
             
-            if(DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.CloudGateway))
+            if(DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.Cloud))
             {
                 if(command.Code == CommandBase.CommandCodeTypes.RD)
                 {

@@ -2,7 +2,6 @@ using CommonUI.UserControls.DeviceTree;
 using Solriro.Models;
 using BelriNor.Drivers.HLG;
 using BelriNor.Drivers.HLG.Command;
-using BelriNor.Drivers.HLG.MeasuredValue;
 using BelriNor.Model.Managers;
 using System;
 using System.Diagnostics;
@@ -791,7 +790,7 @@ namespace BelriNor.Model
 
             // Tuning is refused unless the device is in measure mode off. This is reported as
             // Failed rather than OtherFailed, which marks a communication or state error.
-            if (comMeasureMode.MeasureMode != MeasuredModeTypes.off)
+            if (comMeasureMode.MeasureMode != MeasuredModes.Normal)
             {
                 return TwoTuningResult.Failed;
             }

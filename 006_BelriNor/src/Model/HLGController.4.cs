@@ -6,14 +6,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using OxyPlot;
-using Conet;
-using Solriro.Types.ConetEnums;
-using Conet.UIParts.Interfaces;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Logs;
 using AldaTia.Utilities.Helpers;
 using CommonUI.UserControls.DeviceTree;
 using Solriro.Models;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model.Managers;
 using BelriNor.ViewModel;
@@ -515,7 +513,7 @@ namespace BelriNor.Model
         /// <returns>結果</returns>
         public CopyStatus CanCopy()
         {
-            return CopyStatus.Copyable;
+            return CopyStatus.Possibility;
         }
 
         /// <summary>
@@ -538,9 +536,9 @@ namespace BelriNor.Model
         {
             if (sourceObject is HLGController)
             {
-                return PasteStatus.Pasteable;
+                return PasteStatus.Possibility;
             }
-            return PasteStatus.NotPasteable;
+            return PasteStatus.Impossible;
         }
 
         /// <summary>

@@ -1,24 +1,13 @@
-using Conet;
-using Conet.Constant;
 using Solriro.Models;
 using Solriro.Types;
 using Solriro.Utilities;
-using AldaTia.APIs;
-using AldaTia.CodeAnalysis;
 using AldaTia.Logs;
 using AldaTia.Utilities.Attributes;
-using AldaTia.Utilities.Extensions;
 using CommonUI.UserControls.DeviceTree;
-using CommonUI.UserControls.Test;
 using BelriNor.Drivers.HLG;
 using BelriNor.Drivers.HLG.Command;
-using BelriNor.Models.Migrations;
 using BelriNor.Properties;
 using BelriNor.Utilities.Helpers;
-using BelriNor.ViewModels;
-using BelriNor.Views;
-using BelriNor.Views.HLGControl;
-using IO_Link.Monitor;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -27,7 +16,6 @@ using System.Windows;
 using Excel = DocumentFormat.OpenXml.Spreadsheet;
 using System;
 using CommonUI;
-using BelriNor.Windows;
 using MessageBox = System.Windows.MessageBox;
 using DordeLin;
 using DocumentFormat.OpenXml.Validation;
@@ -37,7 +25,6 @@ using ExcelColumn = DocumentFormat.OpenXml.Spreadsheet.Column;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using Execute = AldaTia.APIs.Execute;
 
 namespace BelriNor.Model
 {

@@ -11,9 +11,9 @@ using AldaTia.Utilities.Helpers;
 using DordeLin;
 using BelriNor.Drivers.HLG;
 using BelriNor.Drivers.HLG.Command;
-using BelriNor.UserControls.MeasuredValueGraph.AnnotationEventArgs;
+using static BelriNor.UserControls.MeasuredValueGraph.AnnotationEventArgs;
 using BelriNor.Model.Managers;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 
 namespace BelriNor.Model
 {
@@ -265,6 +265,55 @@ namespace BelriNor.Model
         {
             ConetLog.Print(level, LogTypes.DeviceComLog, $"[{SerialNo}][{HLGStatus}][{errorCodes}] {message}");
         }
+
+        /// <summary>
+        /// 測定値の小数桁数で0埋めした文字列にする
+        /// </summary>
+        /// <param name="value">値</param>
+        /// <returns>文字列</returns>
+        public string ZeroPaddingForDecimalPlaces(double value)
+        {
+            return ZeroPaddingForDecimalPlaces(value, MeasuredValueDecimalPlaces);
+        }
+
+        /// <summary>
+        /// 指定の小数桁数で0埋めした文字列にする(現在のカルチャ)
+        /// </summary>
+        /// <param name="value">値</param>
+        /// <param name="decimalPlaces">小数桁数</param>
+        /// <returns>文字列</returns>
+        public string ZeroPaddingForDecimalPlaces(double value, int decimalPlaces)
+        {
+            return value.ToString("F" + decimalPlaces);
+        }
+
+        /// <summary>
+        /// ロギングデータのアラーム状態を出力用の文字列にする
+        /// </summary>
+        /// <param name="data">ロギングデータ</param>
+        /// <returns>文字列(未取得は空)</returns>
+        public string MeasuredValueDataToCSVFieldString(MeasuredValueLoggingData data)
+        {
+            if (!data.IsAcquired)
+            {
+                return string.Empty;
+            }
+
+            var alarm = (HLGAdditionalInfo)data.AlarmInfo;
+            if (alarm.HasFlag(HLGAdditionalInfo.OverAlarm))
+            {
+                return Properties.Resources.OutputValueAlarmExcessive;
+            }
+            if (alarm.HasFlag(HLGAdditionalInfo.UnderAlarm))
+            {
+                return Properties.Resources.OutputValueAlarmInsufficiency;
+            }
+            if (alarm.HasFlag(HLGAdditionalInfo.DisturbanceAlarm))
+            {
+                return Properties.Resources.OutputValueAlarmDisturbance;
+            }
+            return Properties.Resources.OutputValueNormal;
+        }
         #endregion
 
         #region プライベートメソッド
@@ -345,7 +394,7 @@ namespace BelriNor.Model
 
             bool result;
             // ダミー接続の場合
-            if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.DummySensor))
+            if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.Mock))
             {
                 // Dummy sensors never touch comm. Their result code is set here so the shared
                 // disconnection check below sees Exception on a simulated failure.

@@ -1,21 +1,13 @@
 using CommonUI.UserControls.DeviceTree;
 using Solriro.Models;
-using Conet.UIUtilities.Devices;
 using Solriro.Utilities;
-using AldaTia.Communications.Bus;
-using AldaTia.Data.Models;
 using AldaTia.Logs;
-using AldaTia.Types;
 using AldaTia.Utilities.Helpers;
 using DordeLin;
-using SolveRex.Devices.Models;
-using SolveRex.Loggings;
-using SolveRex.Models;
 using BelriNor.Drivers.HLG;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model;
 using BelriNor.Properties;
-using BelriNor.ViewModel.Dashboard;
 using OxyPlot;
 using OxyPlot.Series;
 using System;
@@ -327,6 +319,7 @@ namespace BelriNor.Model
             CancelFailed = 3,
             OtherFailed = 4,
             None = 5,
+            ComError = 6,
         }
     }
 }

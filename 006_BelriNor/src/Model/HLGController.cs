@@ -4,15 +4,11 @@ using System.Linq;
 using System.Windows;
 using Solriro.Models;
 using Solriro.Types;
-using CommonUI.Exceptions;
 using CommonUI.UserControls.DeviceTree;
-using AldaTia.Communications;
 using AldaTia.Logs;
 using AldaTia.Utilities;
 using AldaTia.Utilities.Attributes;
 using AldaTia.Utilities.Helpers;
-using AldaTia.Utilities.IO;
-using BelriNor.CommunicationDefinition;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model.Managers;
 using BelriNor.Properties;
@@ -947,7 +943,7 @@ namespace BelriNor.Model
 			// redrawn here.
 			if (this.loggingIndex >= this.loggingDataMax)
 			{
-				return LoggingStatus.Ended;
+				return LoggingStatus.DataMax;
 			}
 
 
@@ -979,7 +975,7 @@ namespace BelriNor.Model
 						}
 					});
 
-			return LoggingStatus.Undone;
+			return LoggingStatus.Continue;
 		}
 
 		#endregion

@@ -92,6 +92,15 @@ namespace BelriNor.Model
         [DataMember]
         public HLG2BankSetting BankSetting { get; set; } = default(HLG2BankSetting);
 
+        /// <summary>
+        /// 複製を作る
+        /// </summary>
+        /// <returns>複製</returns>
+        public HLGControllerSetting DeepCopy()
+        {
+            return AldaTia.Utilities.Helpers.DeepCopyHelper.DeepCopy(this);
+        }
+
         private void InitValue()
         {
 

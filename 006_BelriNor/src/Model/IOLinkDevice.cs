@@ -1,10 +1,8 @@
 using CommonUI.UserControls.DeviceTree;
 using CommonUI.UserControls.PropertyGrid;
-using Solriro.Drivers.Device;
 using Solriro.Drivers.EZSocket;
 using Solriro.Models;
 using Solriro.Types;
-using AldaTia.Application;
 using AldaTia.Logs;
 using AldaTia.Utilities.Helpers;
 using BelriNor.Model.Managers;
@@ -12,7 +10,6 @@ using BelriNor.Utilities.BitExtractors;
 using BelriNor.View;
 using BelriNor.ViewModel;
 using Microsoft.Win32;
-using PlcDriver.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -316,7 +313,7 @@ namespace BelriNor.Model
 
         public ConetEnums.ConnectionTypes ConnectionType
         {
-            get { return ConetEnums.ConnectionTypes.IOLink; }
+            get { return ConetEnums.ConnectionTypes.IoLink; }
         }
 
         public ConetEnums.ConnectionStatus ConnectionState
@@ -368,7 +365,7 @@ namespace BelriNor.Model
                 {
                     return DisplayStates.None;
                 }
-                else if (this.ConnectionState == ConetEnums.ConnectionStatus.Disconnect)
+                else if (this.ConnectionState == ConetEnums.ConnectionStatus.Disconnected)
                 {
                     return DisplayStates.Error;
                 }
@@ -411,7 +408,7 @@ namespace BelriNor.Model
                 {
                     return string.Empty;
                 }
-                else if (this.ConnectionState == ConetEnums.ConnectionStatus.Disconnect)
+                else if (this.ConnectionState == ConetEnums.ConnectionStatus.Disconnected)
                 {
                     return BelriNor.Properties.Resources.IOLinkDeviceDisplayStateDisconnect;
                 }
@@ -675,7 +672,7 @@ namespace BelriNor.Model
 
         public LoggingStatus ReadLoggingValue()
         {
-            return LoggingStatus.None;
+            return LoggingStatus.Stop;
         }
 
         public void ClearLoggingValue()
@@ -959,7 +956,7 @@ namespace BelriNor.Model
                 {
                     var command = new CPUBufferMemoryCommand
                     {
-                        Code = EZSCommandBase.CommandCodeTypes.Read,
+                        Code = EZSCommandBase.CommandCodeTypes.RD,
                         FirstWordNo = (uint)this.ReadIndexIn,
                         WordSize = (int)Math.Ceiling((decimal)inlength / 2),
                         XyTop = this.XyTop,
@@ -977,7 +974,7 @@ namespace BelriNor.Model
                 {
                     var command = new CPUBufferMemoryCommand
                     {
-                        Code = EZSCommandBase.CommandCodeTypes.Read,
+                        Code = EZSCommandBase.CommandCodeTypes.RD,
                         FirstWordNo = (uint)this.ReadIndexOut,
                         WordSize = (int)Math.Ceiling((decimal)outlength / 2),
                         XyTop = this.XyTop,
@@ -1005,7 +1002,7 @@ namespace BelriNor.Model
                 {
                     var command = new CPUBufferMemoryCommand
                     {
-                        Code = EZSCommandBase.CommandCodeTypes.Write,
+                        Code = EZSCommandBase.CommandCodeTypes.WD,
                         FirstWordNo = (uint)this.WriteIndexOut,
                         Data = data,
                         WordSize = (int)Math.Ceiling((decimal)data.Length / 2),
@@ -1041,7 +1038,7 @@ namespace BelriNor.Model
 
         public CopyStatus CanCopy()
         {
-            return CopyStatus.Success;
+            return CopyStatus.Possibility;
         }
 
         public object Copy()
@@ -1053,17 +1050,17 @@ namespace BelriNor.Model
         {
             IOLinkDevice sourceDevice = sourceObject as IOLinkDevice;
             if (sourceDevice == null)
-                return PasteStatus.ContentError;
+                return PasteStatus.Impossible;
             if (sourceDevice.IODD == null)
-                return PasteStatus.ContentError;
+                return PasteStatus.Impossible;
 
             // Pasting is allowed only between devices with the same vendor and device id in their
             // description files. This device must have a description file, or this line throws.
             if (IODD.CurrentDescription.DeviceIdentity.VendorId == sourceDevice.IODD.CurrentDescription.DeviceIdentity.VendorId
                 && IODD.CurrentDescription.DeviceIdentity.DeviceId == sourceDevice.IODD.CurrentDescription.DeviceIdentity.DeviceId)
-                return PasteStatus.Success;
+                return PasteStatus.Possibility;
             else
-                return PasteStatus.ContentError;
+                return PasteStatus.Impossible;
         }
 
         public bool Paste(object sourceObject)

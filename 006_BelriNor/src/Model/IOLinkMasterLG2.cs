@@ -314,7 +314,7 @@ namespace BelriNor.Model
             });
 
             // IOLinkポートを構築
-            ConnectionType = ConetEnums.ConnectionTypes.EtherNetIP;
+            ConnectionType = ConetEnums.ConnectionTypes.EtherNetIp;
             Ports = new List<IOLinkPort>();
             for (var i = 0; i < PortNum; i++)
             {
@@ -332,7 +332,7 @@ namespace BelriNor.Model
             }
 
             //通信種別がSerialの場合はキーからシリアルNoを取得する
-            if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConetEnums.ConnectionTypes.Serial))
+            if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConetEnums.ConnectionTypes.Rs232c))
             {
                 // For serial connections, bytes 4 to 11 of DeviceCode are read as an 8-character
                 // ASCII serial number.
@@ -393,7 +393,7 @@ namespace BelriNor.Model
                 Ports.Add(port);
             }
 
-            ConnectionType = ConetEnums.ConnectionTypes.EtherNetIP;
+            ConnectionType = ConetEnums.ConnectionTypes.EtherNetIp;
             IsEnabled = true;
         }
 
@@ -472,7 +472,7 @@ namespace BelriNor.Model
         /// <returns>ロギング状態</returns>
         public LoggingStatus ReadLoggingValue()
         {
-            return LoggingStatus.Disable;
+            return LoggingStatus.Stop;
         }
 
         /// <summary>
@@ -491,7 +491,7 @@ namespace BelriNor.Model
             // CPUBufferMemoryCommand :CPUバッファメモリアクセス
             var cr = new CPUBufferMemoryCommand
             {
-                Code = EZSCommandBase.CommandCodeTypes.Read,
+                Code = EZSCommandBase.CommandCodeTypes.RD,
                 FirstWordNo = (uint)comm.Option.RxTopAddress,
                 WordSize = (int)comm.Option.RxSize,
                 XyTop = comm.Option.XyTop
@@ -678,7 +678,7 @@ namespace BelriNor.Model
         {
 			// Serial connections never go out on the network: the command fills in a dummy
 			// response built from SerialNo and reports success.
-			if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConetEnums.ConnectionTypes.Serial))
+			if (DeviceInfo.ConnectionInfo.Type.HasFlag(ConetEnums.ConnectionTypes.Rs232c))
 			{
 				command.DummyResponse(SerialNo);
 				System.Threading.Thread.Sleep(1);
@@ -688,10 +688,10 @@ namespace BelriNor.Model
 			//EIPの場合通信完了まで待機して結果を返却
 			switch (command.CommType)
             {
-                case EZSCommandBase.CommTypes.CpuBuffer:
+                case EZSCommandBase.CommTypes.BufferMemory:
                     return comm.CPUBufferMemory(command);
-                case EZSCommandBase.CommTypes.Session:
-                case EZSCommandBase.CommTypes.Tag:
+                case EZSCommandBase.CommTypes.SLMPISDU:
+                case EZSCommandBase.CommTypes.SLMPDualPortMemory:
                     return comm.SLMP_DualPortMemory(command);
             }
 

@@ -1,11 +1,9 @@
 using BelriNor.Drivers.HLG.Command;
 using Solriro.Models;
 using Solriro.Types;
-using Solriro.Types.Items;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using BelriNor.Application;
 using BelriNor.Model.Managers;
 using BelriNor.Properties;
 using BelriNor.ViewModel;

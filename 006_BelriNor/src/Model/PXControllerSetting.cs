@@ -36,7 +36,7 @@ namespace BelriNor.Model
         /// 出力モード（警告）
         /// </summary>
         [DataMember]
-        public ConetEnums.OutputModes OutputMode { get; set; } = ConetEnums.OutputModes.NORMALLY_CLOSE;
+        public ConetEnums.OutputModes OutputMode { get; set; } = ConetEnums.OutputModes.NC;
         /// <summary>
         /// ヒステリシス
         /// </summary>

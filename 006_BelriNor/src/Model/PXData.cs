@@ -129,7 +129,7 @@ namespace BelriNor.Model
             // sample with no views.
             if (ViewDatas == null)
             {
-                ConetLog.Assert(true, LogTypes.ERROR, "ViewDatasが存在しません");
+                ConetLog.Assert(false, LogTypes.ERROR, "ViewDatasが存在しません");
                 return returnValue;
             }
             foreach (var iviewData in ViewDatas.Select((v, i) => new { v, i }))
@@ -138,7 +138,7 @@ namespace BelriNor.Model
                 // so a 7000 reading plots as 6000. Negative values pass through unchanged.
                 returnValue.Add(new PXPoint(0.0, 0.0, iviewData.i,
                     iviewData.v.Distance <= 6000 ? iviewData.v.Distance : 6000,
-                    PXMath.ConvertAngleToDecimal(iviewData.v.AngleRawData), mountAngle));
+                    (double)PXMath.ConvertAngleToDecimal(iviewData.v.AngleRawData), mountAngle));
             }
 
             return returnValue;

@@ -2986,6 +2986,12 @@ namespace BelriNor.Properties {
             }
         }
         
+        internal static string MsgHLGOptionPasswordPasswordNotMatchHL2 {
+            get {
+                return ResourceManager.GetString("MsgHLGOptionPasswordPasswordNotMatchHL2", resourceCulture);
+            }
+        }
+        
         /// <summary>
         /// Used as written; the key has to match the resource entry exactly for the lookup to
         /// succeed.

@@ -69,13 +69,22 @@ namespace Solriro.Drivers
         }
 
         /// <summary>
-        /// ポートを閉じる
+        /// ポートを閉じる。閉じた (または開いていない) とき true、失敗したとき false。
         /// </summary>
-        public void Close()
+        public bool Close()
         {
-            if (this.port.IsOpen)
+            try
             {
-                this.port.Close();
+                if (this.port.IsOpen)
+                {
+                    this.port.Close();
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                ConetLog.Print(LogLevels.Warn, LogTypes.Communication, ex.Message);
+                return false;
             }
         }
 

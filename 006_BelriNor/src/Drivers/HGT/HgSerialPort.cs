@@ -61,7 +61,7 @@ namespace BelriNor.Drivers.HGT
 
             if (!AppManager.Instance.PortList[port].IsOpen)
             {
-                if (!AppManager.Instance.PortList[port].Open(serialOptions.Port, serialOptions.Baundrate, serialOptions.DataBit, serialOptions.ParityBit, serialOptions.StopBit))
+                if (!AppManager.Instance.PortList[port].Open(port, serialOptions.Baundrate, serialOptions.DataBit, serialOptions.ParityBit, serialOptions.StopBit))
                 {
                     return false;
                 }

@@ -168,23 +168,23 @@ namespace BelriNor.Drivers.HLG
 
                 switch (serialOptions.Baundrate)
                 {
-                    case ConetEnums.Baudrates.B9600:
+                    case ConetEnums.Baudrates.Br9600bps:
                         baudRate = 9600.0;
                         break;
 
-                    case ConetEnums.Baudrates.B19200:
+                    case ConetEnums.Baudrates.Br19200bps:
                         baudRate = 19200.0;
                         break;
 
-                    case ConetEnums.Baudrates.B38400:
+                    case ConetEnums.Baudrates.Br38400bps:
                         baudRate = 38400.0;
                         break;
 
-                    case ConetEnums.Baudrates.B115200:
+                    case ConetEnums.Baudrates.Br115200bps:
                         baudRate = 115200.0;
                         break;
 
-                    case ConetEnums.Baudrates.B230400:
+                    case ConetEnums.Baudrates.Br230400bps:
                         baudRate = 230400.0;
                         break;
 
@@ -567,19 +567,19 @@ namespace BelriNor.Drivers.HLG
 
             switch (serialOptions.Baundrate)
             {
-                case ConetEnums.Baudrates.B9600:
+                case ConetEnums.Baudrates.Br9600bps:
                     baudRate = 9600;
                     // Below 38400 baud, 4.5 characters of 11 bits are used, e.g. 11 * 4.5 / 9600 *
                     // 1000 = 5.16 ms, rounded up to 6 ms.
                     characterCount = 4.5;
                     break;
 
-                case ConetEnums.Baudrates.B19200:
+                case ConetEnums.Baudrates.Br19200bps:
                     baudRate = 19200;
                     characterCount = 4.5;
                     break;
 
-                case ConetEnums.Baudrates.B38400:
+                case ConetEnums.Baudrates.Br38400bps:
                     baudRate = 38400;
                     characterCount = 1.0;
                     // From 38400 baud up, a fixed 1.75 ms is added to one character time, e.g. at
@@ -587,13 +587,13 @@ namespace BelriNor.Drivers.HLG
                     takeTimeMsec = 1.75;
                     break;
 
-                case ConetEnums.Baudrates.B115200:
+                case ConetEnums.Baudrates.Br115200bps:
                     baudRate = 115200;
                     characterCount = 1.0;
                     takeTimeMsec = 1.75;
                     break;
 
-                case ConetEnums.Baudrates.B230400:
+                case ConetEnums.Baudrates.Br230400bps:
                     baudRate = 230400;
                     characterCount = 1.0;
                     takeTimeMsec = 1.75;

@@ -83,7 +83,7 @@ namespace BelriNor.Drivers.HLG {
             client.ReceiveTimeout = (int)command.CdcTimeout;
             break;
                   
-          case TCPConnectionStatus.Creating:
+          case TCPConnectionStatus.Creating: {
             // クライアント未作成
             var ipAddress = connectionInfo.IPv4.First().IpAddress;
             var port = connectionInfo.IPv4.First().Port2.Number;
@@ -107,6 +107,7 @@ namespace BelriNor.Drivers.HLG {
               }
             }
             break;
+          }
                   
           default:
             // 再接続をバックグラウンドで行う

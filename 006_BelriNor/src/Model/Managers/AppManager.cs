@@ -6,8 +6,6 @@ using AldaTia.Logs;
 using AldaTia.Utilities.Helpers;
 using DordeLin;
 using CommonUI.UserControls.DeviceTree;
-using BelriNor.ViewModel.Pages.IOLinkCommPageViewModel;
-using BelriNor.ViewModel.Pages.SettingChangeAndCommPageViewModel;
 using BelriNor.ViewModel.Pages;
 using System;
 using System.Collections.Generic;
@@ -18,11 +16,8 @@ using System.Reflection;
 using System.Windows.Media.Imaging;
 using System.Diagnostics;
 using System.Threading;
-using BelriNor.ViewModel.Pages.SettingChangeAndCommPageViewModel.HangGrader;
 using System.Threading.Tasks;
 using AldaTia.Utilities.Helpers;
-using BelriNor.ViewModel.Pages.SettingChangeAndCommPageViewModel.PXProgram;
-using BelriNor.ViewModel.Pages.SettingChangeAndCommPageViewModel.HangGraderLG2;
 using System.Xml;
 using System.Windows;
 using System.Windows.Threading;
@@ -192,15 +187,15 @@ namespace BelriNor.Model.Managers
         {
             //Devie.ProductID       ,接続
             //HG-LG2-RS485J
-            {Hlg203jIPv4ProductId   ,ConnectionTypes.Ipv4 },
+            {Hlg203jIPv4ProductId   ,ConnectionTypes.IPv4 },
             {Hlg203Rs485ProductId   ,ConnectionTypes.Rs485 },
-            {Hlg205jIPv4ProductId   ,ConnectionTypes.Ipv4 },
+            {Hlg205jIPv4ProductId   ,ConnectionTypes.IPv4 },
             {Hlg205Rs485ProductId   ,ConnectionTypes.Rs485 },
-            {Hlg208jIPv4ProductId   ,ConnectionTypes.Ipv4 },
+            {Hlg208jIPv4ProductId   ,ConnectionTypes.IPv4 },
             {Hlg208Rs485ProductId   ,ConnectionTypes.Rs485 },
-            {Hlg212jIPv4ProductId   ,ConnectionTypes.Ipv4 },
+            {Hlg212jIPv4ProductId   ,ConnectionTypes.IPv4 },
             {Hlg212Rs485ProductId   ,ConnectionTypes.Rs485 },
-            {Hlg225jIPv4ProductId   ,ConnectionTypes.Ipv4 },
+            {Hlg225jIPv4ProductId   ,ConnectionTypes.IPv4 },
             {Hlg225Rs485ProductId   ,ConnectionTypes.Rs485 },
         };
 
@@ -431,7 +426,7 @@ namespace BelriNor.Model.Managers
                 // The dictionary indexer throws KeyNotFoundException for a product ID that is not
                 // a key of ConnectionTypeMapping, so every device reaching this line needs an
                 // entry there.
-                if (ConnectionTypeMapping[info.DeviceId.ProductId] == ConnectionTypes.Ipv4)
+                if (ConnectionTypeMapping[info.DeviceId.ProductId] == ConnectionTypes.IPv4)
                 {
                     numberOfLost = 2; //IPv4なら2回
                 }
@@ -1148,7 +1143,7 @@ namespace BelriNor.Model.Managers
             {
                 // Only devices whose type is exactly USB, not a combination of flags, claim a
                 // port. Every other port is reported as unsearched.
-                if (!foundDevices.Values.Any(device => device != null && device.DeviceInfo.ConnectionInfo.Type == ConnectionTypes.USB && device.DeviceInfo.ConnectionInfo.SerialOptions.Port.Equals(port)))
+                if (!foundDevices.Values.Any(device => device != null && device.DeviceInfo.ConnectionInfo.Type == ConnectionTypes.Usb && device.DeviceInfo.ConnectionInfo.SerialOptions.Port.Equals(port)))
                 {
                     ports.Add(port);
                 }
@@ -1162,7 +1157,7 @@ namespace BelriNor.Model.Managers
                 if (processes.Count() == 0)
                 {
                     //エミュレータ接続のデバイスがある場合のみ起動する
-                    if (foundDevices.Values.Any(d => d != null && d.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.Emulator)))
+                    if (foundDevices.Values.Any(d => d != null && d.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.Mock)))
                     {
                         try
                         {

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Threading;
-using Conet;
 using BelriNor.Model.Managers;
 using Solriro.Models;
 using System;

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using CommonUI.Behaviors;
 using AldaTia.Utilities.Attributes;
 using BelriNor.Model;
 using BelriNor.Model.Managers;

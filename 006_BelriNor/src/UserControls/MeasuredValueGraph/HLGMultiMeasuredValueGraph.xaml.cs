@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using BelriNor.Model;
 using BelriNor.Properties;
+using BelriNor.ViewModel;
 using BelriNor.ViewModel.Items;
 using BelriNor.ViewModel.Pages;
 using OxyPlot;

@@ -303,7 +303,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
 			{
 				if (item.HlgController != null)
 				{
-					if (item.IsGraphVisible && item.HlgController.ConnectionState == Solriro.Types.ConetEnums.ConnectionStatus.Connect)
+					if (item.IsGraphVisible && item.HlgController.ConnectionState == Solriro.Types.ConetEnums.ConnectionStatus.Connected)
 					{
 						var series = this.CreateLineSeries(item.HlgController.ReceivedWave, item.GraphColor);
 						this.oxyPlot.Series.Add(series);

@@ -1,6 +1,5 @@
 using BelriNor.Model;
 using BelriNor.Properties;
-using BelriNor.Util;
 using OxyPlot;
 using OxyPlot.Wpf;
 using OxyPlot.Series;

@@ -1,4 +1,3 @@
-using SolveRex.Model;
 using SolveRex.ViewModel;
 using BelriNor.Properties;
 using OxyPlot;

@@ -126,7 +126,7 @@ namespace BelriNor.Utilities.Helpers
                     }
                     if (!pxc.WriteFirm((ushort)position, data.Skip(position).Take(remain).ToArray()))
                     {
-                        return FirmwareUpdateErrorTypes.SetSizeCRCFailed;
+                        return FirmwareUpdateErrorTypes.WriteFailed;
                     }
                     position += remain;
                     // Integer division, so the progress moves in whole percents.

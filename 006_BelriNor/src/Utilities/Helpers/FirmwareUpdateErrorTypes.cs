@@ -39,7 +39,7 @@ namespace BelriNor.Utilities.Helpers
         /// <summary>
         /// 書き込み失敗
         /// </summary>
-        WriteFailed = 5,
+        WriteFailed = 6,
 
         /// <summary>
         /// 不明

@@ -2,7 +2,6 @@
 
 using System.Windows;
 using System.Windows.Controls;
-using BelriNor.ViewModel.Base;
 using BelriNor.ViewModel.Pages;
 
 #endregion

@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using AldaTia;
 using CommonUI.UserControls.DeviceTree;
-using BelriNor.ViewModel.Base;
 using BelriNor.ViewModel.Pages;
 using System.Runtime.CompilerServices;
 

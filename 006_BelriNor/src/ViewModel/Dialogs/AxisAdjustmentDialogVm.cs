@@ -2,9 +2,9 @@ using System;
 using System.Timers;
 using System.Windows;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using BelriNor.Model;
 using BelriNor.Model.Managers;
 using BelriNor.Drivers.HGT.Command;
@@ -188,7 +188,7 @@ namespace BelriNor.ViewModel.Dialogs
                 // is shown.
                 if (!isCommSuccessed)
                 {
-                    ShowMessageDialog.Invoke(HgController.GetComErrorMessage(), MessageTypes.Info);
+                    ShowMessageDialog.Invoke(HgController.GetComErrorMessage(), MessageTypes.Information);
                     ConetLog.Print(LogLevels.Error, LogTypes.View, "[CalibrationSettingDialogVm][ExitDialog]光軸調整モード変更中に通信異常発生");
                 }
             }
@@ -283,16 +283,16 @@ namespace BelriNor.ViewModel.Dialogs
             CloseSplash.Invoke();
             if (isRegisterSccessed)
             {
-                ShowMessageDialog.Invoke(Properties.Resources.MsgAdjustmentRegistSuccess, MessageTypes.Info);
+                ShowMessageDialog.Invoke(Properties.Resources.MsgAdjustmentRegistSuccess, MessageTypes.Information);
                 isReferenceWaveRegisterd = true;
             }
             else if (registStatus == ReferenceWaveRegistStatus.Failure)
             {
-                ShowMessageDialog.Invoke(Properties.Resources.MsgAdjustmentRegistFailure, MessageTypes.Info);
+                ShowMessageDialog.Invoke(Properties.Resources.MsgAdjustmentRegistFailure, MessageTypes.Information);
             }
             else
             {
-                ShowMessageDialog.Invoke(HgController.GetComErrorMessage(), MessageTypes.Info);
+                ShowMessageDialog.Invoke(HgController.GetComErrorMessage(), MessageTypes.Information);
             }
             // The dialog closes whatever the result; isReferenceWaveRegisterd decides whether
             // ExitDialog restores the mode.
@@ -348,7 +348,7 @@ namespace BelriNor.ViewModel.Dialogs
                 // UI側のスレッドに決着した後の処理の登録。※グラフ操作はUI側から行うため
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    ShowMessageDialog.Invoke(Properties.Resources.MsgDialogError, MessageTypes.Info);
+                    ShowMessageDialog.Invoke(Properties.Resources.MsgDialogError, MessageTypes.Information);
                     // The forced flag is set before closing, so ExitDialog does not try to restore
                     // the mode on a device that is in error.
                     isCloseForce = true;

@@ -3,7 +3,8 @@ namespace BelriNor.ViewModel.Dialogs
     using AldaTia.Logs;
     using AldaTia.Utilities;
     using AldaTia.Utilities.Attributes;
-    using SolveRex.MessageDialog;
+    using SolveRex;
+    using static SolveRex.MessageDialog;
     using SolveRex.ViewModel;
     using Solriro.Models;
     using BelriNor.Model;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using Solriro.Models;
 using Solriro.Models.Managers;
@@ -152,10 +152,10 @@ namespace BelriNor.ViewModel.Dialogs
             // the indexer throw KeyNotFoundException, and there is no fallback.
             var dict = new Dictionary<Solriro.Models.BankNumbers, InitParameter>
             {
-                { BankNumbers.Single, InitParameter.Bank1 },
-                { BankNumbers.Dual, InitParameter.Bank2 },
-                { BankNumbers.Three, InitParameter.Bank3 },
-                { BankNumbers.Four, InitParameter.Bank4 }
+                { BankNumbers.Bank1, InitParameter.Bank1 },
+                { BankNumbers.Bank2, InitParameter.Bank2 },
+                { BankNumbers.Bank3, InitParameter.Bank3 },
+                { BankNumbers.Bank4, InitParameter.Bank4 }
             };
             return dict[num];
         }
@@ -173,7 +173,7 @@ namespace BelriNor.ViewModel.Dialogs
             // 書き込み禁止なら抜け。
             if (AppSettings.Instance.IsWriteLock)
             {
-                ShowMessageDialog(Resources.MsgWriteLock, MessageTypes.Info);
+                ShowMessageDialog(Resources.MsgWriteLock, MessageTypes.Information);
                 return;
             }
 
@@ -244,7 +244,7 @@ namespace BelriNor.ViewModel.Dialogs
                     PollingManager.Instance.IsEnabled = false;
 
                     // タイムアウト時間を越えてもポーリングが停止しない場合、ここで終了する。
-                    if (!hlgController.WaitUntilStopPollingManager(threshold: 50, timeout: 60000))
+                    if (!hlgController.WaitUntilStopPollingManager(delayMSec: 50, timeoutMSec: 60000))
                     {
                         return false;
                     }
@@ -282,11 +282,11 @@ namespace BelriNor.ViewModel.Dialogs
                     msg = string.Format(Resources.MsgBankInitializingSuccess,
                                         EnumDisplayNameBaseAttribute.GetLabel(SelectedBank));
 
-                    ShowMessageDialog(msg, MessageTypes.Info);
+                    ShowMessageDialog(msg, MessageTypes.Information);
                 }
                 else
                 {
-                    ShowMessageDialog(hlgController.GetComErrorMessage(), MessageTypes.Info);
+                    ShowMessageDialog(hlgController.GetComErrorMessage(), MessageTypes.Information);
                 }
 
             }

@@ -5,7 +5,7 @@ using System.Timers;
 using Solriro.Types;
 using AldaTia.Logs;
 using SolveRex;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Drivers.HGT.Command;
 using BelriNor.Model;
@@ -274,7 +274,7 @@ namespace BelriNor.ViewModel.Dialogs
 
                 // When offline, nothing is sent and isCommSuccessed stays false, so the
                 // communication error is still reported.
-                if (HgController.ConnectionState == ConnectionStatus.Online)
+                if (HgController.ConnectionState == ConnectionStatus.Connected)
                 {
                     ShowSplash.Invoke(Resources.MsgCalibrationLeave, null);
 
@@ -603,7 +603,7 @@ namespace BelriNor.ViewModel.Dialogs
         private void ErrorPollingHander(object sender, PollingEventArgs pollingEventArgs)
         {
             //エラー発生の有無を確認しない場合はスキップ
-            if ((HgController.ConnectionState == ConnectionStatus.Online) && (HgController.ErrorCount == 0))
+            if ((HgController.ConnectionState == ConnectionStatus.Connected) && (HgController.ErrorCount == 0))
             {
                 return;
             }

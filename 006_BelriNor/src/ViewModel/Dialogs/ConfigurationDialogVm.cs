@@ -1,7 +1,8 @@
 namespace BelriNor.ViewModel.Dialogs
 {
     using AldaTia.Logs;
-    using SolveRex.MessageDialog;
+    using SolveRex;
+    using static SolveRex.MessageDialog;
     using SolveRex.ViewModel;
     using BelriNor.Model;
     using BelriNor.Properties;

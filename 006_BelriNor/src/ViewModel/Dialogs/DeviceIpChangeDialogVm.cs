@@ -3,7 +3,7 @@ using AldaTia.Utilities.Helpers;
 using Solriro.Drivers.Solriro;
 using Solriro.Models;
 using Solriro.Models.Managers;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Model.Managers;
@@ -272,7 +272,7 @@ namespace BelriNor.ViewModel.Dialogs
         {
             if (AppSettings.Instance.IsWriteLock)
             {
-                ((MainWindowVm)System.Windows.Application.Current.MainWindow.DataContext).ShowMessageDialog(Resources.MsgWriteLock, MessageTypes.Info);
+                ((MainWindowVm)System.Windows.Application.Current.MainWindow.DataContext).ShowMessageDialog(Resources.MsgWriteLock, MessageTypes.Information);
                 return;
             }
 
@@ -282,14 +282,14 @@ namespace BelriNor.ViewModel.Dialogs
                 // 空文字チェック。
                 if (string.IsNullOrEmpty(Lockcode))
                 {
-                    ShowMessageDialog(Resources.MsgHLGLockCodeNotInput, MessageTypes.Info);
+                    ShowMessageDialog(Resources.MsgHLGLockCodeNotInput, MessageTypes.Information);
                     return;
                 }
 
                 // 桁数チェック。
                 if (Lockcode.Length != lockCodeCharLength)
                 {
-                    ShowMessageDialog(Resources.MsgHLGLockCodeCharLengthDiffer, MessageTypes.Info);
+                    ShowMessageDialog(Resources.MsgHLGLockCodeCharLengthDiffer, MessageTypes.Information);
                     return;
                 }
             }
@@ -389,7 +389,7 @@ namespace BelriNor.ViewModel.Dialogs
                     AppManager.Instance.ClearFoundDevice(item.ConetDevice);
                 }
 
-                ShowMessageDialog(Resources.MsgDeviceIpSettingSuccess, MessageTypes.Info);
+                ShowMessageDialog(Resources.MsgDeviceIpSettingSuccess, MessageTypes.Information);
 
                 CloseDialogWindow();
                 return;
@@ -398,13 +398,13 @@ namespace BelriNor.ViewModel.Dialogs
             {
                 CloseSplash();
 
-                ShowMessageDialog(Resources.MsgHLGLockCodeInvalid, MessageTypes.Info);
+                ShowMessageDialog(Resources.MsgHLGLockCodeInvalid, MessageTypes.Information);
             }
             else
             {
                 CloseSplash();
 
-                ShowMessageDialog(Resources.MsgDeviceIpSettingFailure, MessageTypes.Info);
+                ShowMessageDialog(Resources.MsgDeviceIpSettingFailure, MessageTypes.Information);
             }
         }
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Model.Managers;
@@ -254,7 +254,7 @@ namespace BelriNor.ViewModel.Dialogs
                     {
                         // This always shows the error message of the first online device, even if
                         // a different device failed.
-                        ShowMessageDialog(onlineDevices[0].GetComErrorMessage(), MessageTypes.Info);
+                        ShowMessageDialog(onlineDevices[0].GetComErrorMessage(), MessageTypes.Information);
                         CloseSplash();
                         return;
                     }

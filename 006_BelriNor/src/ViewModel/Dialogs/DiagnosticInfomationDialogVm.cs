@@ -1,18 +1,11 @@
 using Solriro.Models;
 using Solriro.Models.Managers;
-using Solriro.Models.Settings;
 using Solriro.Types;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model;
-using BelriNor.Model.Devices;
 using BelriNor.Model.Managers;
-using BelriNor.Model.Settings;
 using BelriNor.Properties;
-using BelriNor.View.Windows;
-using BelriNor.ViewModel.Controls;
-using BelriNor.ViewModel.DeviceManagement;
 using BelriNor.ViewModel.Items;
-using BelriNor.ViewModel.Windows;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -146,7 +139,7 @@ namespace BelriNor.ViewModel.Dialogs
                                         }
                                         else
                                         {
-                                            var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.ERROR);
+                                            var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Error);
                                             // Only undefined codes are also added to the device's
                                             // own error list. This runs on every tick while the
                                             // flag stays set, so that list grows by one entry per
@@ -157,7 +150,7 @@ namespace BelriNor.ViewModel.Dialogs
                                     }
                                     else
                                     {
-                                        var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.ERROR);
+                                        var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Error);
                                         hlgDevice.DeviceInfo.Status.Errors.Add(error);
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, error, "Abnormal", "Undefined Abnormal", null));
                                     }
@@ -190,14 +183,14 @@ namespace BelriNor.ViewModel.Dialogs
                                         {
                                             // Undefined warnings fall back to the WARNING type
                                             // with the generic "Caution" label.
-                                            var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.WARNING);
+                                            var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Warning);
                                             hlgDevice.DeviceInfo.Status.Errors.Add(warning);
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, warning, "Caution", "Undefined Caution", null));
                                         }
                                     }
                                     else
                                     {
-                                        var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.WARNING);
+                                        var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Warning);
                                         hlgDevice.DeviceInfo.Status.Errors.Add(warning);
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, warning, "Caution", "Undefined Caution", null));
                                     }
@@ -230,14 +223,14 @@ namespace BelriNor.ViewModel.Dialogs
                                         {
                                             // Undefined notices fall back to the NOTIFY type with
                                             // the generic "Notification" label.
-                                            var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.NOTIFY);
+                                            var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Notification);
                                             hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, alarm, "Notification", "Undefined Notification", null));
                                         }
                                     }
                                     else
                                     {
-                                        var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.NOTIFY);
+                                        var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Notification);
                                         hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, alarm, "Notification", "Undefined Notification", null));
                                     }

@@ -1,4 +1,3 @@
-using BelriNor.Model.Devices;
 using System;
 using System.Collections.Generic;
 using BelriNor.Properties;
@@ -210,7 +209,7 @@ namespace BelriNor.ViewModel.Dialogs
         /// </summary>
         private async void ExecuteOkCommandAsync()
         {
-            if (this.ShowMessageDialog(Resources.MsgPCEthernetSetting, SolveRex.MessageDialog.MessageTypes.YESNO) != MessageBoxResult.Yes)
+            if (this.ShowMessageDialog(Resources.MsgPCEthernetSetting, SolveRex.MessageDialog.MessageTypes.YesNo) != MessageBoxResult.Yes)
             {
                 return;
             }
@@ -261,12 +260,12 @@ namespace BelriNor.ViewModel.Dialogs
             // stays open so the user can change the values and try again.
             if (exitCode == 0)
             {
-                ShowMessageDialog(Resources.MsgPCEthernetSettingSuccess, SolveRex.MessageDialog.MessageTypes.INFORMATION);
+                ShowMessageDialog(Resources.MsgPCEthernetSettingSuccess, SolveRex.MessageDialog.MessageTypes.Information);
                 this.CloseDialogWindow();
             }
             else
             {
-                ShowMessageDialog(Resources.MsgPCEthernetSettingFailure, SolveRex.MessageDialog.MessageTypes.INFORMATION);
+                ShowMessageDialog(Resources.MsgPCEthernetSettingFailure, SolveRex.MessageDialog.MessageTypes.Information);
             }
         }
 

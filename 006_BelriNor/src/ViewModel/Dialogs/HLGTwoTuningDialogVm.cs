@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model;
@@ -52,7 +52,7 @@ namespace BelriNor.ViewModel.Dialogs
             TwoTuningStatus status = TwoTuningStatus.TuneFailed;
             // The status is read before the window is shown. A device already waiting for its
             // second step opens with only the second button enabled.
-            controller.ReadTwoTuningStatus(out status);
+            controller.ReadTwoTuningStatus(ref status);
             if(status==TwoTuningStatus.SecondTuning)
             {
                 isFirstTuningFinished = true;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Properties;
@@ -107,7 +107,7 @@ namespace BelriNor.ViewModel.Dialogs
         /// <summary>
         ///  コネットデバイスを取得(デバイスツリ用)
         /// </summary>
-        public IDeviceTreeItem DeviceTreeItem { get { return conetDevice; } }
+        public IDeviceTreeItem DeviceTreeItem { get { return (IDeviceTreeItem)conetDevice; } }
 
         /// <summary>
         ///  エラー一覧取得用プロパティ.

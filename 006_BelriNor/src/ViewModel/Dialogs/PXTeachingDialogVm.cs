@@ -1,4 +1,4 @@
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Logs;
 using AldaTia.Utilities.Helpers;
 using SolveRex;
@@ -488,7 +488,7 @@ namespace BelriNor.ViewModel.Dialogs
             }
 
             // 1つ前のイベントが処理中なら、何もしない。
-            if (this.isTimerEventExecuting && !this.controller.ConnectionType.HasFlag(ConnectionTypes.Simulator))
+            if (this.isTimerEventExecuting && !this.controller.ConnectionType.HasFlag(ConnectionTypes.Mock))
             {
                 ConetLog.Print(LogLevels.Warning, LogTypes.MethodCall, "前回のタイマ処理が終わっていません。");
                 this.isTimerEventExecuting = false;
@@ -692,7 +692,7 @@ namespace BelriNor.ViewModel.Dialogs
         private void ErrorPollingHander(object o, PollingEventArgs pollingEventArgs)
         {
             // 通信エラーを検知したときの動作
-            if (this.controller.ConnectionState != ConnectionStatus.Online)
+            if (this.controller.ConnectionState != ConnectionStatus.Connected)
             {
                 // The polling event arrives off the UI thread; the message dialog and closing must
                 // run through the Dispatcher. It can fire on every slow poll until ExitDialog

@@ -1,6 +1,6 @@
 using AldaTia.Logs;
 using AldaTia.Utilities.Helpers;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using System;

@@ -1,6 +1,6 @@
 using AldaTia.Logs;
 using AldaTia.Utilities.Attributes;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model;

@@ -3,7 +3,6 @@ using CommonUI.UserControls.DeviceTree;
 using Solriro.Models;
 using AldaTia;
 using AldaTia.Logs;
-using SolveRex.Ex;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Model.Managers;

@@ -1,5 +1,4 @@
 using BelriNor.Utilities.Attributes;
-using BelriNor.Utilities.Conversion;
 
 namespace BelriNor.ViewModel.Dialogs
 {

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.Utilities.Helpers;
 using SolveRex.ViewModel;
 using BelriNor.Drivers.HGT.Command;
@@ -1274,7 +1274,7 @@ namespace BelriNor.ViewModel.Dialogs
         {
             // Nothing happens while the device is online with no errors. Going offline or any
             // error count closes the dialog.
-            if (HgController.ConnectionState == Solriro.Types.ConetEnums.ConnectionStatus.OnLine && HgController.ErrorCount == 0)
+            if (HgController.ConnectionState == Solriro.Types.ConetEnums.ConnectionStatus.Connected && HgController.ErrorCount == 0)
             {
                 return;
             }

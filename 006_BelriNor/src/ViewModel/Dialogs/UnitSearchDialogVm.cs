@@ -1,4 +1,4 @@
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Drivers.HGT;
 using BelriNor.Drivers.HLG;
@@ -7,7 +7,7 @@ using BelriNor.Model.Managers;
 using BelriNor.Properties;
 using BelriNor.ViewModel.Items;
 using Solriro.Models;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Logs;
 using System;
 using System.Collections.Generic;
@@ -40,9 +40,9 @@ namespace BelriNor.ViewModel.Dialogs
         private readonly ObservableCollection<UnitAddressItem> addressCollection = new ObservableCollection<UnitAddressItem>();
         private string addressButtonContent = string.Empty;
         private SerialUnitTypes selectedTargetUnit = SerialUnitTypes.HLG2;
-        private Baudrates selectedBaudrate = Enums.Baudrates.Bps38400;
+        private Baudrates selectedBaudrate = Enums.Baudrates.Br38400bps;
         private ParityBits selectedParityBit = Enums.ParityBits.Even;
-        private DataBits selectedDataBit = Enums.DataBits.Eight;
+        private DataBits selectedDataBit = Enums.DataBits.Bit8;
         #endregion
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace BelriNor.ViewModel.Dialogs
             switch (selectedTargetUnit)
             {
                 case SerialUnitTypes.HGT:
-                    targetAddress = serialProtocolType == SerialProtocolTypes.Modbus ? 100 : 65;
+                    targetAddress = serialProtocolType == SerialProtocolTypes.MODBUS ? 100 : 65;
                     break;
                 case SerialUnitTypes.HLG2:
                     targetAddress = 248;
@@ -265,7 +265,7 @@ namespace BelriNor.ViewModel.Dialogs
                 switch (value)
                 {
                     case SerialUnitTypes.HGT:
-                        targetAddress = serialProtocolType == SerialProtocolTypes.Modbus ? 100 : 65;
+                        targetAddress = serialProtocolType == SerialProtocolTypes.MODBUS ? 100 : 65;
                         break;
                     case SerialUnitTypes.HLG2:
                         targetAddress = 248;
@@ -324,36 +324,36 @@ namespace BelriNor.ViewModel.Dialogs
                         // left from the other unit's list is not reset here.
                         return new List<Baudrates>()
                         {
-                            Enums.Baudrates.Bps2400,
-                            Enums.Baudrates.Bps300,
-                            Enums.Baudrates.Bps4800,
-                            Enums.Baudrates.Bps9600,
-                            Enums.Baudrates.Bps19200,
-                            Enums.Baudrates.Bps38400,
-                            Enums.Baudrates.Bps57600,
-                            Enums.Baudrates.Bps115200,
+                            Enums.Baudrates.Br2400bps,
+                            Enums.Baudrates.Br300bps,
+                            Enums.Baudrates.Br4800bps,
+                            Enums.Baudrates.Br9600bps,
+                            Enums.Baudrates.Br19200bps,
+                            Enums.Baudrates.Br38400bps,
+                            Enums.Baudrates.Br57600bps,
+                            Enums.Baudrates.Br115200bps,
                         };
                     case SerialUnitTypes.HLG2:
                         return new List<Baudrates>()
                         {
-                            Enums.Baudrates.Bps9600,
-                            Enums.Baudrates.Bps19200,
-                            Enums.Baudrates.Bps38400,
-                            Enums.Baudrates.Bps115200,
-                            Enums.Baudrates.Bps230400,
+                            Enums.Baudrates.Br9600bps,
+                            Enums.Baudrates.Br19200bps,
+                            Enums.Baudrates.Br38400bps,
+                            Enums.Baudrates.Br115200bps,
+                            Enums.Baudrates.Br230400bps,
                         };
                     default:
                         ConetLog.Print(LogLevels.DEBUG, LogTypes.CONFIG, "設計上ここへは来ない。");
                         return new List<Baudrates>()
                         {
-                            Enums.Baudrates.Bps2400,
-                            Enums.Baudrates.Bps300,
-                            Enums.Baudrates.Bps4800,
-                            Enums.Baudrates.Bps9600,
-                            Enums.Baudrates.Bps19200,
-                            Enums.Baudrates.Bps38400,
-                            Enums.Baudrates.Bps57600,
-                            Enums.Baudrates.Bps115200,
+                            Enums.Baudrates.Br2400bps,
+                            Enums.Baudrates.Br300bps,
+                            Enums.Baudrates.Br4800bps,
+                            Enums.Baudrates.Br9600bps,
+                            Enums.Baudrates.Br19200bps,
+                            Enums.Baudrates.Br38400bps,
+                            Enums.Baudrates.Br57600bps,
+                            Enums.Baudrates.Br115200bps,
                         };
                 }
 
@@ -389,7 +389,7 @@ namespace BelriNor.ViewModel.Dialogs
             {
                 // Unused is taken out of the choices. For stop bits, Default is taken out as well.
                 var tmpParityBits = ((IEnumerable<ParityBits>)Enum.GetValues(typeof(ParityBits))).ToList();
-                tmpParityBits.Remove(Enums.ParityBits.Unused);
+                tmpParityBits.Remove(Enums.ParityBits.Unuspported);
                 return tmpParityBits;
             }
         }
@@ -411,7 +411,7 @@ namespace BelriNor.ViewModel.Dialogs
                 // agree.
                 if (selectedTargetUnit == SerialUnitTypes.HLG2)
                 {
-                    if (value == Enums.ParityBits.None)
+                    if (value == Enums.ParityBits.Invalid)
                     {
                         if (SelectedStopBit != Enums.StopBits.Two)
                         {
@@ -437,7 +437,7 @@ namespace BelriNor.ViewModel.Dialogs
             get
             {
                 var tmpDataBits = ((IEnumerable<DataBits>)Enum.GetValues(typeof(DataBits))).ToList();
-                tmpDataBits.Remove(Enums.DataBits.Unused);
+                tmpDataBits.Remove(Enums.DataBits.Unuspported);
                 return tmpDataBits;
             }
         }
@@ -470,7 +470,7 @@ namespace BelriNor.ViewModel.Dialogs
                     case SerialUnitTypes.HLG2:
                         // The getter has a side effect: for HLG2 it resets the data bit to 8 each
                         // time the binding reads it.
-                        SelectedDataBit = Enums.DataBits.Eight;
+                        SelectedDataBit = Enums.DataBits.Bit8;
                         return false;
                     default:
                         ConetLog.Print(LogLevels.DEBUG, LogTypes.CONFIG, "設計上ここへは来ない。");
@@ -488,7 +488,7 @@ namespace BelriNor.ViewModel.Dialogs
             {
                 var tmpDataBits = ((IEnumerable<StopBits>)Enum.GetValues(typeof(StopBits))).ToList();
                 tmpDataBits.Remove(Enums.StopBits.Default);
-                tmpDataBits.Remove(Enums.StopBits.Unused);
+                tmpDataBits.Remove(Enums.StopBits.Unuspported);
                 return tmpDataBits;
             }
         }
@@ -508,16 +508,16 @@ namespace BelriNor.ViewModel.Dialogs
                 {
                     if (value == Enums.StopBits.Two)
                     {
-                        if (SelectedParityBit != Enums.ParityBits.None)
+                        if (SelectedParityBit != Enums.ParityBits.Invalid)
                         {
-                            SelectedParityBit = Enums.ParityBits.None;
+                            SelectedParityBit = Enums.ParityBits.Invalid;
                         }
                     }
                     else
                     {
                         // Moving away from two stop bits while parity is None picks Odd parity by
                         // default.
-                        if (SelectedParityBit == Enums.ParityBits.None)
+                        if (SelectedParityBit == Enums.ParityBits.Invalid)
                         {
                             SelectedParityBit = Enums.ParityBits.Odd;
                         }
@@ -540,7 +540,7 @@ namespace BelriNor.ViewModel.Dialogs
                 var scannedAddresses = AppManager.Instance.GetScannedRs485DeviceAddresses(ComPort);
 
                 // HGTの対象アドレス範囲は(1..99)または(1..64)
-                int targetAddress = serialProtocolType == SerialProtocolTypes.Modbus ? 100 : 65;
+                int targetAddress = serialProtocolType == SerialProtocolTypes.MODBUS ? 100 : 65;
 
                 // Only the tail of the list is adjusted, so existing items and their checks stay
                 // as they are. Switching to Modbus adds 65..99, and switching the other way
@@ -782,20 +782,20 @@ namespace BelriNor.ViewModel.Dialogs
                         switch (SelectedTargetUnit)
                         {
                             case SerialUnitTypes.HGT:
-                                if (SerialProtocolType == SerialProtocolTypes.Modbus)
+                                if (SerialProtocolType == SerialProtocolTypes.MODBUS)
                                 {
-                                    if (SerialTransferType == SerialTransferTypes.Binary)
+                                    if (SerialTransferType == SerialTransferTypes.RTU)
                                     {
-                                        op.ProtocolType = ProtocolTypes.DirectModbusRtu;
+                                        op.ProtocolType = ProtocolTypes.ModbusRTU;
                                     }
                                     else if (SerialTransferType == SerialTransferTypes.ASCII)
                                     {
-                                        op.ProtocolType = ProtocolTypes.DirectModbusAscii;
+                                        op.ProtocolType = ProtocolTypes.ModbusASCII;
                                     }
                                 }
                                 else if (SerialProtocolType == SerialProtocolTypes.MEWTOCOL)
                                 {
-                                    op.ProtocolType = ProtocolTypes.Mew;
+                                    op.ProtocolType = ProtocolTypes.MewtocolCOM;
                                 }
 
                                 Device hgDevice = MakeScHg1485Device(op);
@@ -804,9 +804,9 @@ namespace BelriNor.ViewModel.Dialogs
                                 // whatever the user picked. Even or Odd parity gives one stop bit;
                                 // any other parity gives two. The op object is changed after
                                 // MakeScHg1485Device has been given it.
-                                if (op.ProtocolType == ProtocolTypes.DirectModbusAscii)
+                                if (op.ProtocolType == ProtocolTypes.ModbusASCII)
                                 {
-                                    op.DataBit = Enums.DataBits.Seven;
+                                    op.DataBit = Enums.DataBits.Bit7;
                                     if (op.ParityBit == Enums.ParityBits.Even || op.ParityBit == Enums.ParityBits.Odd)
                                     {
                                         op.StopBit = Enums.StopBits.One;
@@ -817,9 +817,9 @@ namespace BelriNor.ViewModel.Dialogs
                                     }
                                     tempUnit = new HGUnit(hgDevice, new HGModbusAsciiComm(op));
                                 }
-                                else if (op.ProtocolType == ProtocolTypes.DirectModbusRtu)
+                                else if (op.ProtocolType == ProtocolTypes.ModbusRTU)
                                 {
-                                    op.DataBit = Enums.DataBits.Eight;
+                                    op.DataBit = Enums.DataBits.Bit8;
                                     if (op.ParityBit == Enums.ParityBits.Even || op.ParityBit == Enums.ParityBits.Odd)
                                     {
                                         op.StopBit = Enums.StopBits.One;
@@ -850,7 +850,7 @@ namespace BelriNor.ViewModel.Dialogs
                                 break;
 
                             case SerialUnitTypes.HLG2:
-                                op.ProtocolType = ProtocolTypes.DirectModbusRtu;
+                                op.ProtocolType = ProtocolTypes.ModbusRTU;
 
                                 HLGController tempHLGUnit = new HLGController(MakeHLG2Device(op), new HLGModbusRtuComm(op));
                                 bool isCommunicationSuccess = false;
@@ -1166,7 +1166,7 @@ namespace BelriNor.ViewModel.Dialogs
 
             ConnectionInfo ci = new ConnectionInfo
             {
-                Type = ConnectionTypes.SerialPort,
+                Type = ConnectionTypes.Rs485,
                 SerialOptions = option
             };
 
@@ -1223,11 +1223,11 @@ namespace BelriNor.ViewModel.Dialogs
             // name, including null, is classed as SerialPort.
             if (option.Port == "COM0")
             {
-                ci.Type = ConnectionTypes.USB;
+                ci.Type = ConnectionTypes.Usb;
             }
             else
             {
-                ci.Type = ConnectionTypes.SerialPort;
+                ci.Type = ConnectionTypes.Rs485;
             }
             ci.SerialOptions = option;
 

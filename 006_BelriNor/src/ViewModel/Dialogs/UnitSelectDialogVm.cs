@@ -25,7 +25,7 @@ using BelriNor.Model.Managers;
 using BelriNor.ViewModel.Items;
 using BelriNor.Properties;
 using System.Timers;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using AldaTia;
 using AldaTia.Logs;
@@ -389,7 +389,7 @@ namespace BelriNor.ViewModel.Dialogs
 
             // Where is lazy and the loop below calls ClearFoundDevice on FoundDevices; if that
             // removes from the same collection while it is enumerated, a List will throw.
-            var removeDevices = AppManager.Instance.FoundDevices.Where(foundDevice => (foundDevice.DeviceInfo.ConnectionInfo.Type != Solriro.Models.ConnectionType.RS485)); // RS485機種以外=RS485アダプタだけになる
+            var removeDevices = AppManager.Instance.FoundDevices.Where(foundDevice => (foundDevice.DeviceInfo.ConnectionInfo.Type != Solriro.Types.ConetEnums.ConnectionTypes.Rs485)); // RS485機種以外=RS485アダプタだけになる
             foreach (var removeDevice in removeDevices)
             {
                 AppManager.Instance.ClearFoundDevice(removeDevice);

@@ -3,9 +3,10 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
+using BelriNor.Drivers.PX.Commnad;
 using BelriNor.Properties;
 
 namespace BelriNor.ViewModel.Dialogs

@@ -1,6 +1,6 @@
 using System.Windows.Media;
 using Solriro.Models;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 
 using BelriNor.Model.Managers;
 

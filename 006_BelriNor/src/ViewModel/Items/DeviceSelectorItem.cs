@@ -7,7 +7,7 @@ using System.Net.NetworkInformation;
 using System.Windows.Media;
 
 using Solriro.Models;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using CommonUI.UserControls.DeviceTree;
 using AldaTia.Logs;
 using AldaTia.Utilities.Attributes;
@@ -293,7 +293,7 @@ namespace BelriNor.ViewModel.Items
 		{
 			// Only Ethernet devices that are not already in the edit list get a warning; all other
 			// rows have their flags cleared.
-			if (this.Type == StyleType.Device && this.ConetDevice.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.Enet) && !AppManager.Instance.IsDeviceContains(this.ConetDevice.Id))
+			if (this.Type == StyleType.Device && this.ConetDevice.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.IPv4) && !AppManager.Instance.IsDeviceContains(this.ConetDevice.Id))
 			{
 				// LocalIpAddress is the PC's interface address used to reach the device, and its
 				// mask is found among this PC's unicast addresses.
@@ -390,7 +390,7 @@ namespace BelriNor.ViewModel.Items
 			//Ethernetをサポートしており、自分自身ではないデバイスを対象に
 			IEnumerable<DeviceSelectorItem> containDevices = items
 				.Where(item => item.Type == StyleType.Device)
-				.Where(item => item.ConetDevice.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.Enet))
+				.Where(item => item.ConetDevice.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.IPv4))
 				.Where(item => item.ConetDevice != this.ConetDevice);
 
 			// Unlike the subnet check, this assumes IPv4[0] exists; an empty list throws.

@@ -167,7 +167,7 @@ namespace BelriNor.ViewModel.Items
                     string modeError = Resources.MonitorGraphMesureModeError;
 
                     // 接続ステータスがエラー／通信エラーが発生---表示
-                    if (this.HgController.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.OK)
+                    if (this.HgController.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.Connected)
                     {
                         this.MonitorMaskText = comError;
                         this.isVisibleMonitorMask = true;

@@ -419,7 +419,7 @@ namespace BelriNor.ViewModel.Items
             // The first matching condition marks the wave as erroneous: missing controller,
             // connection not OK, laser off, or communication errors greater than 0.
             if (this.HlgController == null) { this.IsErrorRecievedWave = true; }
-            else if (this.HlgController.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.OK) { this.IsErrorRecievedWave = true; }
+            else if (this.HlgController.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.Connected) { this.IsErrorRecievedWave = true; }
             else if (!this.HlgController.HLGStatus.HasFlag(HLGStatus.Lazer)) { this.IsErrorRecievedWave = true; }
             else if (this.HlgController.ErrorCount > 0) { this.IsErrorRecievedWave = true; }
             else { this.IsErrorRecievedWave = false; }
@@ -473,7 +473,7 @@ namespace BelriNor.ViewModel.Items
             string modeError = Resources.MonitorGraphMesureModeError;
 
             // 接続ステータスがエラー／通信エラーが発生---表示
-            if (controller.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.OK)
+            if (controller.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.Connected)
             {
                 this.MonitorMaskText = comError;
                 this.isVisibleMonitorMask = true;
@@ -515,7 +515,7 @@ namespace BelriNor.ViewModel.Items
             string modeError = Resources.MonitorGraphMesureModeError;
 
             // 接続ステータスがエラー／通信エラーが発生---表示
-            if (controller.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.OK)
+            if (controller.ConnectionState != Solriro.Types.ConetEnums.ConnectionStatus.Connected)
             {
                 this.MonitorMaskText = comError;
                 this.isVisibleMonitorMask = true;

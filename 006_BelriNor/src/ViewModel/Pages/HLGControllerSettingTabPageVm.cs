@@ -1,7 +1,7 @@
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using AldaTia.Logs;
 using AldaTia.Utilities.Helpers;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Drivers.HLG.Command;
 using BelriNor.Model;
@@ -645,7 +645,7 @@ namespace BelriNor.ViewModel.Pages
         /// バンク設定の配列
         /// </summary>
         public List<HLG2BankSetting> BankSettingList =>
-            Enum.GetValues(typeof(HLG2BankSetting)).Cast<HLG2BankSetting>().ToList();
+            Enum.GetValues(typeof(HLG2BankSetting)).Cast<HLG2BankSetting>().Distinct().ToList();
 
         /// <summary>
         /// バンク設定プロパティ
@@ -696,7 +696,7 @@ namespace BelriNor.ViewModel.Pages
                 // Guard条件は上記のみ
                 if (PollingManager.Instance.IsEnabled)
                 {
-                    if (HLGController.ConnectionState != ConnectionStatus.Started)
+                    if (HLGController.ConnectionState != ConnectionStatus.Connected)
                     {
                         MonitorMaskText = Resources.MonitorGraphComError;
                         return true;
@@ -747,7 +747,7 @@ namespace BelriNor.ViewModel.Pages
                 {
                     switch (HLGController.DeviceInfo.ConnectionInfo.ConnectionState)
                     {
-                        case ConnectionStatus.Started:
+                        case ConnectionStatus.Connected:
 
                             // データが変わっている & 自動送信ボタンがOFF & 書込確認なし
                             if (!IsAutoCheck && IsModified && !HLGController.IsWriteConfirmation)
@@ -812,7 +812,7 @@ namespace BelriNor.ViewModel.Pages
                 {
                     switch (HLGController.DeviceInfo.ConnectionInfo.ConnectionState)
                     {
-                        case ConnectionStatus.Started:
+                        case ConnectionStatus.Connected:
 
                             // IsModified is read first, so its getter's side effects (auto-send,
                             // popup, unsaved flag) run even when auto-send is on.
@@ -1154,7 +1154,7 @@ namespace BelriNor.ViewModel.Pages
                 // 50 ms for up to 60 000 ms, which is 1200 checks at most.
                 PollingManager.Instance.IsEnabled = false;
                 // ポーリング停止待機
-                var ret = controller.WaitUntilStopPollingManager(internalMilliSecond: 50, timeoutMilliSecond: 60000);
+                var ret = controller.WaitUntilStopPollingManager(delayMSec: 50, timeoutMSec: 60000);
 
                 if (!ret)
                 {

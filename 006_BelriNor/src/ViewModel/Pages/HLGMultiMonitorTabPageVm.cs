@@ -11,19 +11,16 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Media;
 using CommonUI.Utilities.Helpers;
-using Conet;
-using Conet.Helpers.IOLinkUtility;
 using Solriro.Models;
 using Solriro.Types;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Model.Managers;
 using BelriNor.Properties;
 using BelriNor.ViewModel.Items;
 using Microsoft.Win32;
-using TEConcept.IOLink.IOLinkMaster;
 
 namespace BelriNor.ViewModel.Pages
 {
@@ -632,7 +629,7 @@ namespace BelriNor.ViewModel.Pages
 
             // In measured mode, a controller whose connection type includes the RS485 flag is
             // refused. In waveform mode it is accepted.
-            if ((this.SelectedGraphType == GraphTypes.Measured) && controller.DeviceInfo.ConnectionInfo.Type.HasFlag(ConetEnums.ConnectionTypes.RS485))
+            if ((this.SelectedGraphType == GraphTypes.Measured) && controller.DeviceInfo.ConnectionInfo.Type.HasFlag(ConetEnums.ConnectionTypes.Rs485))
             {
                 // RS485の端子台がHLG2本体に存在する場合、計測値グラフ表示の機能はサポート対象外なので警告表示
                 var vm = (MainWindowVm)Application.Current.MainWindow.DataContext;
@@ -1360,11 +1357,11 @@ namespace BelriNor.ViewModel.Pages
                         switch (status)
                         {
                             // 計測値(最大値)まで記録
-                            case LoggingStatus.FinishedStopping:
+                            case LoggingStatus.DataMax:
                                 isDataMax = true;
                                 break;
                             // 計測値(最大値)の記録を停止中
-                            case LoggingStatus.StoppingOnFinishWork:
+                            case LoggingStatus.Stop:
                                 break;
                             default:
                                 break;

@@ -1,5 +1,4 @@
 using AldaTia.Logs;
-using AldaTia.Linq;
 using AldaTia.Utilities.Attributes;
 using SolveRex.ViewModel;
 using BelriNor.Drivers.HLG.Command;

@@ -7,15 +7,13 @@ using System.Windows.Controls;
 using BelriNor.Model;
 using TEConcept.IOLink.IODD.Types;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using CommonUI.UserControls.PropertyGrid;
 using BelriNor.Properties;
 using BelriNor.Model.Managers;
 using System.Text;
-using BelriNor.Util;
 using System.Threading.Tasks;
-using BelriNor.Model.Exporter;
 using BelriNor.ViewModel.Dialogs;
 
 namespace BelriNor.ViewModel.Pages
@@ -143,7 +141,7 @@ namespace BelriNor.ViewModel.Pages
             if (AppSettings.Instance.IsWriteLock)
             {
                 var mainWindowVm = (MainWindowVm)Application.Current.MainWindow.DataContext;
-                mainWindowVm.ShowMessageDialog(Resources.MsgWriteLock, MessageTypes.Ok);
+                mainWindowVm.ShowMessageDialog(Resources.MsgWriteLock, MessageTypes.OK);
                 return;
             }
             // With AutoCheck on, the write starts without confirmation.
@@ -183,7 +181,7 @@ namespace BelriNor.ViewModel.Pages
 
             if (!sendTask.Result)
             {
-                mainWindowVm.ShowMessageDialog(Device.GetComErrorMessage(), MessageTypes.Ok);
+                mainWindowVm.ShowMessageDialog(Device.GetComErrorMessage(), MessageTypes.OK);
             }
             // On failure, the error dialog appears before the splash is closed.
             mainWindowVm.CloseSplash();
@@ -203,13 +201,13 @@ namespace BelriNor.ViewModel.Pages
             {
                 var mainWindow = Application.Current.MainWindow;
                 var mainWindowVm = (MainWindowVm)mainWindow.DataContext;
-                mainWindowVm.ShowMessageDialog(result, MessageTypes.Ok);
+                mainWindowVm.ShowMessageDialog(result, MessageTypes.OK);
             }
             else
             {
                 var mainWindow = Application.Current.MainWindow;
                 var mainWindowVm = (MainWindowVm)mainWindow.DataContext;
-                mainWindowVm.ShowMessageDialog("変更されたパラメータは存在しません。", MessageTypes.Ok);
+                mainWindowVm.ShowMessageDialog("変更されたパラメータは存在しません。", MessageTypes.OK);
             }
 
 

@@ -3,13 +3,11 @@ using System.Collections.ObjectModel;
 using System.Windows;
 
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Model.Managers;
-using CommonUI.UserControls.ParameterGrid.KorvisoParameter;
 using BelriNor.ViewModel.Items;
-using BelriNor.Model.Datamanager.KorvisoParameter;
 using BelriNor.ViewModel.Dialogs;
 using System.Threading.Tasks;
 using BelriNor.Properties;

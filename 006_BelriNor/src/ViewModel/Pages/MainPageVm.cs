@@ -3,10 +3,6 @@ using SolveRex;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Model.Managers;
-using BelriNor.ViewModel.Pages.ControllerPage;
-using BelriNor.ViewModel.Pages.IOLinkPage;
-using BelriNor.ViewModel.Pages.UnitPage;
-using BelriNor.ViewModel.Pages.HLGPage;
 using BelriNor.Properties;
 
 namespace BelriNor.ViewModel.Pages

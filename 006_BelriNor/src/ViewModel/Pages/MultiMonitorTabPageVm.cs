@@ -4,7 +4,7 @@ using System.Windows;
 
 using CommonUI.Utilities.Helpers;
 using AldaTia.Logs;
-using SolveRex.MessageDialog;
+using static SolveRex.MessageDialog;
 using SolveRex.ViewModel;
 using BelriNor.Model;
 using BelriNor.Model.Managers;
@@ -311,7 +311,7 @@ namespace BelriNor.ViewModel.Pages
         {
             var mainWindow = Application.Current.MainWindow;
             var mainWindowVm = (MainWindowVm)mainWindow.DataContext;
-            mainWindowVm.ShowMessageDialog(Resources.MsgMultiMonitorItemDuplicate, MessageTypes.Ok);
+            mainWindowVm.ShowMessageDialog(Resources.MsgMultiMonitorItemDuplicate, MessageTypes.OK);
         }
 
         /// <summary>

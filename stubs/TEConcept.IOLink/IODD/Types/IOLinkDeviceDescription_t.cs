@@ -10,12 +10,14 @@ using System.Xml.Linq;
 namespace TEConcept.IOLink.IODD.Types
 {
     /// <summary>A text of the ExternalTextCollection.</summary>
+    [Serializable]
     public class Text_t
     {
         public string Value { get; set; }
     }
 
     /// <summary>DocumentInfo of the file.</summary>
+    [Serializable]
     public class DocumentInfo_t
     {
         public DateTime ReleaseDate { get; set; }
@@ -23,6 +25,7 @@ namespace TEConcept.IOLink.IODD.Types
     }
 
     /// <summary>One product of the device.</summary>
+    [Serializable]
     public class DeviceVariant_t
     {
         public string ProductId { get; set; }
@@ -33,12 +36,14 @@ namespace TEConcept.IOLink.IODD.Types
     }
 
     /// <summary>The products of the device.</summary>
+    [Serializable]
     public class DeviceVariantCollection_t
     {
         public List<DeviceVariant_t> DeviceVariants { get; set; } = new List<DeviceVariant_t>();
     }
 
     /// <summary>Vendor and device identity.</summary>
+    [Serializable]
     public class DeviceIdentity_t
     {
         public ushort VendorId { get; set; }
@@ -53,12 +58,14 @@ namespace TEConcept.IOLink.IODD.Types
     }
 
     /// <summary>Communication profile.</summary>
+    [Serializable]
     public class CommNetworkProfile_t
     {
         public IODDVersion IoLinkRevision { get; set; }
     }
 
     /// <summary>A device event.</summary>
+    [Serializable]
     public class Event_t
     {
         public ushort Code { get; set; }
@@ -66,6 +73,7 @@ namespace TEConcept.IOLink.IODD.Types
     }
 
     /// <summary>The device events.</summary>
+    [Serializable]
     public class EventCollection_t
     {
         public List<Event_t> Events { get; } = new List<Event_t>();
@@ -78,6 +86,7 @@ namespace TEConcept.IOLink.IODD.Types
     }
 
     /// <summary>An ISDU error type.</summary>
+    [Serializable]
     public class ErrorType_t
     {
         public ushort Code { get; set; }
@@ -86,6 +95,7 @@ namespace TEConcept.IOLink.IODD.Types
     }
 
     /// <summary>The error types with a name (StdErrorTypeRef entries are left to the standard definitions).</summary>
+    [Serializable]
     public class ErrorTypeCollection_t
     {
         public List<ErrorType_t> ErrorTypes { get; } = new List<ErrorType_t>();
@@ -98,7 +108,8 @@ namespace TEConcept.IOLink.IODD.Types
     }
 
     /// <summary>The description read from one IODD file.</summary>
-    public class IOLinkDeviceDescription_t
+    [Serializable]
+    public partial class IOLinkDeviceDescription_t
     {
         private readonly Dictionary<string, string> texts = new Dictionary<string, string>();
 
@@ -110,17 +121,13 @@ namespace TEConcept.IOLink.IODD.Types
 
         internal IOLinkDeviceDescription_t(XElement root, string language)
         {
-            var textCollection = Find(root, "ExternalTextCollection");
-            if (textCollection != null)
+            // The texts of the standard definitions of the file's revision come first, then its own.
+            var standard = ((string)Find(root, "CommNetworkProfile")?.Attribute("iolinkRevision") == "V1.0" ? IODDHandler_t.Standard10 : IODDHandler_t.Standard11)?.Root;
+            if (standard != null)
             {
-                // Primary language first; the chosen language overwrites the texts it has.
-                var sets = textCollection.Elements().Where(e => e.Name.LocalName == "PrimaryLanguage")
-                    .Concat(textCollection.Elements().Where(e => e.Name.LocalName == "Language" && (string)e.Attribute(XNamespace.Xml + "lang") == language));
-                foreach (var text in sets.SelectMany(s => s.Elements().Where(e => e.Name.LocalName == "Text")))
-                {
-                    texts[(string)text.Attribute("id")] = (string)text.Attribute("value");
-                }
+                AddTexts(standard, language);
             }
+            AddTexts(root, language);
 
             var documentInfo = Find(root, "DocumentInfo");
             if (documentInfo != null)
@@ -190,6 +197,23 @@ namespace TEConcept.IOLink.IODD.Types
                         AdditionalCode = (ushort)(uint)e.Attribute("additionalCode"),
                         Name = Text(Find(e, "Name")),
                     });
+                }
+            }
+
+            ReadDeviceFunction(root, standard);
+        }
+
+        /// <summary>Reads the texts of the primary language; the chosen language overwrites the texts it has.</summary>
+        private void AddTexts(XElement root, string language)
+        {
+            var textCollection = Find(root, "ExternalTextCollection");
+            if (textCollection != null)
+            {
+                var sets = textCollection.Elements().Where(e => e.Name.LocalName == "PrimaryLanguage")
+                    .Concat(textCollection.Elements().Where(e => e.Name.LocalName == "Language" && (string)e.Attribute(XNamespace.Xml + "lang") == language));
+                foreach (var text in sets.SelectMany(s => s.Elements().Where(e => e.Name.LocalName == "Text")))
+                {
+                    texts[(string)text.Attribute("id")] = (string)text.Attribute("value");
                 }
             }
         }

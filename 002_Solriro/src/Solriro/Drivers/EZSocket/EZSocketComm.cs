@@ -28,6 +28,14 @@ namespace Solriro.Drivers.EZSocket
         }
 
         /// <summary>
+        /// Gets the station given to the constructor
+        /// </summary>
+        public EZSocketOptions Option
+        {
+            get { return this.options; }
+        }
+
+        /// <summary>
         /// SLMP フレームのコマンド (二重ポートメモリ読出し 0x0613・書込み 0x1613、ISDU 0x5000) を局に送り、
         /// 応答フレームをコマンドに設定する。
         /// </summary>

@@ -86,7 +86,7 @@ namespace BelriNor.Drivers.HGT.Command
         {
             // Data is only decoded for WR. Any other code leaves HeadValue unchanged and still
             // reports success.
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // ワードデータ読込み
                 var tmp = new byte[4];

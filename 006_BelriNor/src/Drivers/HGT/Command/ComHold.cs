@@ -96,7 +96,7 @@ namespace BelriNor.Drivers.HGT.Command
         public override bool SetDataSection(byte[] data)
         {
             // Only WR replies are decoded. For any other code the properties stay as they were.
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // ワードデータ読込み
                 if (BitConverter.IsLittleEndian)
@@ -162,7 +162,7 @@ namespace BelriNor.Drivers.HGT.Command
             }
 
             // Only a WR reply holds data. A WD reply is accepted without being read.
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // データスタート部分から読込み
                 var pos = 6;

@@ -80,7 +80,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns>データが異常ならfalse</returns>
         public override bool SetDataSection(byte[] data)
         {
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // ワードデータ読込み
                 var tmp = new byte[4];
@@ -150,7 +150,7 @@ namespace BelriNor.Drivers.HGT.Command
             }
 
             // A WD reply carries no value, so Hysteresis keeps the value that was set.
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // データスタート部分から読込み
                 var pos = 6;

@@ -77,7 +77,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns>データが異常ならfalse</returns>
         public override bool SetDataSection(byte[] data)
         {
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // ワードデータ読込み
                 if (BitConverter.IsLittleEndian)
@@ -140,7 +140,7 @@ namespace BelriNor.Drivers.HGT.Command
             }
 
             // The flag is only decoded from a WR reply.
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // データスタート部分から読込み
                 var pos = 6;

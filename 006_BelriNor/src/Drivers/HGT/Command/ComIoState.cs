@@ -65,7 +65,7 @@ namespace BelriNor.Drivers.HGT.Command
         {
             var buff = new byte[this.DataSectionSize];
             // Only a WR gets a null section. Any other code returns a zeroed buffer.
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // 読込みの際は返却なし
                 return null;
@@ -81,7 +81,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns>データが異常ならfalse</returns>
         public override bool SetDataSection(byte[] data)
         {
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 if (BitConverter.IsLittleEndian)
                 {

@@ -58,7 +58,7 @@ namespace BelriNor.Drivers.HGT.Command
         public override byte[] GetDataSection()
         {
             var buff = new byte[this.DataSectionSize];
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // 読込みの際は返却なし
                 return null;
@@ -74,7 +74,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns>データが異常ならfalse</returns>
         public override bool SetDataSection(byte[] data)
         {
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 if (BitConverter.IsLittleEndian)
                 {

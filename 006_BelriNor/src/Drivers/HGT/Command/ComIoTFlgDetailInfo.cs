@@ -80,7 +80,7 @@ namespace BelriNor.Drivers.HGT.Command
             var buff = new byte[this.DataSectionSize];
             // A WR gets a null section. Other codes get a zeroed buffer, because the value has no
             // public setter.
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // 読込みの際は返却なし
                 return null;
@@ -96,7 +96,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns>データが異常ならfalse</returns>
         public override bool SetDataSection(byte[] data)
         {
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 if (BitConverter.IsLittleEndian)
                 {

@@ -99,7 +99,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns>データが異常ならfalse</returns>
         public override bool SetDataSection(byte[] data)
         {
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // ワードデータ読込み
                 var tmp = new byte[6];
@@ -181,7 +181,7 @@ namespace BelriNor.Drivers.HGT.Command
                 return false;
             }
 
-            if (this.Code == CommandCodeTypes.WR)
+            if (this.Code == CommandCodeTypes.RD)
             {
                 // データスタート部分から読込み
                 var pos = 6;

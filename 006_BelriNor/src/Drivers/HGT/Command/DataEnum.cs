@@ -274,24 +274,6 @@ namespace BelriNor.Drivers.HGT.Command
     }
 
     /// <summary>
-    /// HL-C2 CPU Work Direction
-    /// </summary>
-    public enum WorkInsertDirections : byte
-    {
-        /// <summary>
-        /// TOP
-        /// </summary>
-        [EnumDisplayName("ControllerWorkInsertDirectionTop")]
-        Top = 0x00,
-
-        /// <summary>
-        /// TIP
-        /// </summary>
-        [EnumDisplayName("ControllerWorkInsertDirectionTip")]
-        Tip = 0x01,
-    }
-
-    /// <summary>
     /// HL-C2 Zero origin Definitions.
     /// </summary>
     public enum ZeroOriginModes : byte

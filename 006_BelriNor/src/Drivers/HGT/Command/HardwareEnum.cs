@@ -159,6 +159,10 @@ namespace BelriNor.Drivers.HGT.Command
         /// </summary>
         [EnumDisplayName("ControllerCalculationModesThick")]
         Thick = 0x08,
+        /// <summary>
+        /// 演算無し (NoCalc の別名)
+        /// </summary>
+        Off = NoCalc,
     }
 
 
@@ -416,26 +420,6 @@ namespace BelriNor.Drivers.HGT.Command
         /// </summary>
         [EnumDisplayName("ControllerResolutionSettingsMinus3")]
         Minus3 = 0x07,
-    }
-
-    /// <summary>
-    /// HL-C2 Teaching Permission Definitions
-    /// </summary>
-    public enum TeachingModes : ushort
-    {
-        /// <summary>
-        /// Permission
-        /// </summary>
-        [EnumDisplayName("ControllerTeachingModesMode1")]
-        Mode1 = 0x00,
-
-        /// <summary>
-        /// Protection
-        /// </summary>
-        [EnumDisplayName("ControllerTeachingModesMode2")]
-        Mode2 = 0x01
-
-
     }
 
     /// <summary>

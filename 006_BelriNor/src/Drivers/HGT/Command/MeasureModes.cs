@@ -41,6 +41,16 @@ namespace BelriNor.Drivers.HGT.Command
         /// OPE n USR
         /// </summary>
         [EnumDisplayName("ControllerMeasureModesUSR")]
-        OpeUSR = 8
+        OpeUSR = 8,
+
+        /// <summary>
+        /// 実測定モード
+        /// </summary>
+        Real = 9,
+
+        /// <summary>
+        /// ワーク挿入方向判定モード
+        /// </summary>
+        WorkInsertDirectionOn = 10
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Conet;
 using Solriro.Drivers;
 using BelriNor.Drivers.HLG.Command;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Conet;
 using Solriro.Drivers;
 
 namespace BelriNor.Drivers.HLG.Command

@@ -1,7 +1,7 @@
 using Solriro.Models;
 using System;
 using Solriro.Drivers.Solriro;
-using Solriro.Types.ConetEnums;
+using static Solriro.Types.ConetEnums;
 using System.Text;
 
 namespace BelriNor.Drivers.HLG.Command

@@ -1,6 +1,3 @@
-using Solriro.Drivers.Check;
-using Solriro.Drivers.Comm;
-using Solriro.Drivers.DriverType;
 using System;
 using System.Text;
 

@@ -1,5 +1,4 @@
 using System;
-using Conet;
 using Solriro.Drivers;
 
 namespace BelriNor.Drivers.HLG.Command

@@ -1,5 +1,3 @@
-using Solriro.Drivers.Comm;
-using Solriro.Drivers.DriverType;
 using System;
 using System.Linq;
 using System.Text;

@@ -270,7 +270,7 @@ namespace BelriNor.Drivers.HLG.Command
 						buffer[2] = BitConverter.GetBytes((short)this.StartAddres)[0];
 						buffer[3] = BitConverter.GetBytes((short)this.StartAddres)[1];
 						buffer[4] = BitConverter.GetBytes((short)this.RegisterCount)[0];
-						buffer[6] = BitConverter.GetBytes((short)this.RegisterCount)[1];
+						buffer[5] = BitConverter.GetBytes((short)this.RegisterCount)[1];
 					}
 
 					if (this.CodeType == FunctionCodeTypes.ForceMultipleRegisters)

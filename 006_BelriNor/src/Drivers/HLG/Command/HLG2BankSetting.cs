@@ -24,5 +24,17 @@ namespace BelriNor.Drivers.HLG.Command
         /// </summary>
         [EnumDisplayName("ControllerBankModesThresholdSense")]
         SaveThresholdSense = 2,
+
+        /// <summary>
+        /// 全て保存 (SaveAll の別名：ティーチング設定も保存)
+        /// </summary>
+        [EnumDisplayName("ControllerBankModesAll")]
+        Teaching = SaveAll,
+
+        /// <summary>
+        /// 全て保存 (SaveAll の別名：閾値・感度以外も保存)
+        /// </summary>
+        [EnumDisplayName("ControllerBankModesAll")]
+        Others = SaveAll,
     }
 }

@@ -23,6 +23,11 @@ namespace BelriNor.Drivers.HLG.Command
         /// <summary>
         /// エラー
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// 未初期化 (Init の別名)
+        /// </summary>
+        Unknown = Init
     }
 }

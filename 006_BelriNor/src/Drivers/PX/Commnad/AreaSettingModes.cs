@@ -16,6 +16,11 @@ namespace BelriNor.Drivers.PX.Commnad
         Polygon = 0x00,
 
         [EnumMember]
-        Arc = 0x01
+        Arc = 0x01,
+
+        /// <summary>
+        /// Polygon の別名
+        /// </summary>
+        Angle = Polygon
     }
 }

@@ -4,7 +4,6 @@ using Solriro.Types;
 using Solriro.Drivers;
 using Solriro.Utilities;
 
-using TEConcept.ConetDB;
 
 using BelriNor.Model;
 

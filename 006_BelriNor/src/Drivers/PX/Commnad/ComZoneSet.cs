@@ -1,4 +1,3 @@
-using AldaTia.Utilities.Extensions;
 using AldaTia.Utilities.Helpers;
 
 namespace BelriNor.Drivers.PX.Commnad
