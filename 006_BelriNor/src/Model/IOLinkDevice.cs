@@ -1791,7 +1791,7 @@ namespace BelriNor.Model
             }
             else if (dataType is String_t stringType)
             {
-                extractor = new BitExtractorString(stringType.BitLength, offset, Encoding.UTF8);
+                extractor = new BitExtractorString(stringType.FixedLength, offset, Encoding.UTF8);
             }
             else if (dataType is Time_t timeType)
             {

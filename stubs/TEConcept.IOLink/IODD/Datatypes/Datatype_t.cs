@@ -65,11 +65,10 @@ namespace TEConcept.IOLink.IODD.Datatypes
     {
     }
 
-    /// <summary>A string; BitLength is its fixed length in bits.</summary>
     [Serializable]
     public class String_t : Datatype_t
     {
-        public int BitLength { get; set; }
+        public int FixedLength { get; set; }
     }
 
     [Serializable]

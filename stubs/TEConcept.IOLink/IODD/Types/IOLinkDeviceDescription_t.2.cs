@@ -163,7 +163,7 @@ namespace TEConcept.IOLink.IODD.Types
                     datatype = new Float32_t();
                     break;
                 case "StringT":
-                    datatype = new String_t { BitLength = ((int?)element.Attribute("fixedLength") ?? 0) * 8 };
+                    datatype = new String_t { FixedLength = (int?)element.Attribute("fixedLength") ?? 0 };
                     break;
                 case "OctetStringT":
                     datatype = new OctetString_t { FixedLength = (int?)element.Attribute("fixedLength") ?? 0 };
