@@ -23,7 +23,7 @@ namespace BelriNor
         private static Mutex mutex;
         
         /// <summary>スプラッシュ ウィンドウ</summary>
-        private SplashWindow splashWindow = new SplashWindow();
+        private SplashWindow splashWindow;
 
         /// <summary> コンストラクタ </summary>
         public App()
@@ -73,6 +73,7 @@ namespace BelriNor
                 Shutdown(1);
                 return;
             }
+            splashWindow = new SplashWindow();
             splashWindow.Show();
 
             ConetManager.Instance.MockPath = AppPath.Instance.MockPath;
@@ -83,6 +84,8 @@ namespace BelriNor
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             RestartAfterExit = false;
 
+            MainWindow = new MainWindow();
+            MainWindow.Show();
             splashWindow.CloseSplash();
         }
 
@@ -276,9 +279,9 @@ namespace BelriNor
         /// <param name="exObj">例外情報</param>
         private void ShowExceptionMessageDialog(Exception exObj)
         {
-            // A null DataContext means the main view model is not ready, so a plain message box is
-            // used instead of the view model's dialog.
-            if ((ViewModel.MainWindowVm)App.Current.MainWindow.DataContext == null)
+            // Without the main window and its view model (e.g. during start-up) a plain message box
+            // is used instead of the view model's dialog.
+            if (!(App.Current.MainWindow?.DataContext is ViewModel.MainWindowVm))
             {
                 ConetLog.Print(LogLevels.WARN, LogTypes.COMMON, "[ViewCommand] Display Window is not exist.");
                 MessageBox.Show(BelriNor.Properties.Resources.MsgErrorUnknown);
