@@ -253,7 +253,7 @@ namespace BelriNor.ViewModel.Dialogs
             set
             {
                 selectedTargetUnit = value;
-                OnPropertyChanged(() => selectedTargetUnit);
+                OnPropertyChanged(() => SelectedTargetUnit);
 
                 // Addresses already scanned on this port are added disabled, so they cannot be
                 // selected or searched again.

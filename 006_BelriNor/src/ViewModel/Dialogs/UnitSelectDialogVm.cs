@@ -140,9 +140,7 @@ namespace BelriNor.ViewModel.Dialogs
                 // Assigned and announced even when unchanged; ExecuteTabClickCommand relies on
                 // this to re-raise both notifications.
                 this.selectType = value;
-                // The notification names the field, not the SelectType property, so a binding to
-                // SelectType may not refresh from this call.
-                OnPropertyChanged(() => this.selectType);
+                OnPropertyChanged(() => this.SelectType);
                 // The OK rule depends on the mode, so a mode change must re-check whether OK is
                 // allowed.
                 OkCommand.RaiseCanExecuteChanged();
