@@ -1,0 +1,26 @@
+using SolveRex.Utilities.Helpers;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace BelriNor.View.Dialogs
+{
+	/// <summary>
+	/// ConfigurationDialog.xaml の相互作用ロジック
+	/// </summary>
+	public partial class ConfigurationDialog : Page
+	{
+		public ConfigurationDialog()
+		{
+			InitializeComponent();
+		}
+
+		private void Page_Loaded(object sender, RoutedEventArgs e)
+		{
+			// 親(window)にタイトルの設定
+			var theWindow = TreeHelper.FindVisualParent<DialogWindow>(this);
+			theWindow.Title = Title;
+			theWindow.MinWidth = 640.0d;
+			theWindow.MinHeight = 400.0d;
+		}
+	}
+}
