@@ -1129,7 +1129,8 @@ namespace BelriNor.Model
                             Port = this.Port,
                             Index = item.Identity.Index,
                             SubIndex = item.Identity.Subindex,
-                            Data = new byte[0],
+                            Code = EZSCommandBase.CommandCodeTypes.WD,
+                            Data = GetParameterData(item),
                         };
                         // The first failed write stops all remaining items, including those in
                         // outer levels.
@@ -1152,6 +1153,36 @@ namespace BelriNor.Model
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// 編集後の値を書込みデータにする。
+        /// Numeric and enum items hold their raw value in the type chosen from the datatype's bit
+        /// length; it goes out big-endian, the reverse of how the ISDU replies above are read.
+        /// Other items give no data.
+        /// </summary>
+        private static byte[] GetParameterData(PropertyGridItemBase item)
+        {
+            // The numeric editor stores value / Gradient as a double, so the value is brought back
+            // to the item's type first.
+            var value = item.GetType().IsGenericType
+                ? Convert.ChangeType(item.DisplayValue, item.GetType().GetGenericArguments()[0], System.Globalization.CultureInfo.InvariantCulture)
+                : null;
+            byte[] bytes;
+            switch (value)
+            {
+                case sbyte v: bytes = new[] { (byte)v }; break;
+                case byte v: bytes = new[] { v }; break;
+                case short v: bytes = BitConverter.GetBytes(v); break;
+                case ushort v: bytes = BitConverter.GetBytes(v); break;
+                case int v: bytes = BitConverter.GetBytes(v); break;
+                case uint v: bytes = BitConverter.GetBytes(v); break;
+                case long v: bytes = BitConverter.GetBytes(v); break;
+                case ulong v: bytes = BitConverter.GetBytes(v); break;
+                case float v: bytes = BitConverter.GetBytes(v); break;
+                default: bytes = new byte[0]; break;
+            }
+            return ByteHelper.Reverse(bytes, true);
         }
 
         /// <summary>
