@@ -386,6 +386,8 @@ namespace BelriNor.Model
 
       // 画面バインドディンドがなると変化前と変化後の値を比較できないので、ディープコピー
       DisplaySettings = DeepCopyHelper.DeepCopy(Settings);
+      SLMPSettings = new HLGSLMPSetting();
+      SLMPDisplaySettings = new HLGSLMPSetting();
     }
 
     /// <summary>
@@ -451,6 +453,8 @@ namespace BelriNor.Model
 
       // 画面バインドディンドがなると変化前と変化後の値を比較できないので、ディープコピー
       DisplaySettings = DeepCopyHelper.DeepCopy(Settings);
+      SLMPSettings = new HLGSLMPSetting();
+      SLMPDisplaySettings = new HLGSLMPSetting();
 
       // The state is set to Connected unconditionally, whatever IsOnline reported above.
       DeviceInfo.ConnectionInfo.ConnectionState = ConetEnums.ConnectionStatus.Connected;

@@ -484,12 +484,16 @@ namespace BelriNor.Model
 			}
 
 			//まとめて接続情報を作り直す事ができないモデルなので、今回のような作りにしてます。
-			this.DeviceInfo.ConnectionInfo.IPv4[0].IpAddress = networkCommand.IpAddress;
-			this.DeviceInfo.ConnectionInfo.IPv4[0].Subnet = networkCommand.SubnetMask;
-			this.DeviceInfo.ConnectionInfo.IPv4[0].Gateway = networkCommand.DefaultGateway;
-			// Port2 holds the tool port and Port1 the Modbus port.
-			this.DeviceInfo.ConnectionInfo.IPv4[0].Port2.Number = networkCommand.ToolPortNo;
-			this.DeviceInfo.ConnectionInfo.IPv4[0].Port1.Number = networkCommand.ModbusPortNo;
+			// Only a link that has an IPv4 entry takes the Ethernet settings.
+			if (this.DeviceInfo.ConnectionInfo.IPv4.Count > 0)
+			{
+				this.DeviceInfo.ConnectionInfo.IPv4[0].IpAddress = networkCommand.IpAddress;
+				this.DeviceInfo.ConnectionInfo.IPv4[0].Subnet = networkCommand.SubnetMask;
+				this.DeviceInfo.ConnectionInfo.IPv4[0].Gateway = networkCommand.DefaultGateway;
+				// Port2 holds the tool port and Port1 the Modbus port.
+				this.DeviceInfo.ConnectionInfo.IPv4[0].Port2.Number = networkCommand.ToolPortNo;
+				this.DeviceInfo.ConnectionInfo.IPv4[0].Port1.Number = networkCommand.ModbusPortNo;
+			}
 
 			return true;
 		}
@@ -932,6 +936,12 @@ namespace BelriNor.Model
 				{
 					this.SelectedBank = bankCommand.BankNumber;
 				}
+			}
+
+			//SLMP設定の読み込み
+			if (!ReadSLMPSettings())
+			{
+				return false;
 			}
 
 			//設定タブ更新時に読み込んだ値をディスプレイ設定用変数にコピーします

@@ -317,6 +317,48 @@ namespace BelriNor.Model
         #endregion
 
         #region プライベートメソッド
+        /// <summary>
+        /// SLMP設定をセンサから読み込みます
+        /// </summary>
+        /// <returns>正常に応答したか</returns>
+        private bool ReadSLMPSettings()
+        {
+            var dstIpAddress = new ComSLMPDstIpAddress();
+            var dstPortNo = new ComSLMPDstPortNo();
+            var dstProcessorNo = new ComSLMPDstProcessorNo();
+            var dstNetworkNoAndNodeNo = new ComSLMPDstNetworkNoAndNodeNo();
+            var srcPortNo = new ComSLMPSrcPortNo();
+            var writeCycle = new ComSLMPWriteCycle();
+            var bootAutoWriting = new ComSLMPBootAutoWriting();
+            var startRegister = new ComSLMPStartRegister();
+            var writeDataSelection = new ComSLMPWriteDataSelection();
+            var serverNetworkSetting = new ComSLMPServerNetworkSetting();
+            foreach (CommandBase command in new CommandBase[] { dstIpAddress, dstPortNo, dstProcessorNo, dstNetworkNoAndNodeNo, srcPortNo,
+                                                                writeCycle, bootAutoWriting, startRegister, writeDataSelection, serverNetworkSetting })
+            {
+                if (!SendCommand(command))
+                {
+                    LogPrint(LogLevels.Error, "SLMP設定の読み込みに失敗しました");
+                    return false;
+                }
+            }
+            SLMPSettings.DstIpAddress = dstIpAddress.IpAddress;
+            SLMPSettings.DstPortNo = dstPortNo.PortNo;
+            SLMPSettings.DstProcessorNo = dstProcessorNo.ProcessorNo;
+            SLMPSettings.DstNetworkNo = dstNetworkNoAndNodeNo.NetworkNo;
+            SLMPSettings.DstNodeNo = dstNetworkNoAndNodeNo.NodeNo;
+            SLMPSettings.SrcPortNo = srcPortNo.PortNo;
+            SLMPSettings.WriteCycle = writeCycle.WriteCycle;
+            SLMPSettings.IsAutoWrite = bootAutoWriting.IsAutoWrite;
+            SLMPSettings.StartRegisterNo = startRegister.StartRegister;
+            SLMPSettings.WriteDataSelection = writeDataSelection.WriteDataSelection;
+            SLMPSettings.ServerNetworkNo = serverNetworkSetting.NetworkNo;
+            SLMPSettings.ServerNodeNo = serverNetworkSetting.NodeNo;
+            SLMPSettings.ServerPortNo = serverNetworkSetting.PortNo;
+            SLMPDisplaySettings = DeepCopyHelper.DeepCopy(SLMPSettings);
+            return true;
+        }
+
         #region 2点チューニング
         private TwoTuningResult WaitUntilChangeStatusForTwoTuning(ref TwoTuningStatus nowStatus,
                                                                   TwoTuningStatus targetStatus)

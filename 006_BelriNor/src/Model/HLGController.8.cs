@@ -278,6 +278,8 @@ namespace BelriNor.Model
             // DisplaySettings is a separate deep copy, so edits on screen do not change Settings
             // until they are written back.
             DisplaySettings = DeepCopyHelper.DeepCopy(Settings);
+            SLMPSettings = new HLGSLMPSetting();
+            SLMPDisplaySettings = new HLGSLMPSetting();
 
             // 製品画像設定
             if (File.Exists(System.IO.Path.Combine(AppPath.Instance.PortalCachePath, ProductInfo.Thumbnail)))
