@@ -42,6 +42,7 @@ namespace BelriNor.ViewModel.Pages
             this.ReceiveDeviceCommand = new DelegateCommand(ExecuteReceiveDeviceCommandAsync);
             this.BankOperationDialogCommand = new DelegateCommand(ExecuteBankOperationDialogCommand);
             this.ZeroSetOperationDialogCommand = new DelegateCommand(ExecuteZeroSetOperationDialogCommand);
+            this.SpanAdjustmentDialogCommand = new DelegateCommand(ExecuteSpanAdjustmentDialogCommand);
             this.TwoTuningCommand = new DelegateCommand(ExecutTwoTuningCommand);
             this.TeachingCommand = new DelegateCommand(ExecuteTeachingCommand, CanExecuteTeachingCommand);
         }
@@ -70,6 +71,11 @@ namespace BelriNor.ViewModel.Pages
         /// 入力付きゼロ設定操作ダイアログコマンド。
         /// </summary>
         public DelegateCommand ZeroSetOperationDialogCommand { get; private set; }
+
+        /// <summary>
+        /// スパン調整ダイアログコマンド。
+        /// </summary>
+        public DelegateCommand SpanAdjustmentDialogCommand { get; private set; }
 
         /// <summary>
         /// 2点チューニングダイアログコマンド。
@@ -1029,6 +1035,18 @@ namespace BelriNor.ViewModel.Pages
             ((MainWindowVm)Application.Current.MainWindow.DataContext)
                 .ShowDialogWindow(new ZeroSetDialogVm());
 
+            RaiseAllPropertyChanged();
+        }
+
+        /// <summary>
+        /// スパン調整ダイアログを表示する
+        /// </summary>
+        void ExecuteSpanAdjustmentDialogCommand()
+        {
+            ShowDialogWindow(new SpanAdjustmentDialogVm());
+
+            // The dialog writes the span fields into DisplaySettings, so every binding is
+            // refreshed afterwards.
             RaiseAllPropertyChanged();
         }
 
