@@ -197,6 +197,7 @@ namespace BelriNor.Model.Managers
             {Hlg212Rs485ProductId   ,ConnectionTypes.Rs485 },
             {Hlg225jIPv4ProductId   ,ConnectionTypes.IPv4 },
             {Hlg225Rs485ProductId   ,ConnectionTypes.Rs485 },
+            {Px300UsbProductId      ,ConnectionTypes.Usb },
         };
 
         #endregion
