@@ -737,7 +737,11 @@ namespace BelriNor.Model
                 return PXPoint.PolarConverterForArc(area.ArcPoints);
             }
             var graphDataPoints = new ObservableCollection<PXPoint>();
-            PXPoint.ConvertPolygon(area.DataPoints, graphDataPoints);
+            // An area read in arc mode may hold no polygon points; ConvertPolygon needs at least one.
+            if (area.DataPoints.Count > 0)
+            {
+                PXPoint.ConvertPolygon(area.DataPoints, graphDataPoints);
+            }
             return graphDataPoints;
         }
 

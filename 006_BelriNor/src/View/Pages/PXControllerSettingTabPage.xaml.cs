@@ -28,7 +28,7 @@ namespace BelriNor.View.Pages
 		{
 			// The pattern check does nothing when DataContext is null or of another type, so early
 			// size events are safe.
-			if (DataContext is ControllerSettingTabPageVm vm)
+			if (DataContext is PXControllerSettingTabPageVm vm)
 			{
 				// Two pixels are taken off the stack width before it is halved; a stack of 202
 				// wide gives a left column of 100.
