@@ -193,10 +193,19 @@ namespace BelriNor.Model
         #endregion
 
         #region IDeviceTreeItem
+        /// <summary>
+        /// IDeviceTreeItemのDeviceTreeItemType値を取得
+        /// </summary>
         public DeviceTreeItemTypes DeviceTreeItemTypes => DeviceTreeItemTypes.Device;
 
+        /// <summary>
+        /// IDeviceTreeItemのDeviceTreeDeviceTypes値を取得
+        /// </summary>
         public DeviceTreeDeviceTypes DeviceTreeDeviceTypes => DeviceTreeDeviceTypes.PX321;
 
+        /// <summary>
+        /// シーケンス番号を取得
+        /// </summary>
         public int SequenceNo => 0;
 
         /// <summary>
@@ -209,36 +218,78 @@ namespace BelriNor.Model
         /// </summary>
         public int WarningCount => ErrorItems.Count(error => error.Type == DeviceNotifyTypes.Warning);
 
+        /// <summary>
+        /// ツリー上で下位のアイテムがあるかどうか。
+        /// </summary>
         public bool HasChildrenItem => false;
 
+        /// <summary>
+        /// クリッピング状態を取得・設定します。
+        /// </summary>
         public bool IsClipping { get; set; }
 
+        /// <summary>
+        /// 子階層リスト
+        /// </summary>
         public List<IDeviceTreeItem> Children => null;
 
+        /// <summary>
+        /// 表示状態（アイコン）
+        /// </summary>
         public DisplayStates DisplayState => ErrorCount > 0 ? DisplayStates.Error : DisplayStates.Off;
 
+        /// <summary>
+        /// 表示状態のTextBlockに直接バインドしたい文字列を取得。
+        /// </summary>
         public string DisplayStateText => ErrorCount > 0 ? Resources.ControllerStatusError : Resources.ControllerStatusOff;
 
+        /// <summary>
+        /// 動作アプリを表すTextBlockに直接バインドしたい文字列を取得。
+        /// </summary>
         public string OperationAppText => string.Empty;
 
+        /// <summary>
+        /// 計測値を表すTextBlockに直接バインドしたい文字列を取得。
+        /// </summary>
         public string MeasuredValueText => string.Empty;
 
+        /// <summary>
+        /// 計測値の下に表示する文字列を取得。
+        /// </summary>
         public string MeasuredValueDetailText => string.Empty;
 
+        /// <summary>
+        /// IoTのデータ収集モードを取得。
+        /// </summary>
         public IoTFlagTypes IoTFlagType => IoTFlagTypes.Normal;
 
+        /// <summary>
+        /// ヘッド種名を表すTextBlockに直接バインドしたい文字列を取得。
+        /// </summary>
         public string HeadTypeText => string.Empty;
 
+        /// <summary>
+        /// 機器追加ボタンを押せるかどうかを表すフラグを取得
+        /// </summary>
         public bool IsAddDeviceButtonEnabled => false;
 
+        /// <summary>
+        /// オブジェクトのアクティブ状態を示す値を取得・設定します。
+        /// </summary>
         public bool IsEnabled { get; set; }
 
+        /// <summary>
+        /// 展開状態
+        /// </summary>
         public bool IsExpanded
         {
             get { return false; }
             set { }
         }
 
+        /// <summary>
+        /// 選択状態
+        /// </summary>
         public bool IsSelected
         {
             get { return isSelected; }
@@ -249,20 +300,32 @@ namespace BelriNor.Model
             }
         }
 
+        /// <summary>
+        /// ツリー上で自分の親グループの一番下のアイテムかどうか。
+        /// </summary>
         public bool IsLastItem
         {
             get { return true; }
             set { }
         }
 
+        /// <summary>
+        /// 親がセレクテッドアイテムかどうか
+        /// </summary>
         public bool IsParentSelected
         {
             get { return false; }
             set { }
         }
 
+        /// <summary>
+        /// マスターフラグを取得します。
+        /// </summary>
         public bool IsMaster => false;
 
+        /// <summary>
+        /// マーカーなどを処理する場合に見えなくするのに使う。
+        /// </summary>
         public Visibility Visibility
         {
             get { return visibility; }
@@ -273,6 +336,9 @@ namespace BelriNor.Model
             }
         }
 
+        /// <summary>
+        /// ラベルエラーフラグ
+        /// </summary>
         public bool IsLabelError { get; set; }
         #endregion
 
@@ -649,6 +715,9 @@ namespace BelriNor.Model
             return false;
         }
 
+        /// <summary>
+        /// コピー可能か確認する
+        /// </summary>
         public CopyStatus CanCopy()
         {
             return CopyStatus.Possibility;
@@ -662,6 +731,9 @@ namespace BelriNor.Model
             return null;
         }
 
+        /// <summary>
+        /// 貼り付け可能か確認する
+        /// </summary>
         public PasteStatus CanPaste(object sourceObject)
         {
             return sourceObject is PXController ? PasteStatus.Possibility : PasteStatus.Impossible;
