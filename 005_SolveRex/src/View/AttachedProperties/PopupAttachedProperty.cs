@@ -9,10 +9,10 @@ namespace SolveRex.View.AttachedProperties
     public class PopupAttachedProperty
     {
         public static readonly DependencyProperty IsPopupOpenProperty =
-            DependencyProperty.RegisterAttached("IsPopupOpen", typeof(bool), typeof(PopupAttachedProperty), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached("IsPopupOpen", typeof(bool), typeof(PopupAttachedProperty), new PropertyMetadata(false));
 
         public static readonly DependencyProperty IsPopupCollapsedProperty =
-            DependencyProperty.RegisterAttached("IsPopupCollapsed", typeof(bool), typeof(PopupAttachedProperty), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached("IsPopupCollapsed", typeof(bool), typeof(PopupAttachedProperty), new PropertyMetadata(false));
 
         /// <summary>
         /// These static Get and Set pairs let XAML set the properties with attached-property

@@ -13,7 +13,7 @@ namespace BelriNor.UserControls.IoIndicator
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsInput1Property = DependencyProperty.Register("IsInput1", typeof(bool), typeof(HLGIoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsInput1Property = DependencyProperty.Register("IsInput1", typeof(bool), typeof(HLGIoIndicator), new FrameworkPropertyMetadata(false));
 
         /// <summary>
         /// ケーブルカラー

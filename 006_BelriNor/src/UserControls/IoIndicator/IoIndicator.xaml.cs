@@ -14,71 +14,71 @@ namespace BelriNor.UserControls.IoIndicator
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsOutput1Property = DependencyProperty.Register("IsOutput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsOutput1Property = DependencyProperty.Register("IsOutput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsOutput2Property = DependencyProperty.Register("IsOutput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsOutput2Property = DependencyProperty.Register("IsOutput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsOutput3Property = DependencyProperty.Register("IsOutput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsOutput3Property = DependencyProperty.Register("IsOutput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsOutput4Property = DependencyProperty.Register("IsOutput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsOutput4Property = DependencyProperty.Register("IsOutput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsInput1Property = DependencyProperty.Register("IsInput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsInput1Property = DependencyProperty.Register("IsInput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsInput2Property = DependencyProperty.Register("IsInput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsInput2Property = DependencyProperty.Register("IsInput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsInput3Property = DependencyProperty.Register("IsInput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsInput3Property = DependencyProperty.Register("IsInput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// 入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsInput4Property = DependencyProperty.Register("IsInput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsInput4Property = DependencyProperty.Register("IsInput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceOutput1Property = DependencyProperty.Register("IsForceOutput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceOutput1Property = DependencyProperty.Register("IsForceOutput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceOutput2Property = DependencyProperty.Register("IsForceOutput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceOutput2Property = DependencyProperty.Register("IsForceOutput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceOutput3Property = DependencyProperty.Register("IsForceOutput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceOutput3Property = DependencyProperty.Register("IsForceOutput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceOutput4Property = DependencyProperty.Register("IsForceOutput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceOutput4Property = DependencyProperty.Register("IsForceOutput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceInput1Property = DependencyProperty.Register("IsForceInput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceInput1Property = DependencyProperty.Register("IsForceInput1", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceInput2Property = DependencyProperty.Register("IsForceInput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceInput2Property = DependencyProperty.Register("IsForceInput2", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceInput3Property = DependencyProperty.Register("IsForceInput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceInput3Property = DependencyProperty.Register("IsForceInput3", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// フォース入出力状態
         /// </summary>
-        public static readonly DependencyProperty IsForceInput4Property = DependencyProperty.Register("IsForceInput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceInput4Property = DependencyProperty.Register("IsForceInput4", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
         /// <summary>
         /// プリセット状態
         /// </summary>
-        public static readonly DependencyProperty IsPresetProperty = DependencyProperty.Register("IsPreset", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsPresetProperty = DependencyProperty.Register("IsPreset", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
 
         /// <summary>
         /// 値の表示
@@ -156,7 +156,7 @@ namespace BelriNor.UserControls.IoIndicator
         /// <summary>
         /// フォース機能表示使用
         /// </summary>
-        public static readonly DependencyProperty IsForceInputOutputEnabledProperty = DependencyProperty.Register("IsForceInputOutputEnabled", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty IsForceInputOutputEnabledProperty = DependencyProperty.Register("IsForceInputOutputEnabled", typeof(bool), typeof(IoIndicator), new FrameworkPropertyMetadata(false));
 
         /// <summary>
         /// 表示

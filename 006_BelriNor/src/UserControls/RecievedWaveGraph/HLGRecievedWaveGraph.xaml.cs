@@ -255,7 +255,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
                 "PeekPoint",
                 typeof(DataPoint),
                 typeof(HLGRecievedWaveGraph),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(default(DataPoint)));
 
         /// <summary>
         /// DataPoint is a struct, so the null default in its metadata gives no usable default
@@ -275,7 +275,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
                 "PeekCellPoint",
                 typeof(DataPoint),
                 typeof(HLGRecievedWaveGraph),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(default(DataPoint)));
 
         public DataPoint PeekCellPoint
         {
@@ -291,7 +291,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
                 "ArrowStartPoint",
                 typeof(DataPoint),
                 typeof(HLGRecievedWaveGraph),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(default(DataPoint)));
 
         public DataPoint ArrowStartPoint
         {
@@ -307,7 +307,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
                 "ArrowEndPoint",
                 typeof(DataPoint),
                 typeof(HLGRecievedWaveGraph),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(default(DataPoint)));
 
         public DataPoint ArrowEndPoint
         {
@@ -323,7 +323,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
                 "ArrowTextPoint",
                 typeof(DataPoint),
                 typeof(HLGRecievedWaveGraph),
-                new FrameworkPropertyMetadata(null));
+                new FrameworkPropertyMetadata(default(DataPoint)));
 
         public DataPoint ArrowTextPoint
         {
