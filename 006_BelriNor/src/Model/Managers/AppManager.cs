@@ -180,7 +180,8 @@ namespace BelriNor.Model.Managers
         /// </summary>
         public static Dictionary<int, ConnectionTypes> ConnectionTypeMapping
         {
-            // Holds only HL-G2 IDs. UpdateDevices looks up every device it keeps here.
+            // Holds the HL-G2 IDs and the HG unit IDs (USB, RS-485). UpdateDevices looks up every
+            // device it keeps here.
             get;
             private set;
         } = new Dictionary<int, ConnectionTypes>()
@@ -197,6 +198,8 @@ namespace BelriNor.Model.Managers
             {Hlg212Rs485ProductId   ,ConnectionTypes.Rs485 },
             {Hlg225jIPv4ProductId   ,ConnectionTypes.IPv4 },
             {Hlg225Rs485ProductId   ,ConnectionTypes.Rs485 },
+            {HgtUsbProductId        ,ConnectionTypes.Usb },
+            {HgtRs485ProductId      ,ConnectionTypes.Rs485 },
         };
 
         #endregion
