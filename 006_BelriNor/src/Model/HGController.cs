@@ -67,8 +67,8 @@ namespace BelriNor.Model
 
         /// <summary>
         /// モデルコードからプロダクトIDへのマッピング。
-        /// リポジトリ内で値が分かるのは、HGUnit.UpdateUnitが接続ゲートウェイ経由のときに割り当てる
-        /// 親機の512と子機の513だけ。255などそれ以外のコードは未対応機器になる。
+        /// 親機は512、子機は513(HGUnit.UpdateUnitが接続ゲートウェイ経由のときに割り当てる値)。
+        /// 255などそれ以外のコードは未対応機器になる。
         /// </summary>
         private static readonly Dictionary<int, int> ModelCodeMapping = new Dictionary<int, int>
         {
@@ -127,6 +127,20 @@ namespace BelriNor.Model
             });
 
             DeviceInfo.ConnectionInfo.ConnectionState = ConnectionStatus.Connected;
+        }
+
+        /// <summary>
+        /// オフラインでユニットの構成を作るときのコンストラクタ
+        /// </summary>
+        /// <param name="product">製品情報</param>
+        public HGController(Product product) : base(product)
+        {
+            IsEnabled = true;
+            CreateMonitorItems();
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                DeviceImage = AppManager.Instance.GetDeviceImage(product.Thumbnail);
+            });
         }
 
         /// <summary>
