@@ -198,6 +198,7 @@ namespace BelriNor.ViewModel.Pages
 
                     // Values logged at the old cycle are discarded.
                     this.HlgController?.ClearLoggingValue();
+                    this.HgController?.ClearLoggingValue();
                     this.LoggingItems.Clear();
                 }
             }
@@ -413,6 +414,7 @@ namespace BelriNor.ViewModel.Pages
                 if (this.currentState == StateFlag.Stop)
                 {
                     this.HlgController?.ClearLoggingValue();
+                    this.HgController?.ClearLoggingValue();
                     this.LoggingItems.Clear();
                 }
 
@@ -457,6 +459,8 @@ namespace BelriNor.ViewModel.Pages
                 await Task.Delay(100);
 
                 this.HlgController?.ClearLoggingValue();
+
+                this.HgController?.ClearLoggingValue();
                 this.LoggingItems.Clear();
             }
             finally
