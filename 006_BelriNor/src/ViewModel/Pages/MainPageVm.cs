@@ -305,6 +305,14 @@ namespace BelriNor.ViewModel.Pages
             // other device here.
             this.IsControllerInfomationVisible = true;
 
+            // Only the HL-G2 branch shows Valuation, so it is hidden for every other device, and a
+            // device without it leaves that tab for Settings.
+            this.IsHLGValuationVisible = false;
+            if (!(device is HLGController) && this.CurrentTabType == PageTypes.Valuation)
+            {
+                this.CurrentTabType = PageTypes.Setting;
+            }
+
             this.IsPageVisible = true;
 
             // HLGコントローラーかどうかで表示するタブを変更
@@ -396,9 +404,7 @@ namespace BelriNor.ViewModel.Pages
                 // Settingタブ以外を表示してた場合はSettingタブにする。
                 if (this.CurrentTabType == PageTypes.Monitor)
                 {
-                    // Only Monitor is redirected; Information stays. IsHLGValuationVisible is not
-                    // reset here, so if it was true from an earlier HLG controller it stays true
-                    // for this device.
+                    // Only Monitor is redirected; Information stays.
                     this.CurrentTabType = PageTypes.Setting;
                 }
             }
