@@ -102,10 +102,6 @@ namespace BelriNor.ViewModel.Pages
 
             switch (device)
             {
-                case HGController hgController:
-                    hgController.ReadInfo();
-                    hgController.ReadMaintenanceInfo();
-                    break;
                 case PXController pxController:
                     pxController.ReadInfo();
                     break;
@@ -145,6 +141,9 @@ namespace BelriNor.ViewModel.Pages
             {
                 case HLGController hlgController:
                     maintenanceItems.Add(new ConetDeviceMaintenanceInfomationItem(Resources.OtherMainteCumulativeOperatingTimeController, hlgController.OperatingTime.ToString()));
+                    break;
+                case HGController hgController:
+                    maintenanceItems.Add(new ConetDeviceMaintenanceInfomationItem(Resources.OtherMainteCumulativeOperatingTimeController, hgController.OperatingTime.ToString()));
                     break;
                 case IOLinkDevice ioLinkDevice when ioLinkDevice.IsLorvolinMaintenanceDevice:
                     maintenanceItems.Add(new ConetDeviceMaintenanceInfomationItem(Resources.ControllerOperatingTimeTitle, ioLinkDevice.OperatingTime.ToString()));
