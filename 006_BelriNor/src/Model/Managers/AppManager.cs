@@ -180,8 +180,8 @@ namespace BelriNor.Model.Managers
         /// </summary>
         public static Dictionary<int, ConnectionTypes> ConnectionTypeMapping
         {
-            // Holds the HL-G2 IDs, the HG unit IDs (USB, RS-485) and the PX ID (USB). UpdateDevices
-            // looks up every device it keeps here.
+            // Holds the HL-G2 IDs, the HG unit IDs (USB, RS-485), the PX ID (USB) and the IO-Link
+            // master ID. UpdateDevices looks up every device it keeps here.
             get;
             private set;
         } = new Dictionary<int, ConnectionTypes>()
@@ -201,6 +201,7 @@ namespace BelriNor.Model.Managers
             {HgtUsbProductId        ,ConnectionTypes.Usb },
             {HgtRs485ProductId      ,ConnectionTypes.Rs485 },
             {Px300UsbProductId      ,ConnectionTypes.Usb },
+            {ScLg2CefProductId      ,ConnectionTypes.EtherNetIp },
         };
 
         #endregion
@@ -386,7 +387,6 @@ namespace BelriNor.Model.Managers
             var deleteDeviceInfos = new List<Device>();
             bool isChange = false;
 
-            type = ConetManager.UpdateTypes.IPv4 | ConetManager.UpdateTypes.Rs485;
             if ((type & (ConetManager.UpdateTypes.IPv4 | ConetManager.UpdateTypes.USB | ConetManager.UpdateTypes.Serial)) > 0)
             {
                 // Local machine info is refreshed before scanning when IPv4, USB or serial is
@@ -403,16 +403,20 @@ namespace BelriNor.Model.Managers
                 if (foundDevices.ContainsKey(info.DeviceId.DeviceCodeString) == false)
                 {
                     ConetDevice device = null;
-                    // Only HL-G2 IDs create a device here: 0x6310 to 0x6314 for IPv4 and 0x34010
-                    // to 0x34014 for RS485. So 0x34012 qualifies and 0x33000 does not. Any other
-                    // unseen device is skipped by the continue below and never reaches the
-                    // miss-count check.
+                    // HL-G2 IDs create a controller: 0x6310 to 0x6314 for IPv4 and 0x34010 to
+                    // 0x34014 for RS485. So 0x34012 qualifies and 0x33000 does not. The IO-Link
+                    // master creates its master. Any other unseen device is skipped by the continue
+                    // below and never reaches the miss-count check.
                     if ((AppManager.Hlg203jIPv4ProductId <= info.DeviceId.ProductId
                         && info.DeviceId.ProductId <= AppManager.Hlg225jIPv4ProductId)
                         || (AppManager.Hlg203Rs485ProductId <= info.DeviceId.ProductId
                         && info.DeviceId.ProductId <= AppManager.Hlg225Rs485ProductId))
                     {
                         device = new HLGController(info);
+                    }
+                    else if (info.DeviceId.ProductId == AppManager.ScLg2CefProductId)
+                    {
+                        device = new IOLinkMasterLG2(info);
                     }
                     if (device != null)
                     {
