@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using BelriNor.ViewModel.Pages;
 
 namespace BelriNor.View.Pages
 {
@@ -16,6 +17,30 @@ namespace BelriNor.View.Pages
 
 		private void Page_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
+		}
+
+		/// <summary>
+		/// 受光波形グラフの選択をビューモデルに渡す
+		/// </summary>
+		private void LightReceivingWaveform_Click(object sender, RoutedEventArgs e)
+		{
+			((HLGMultiMonitorTabPageVm)DataContext).SelectedGraphType = GraphTypes.Wave;
+		}
+
+		/// <summary>
+		/// 計測値グラフの選択をビューモデルに渡す
+		/// </summary>
+		private void MeasuredValue_Click(object sender, RoutedEventArgs e)
+		{
+			((HLGMultiMonitorTabPageVm)DataContext).SelectedGraphType = GraphTypes.Measured;
+		}
+
+		/// <summary>
+		/// ドロップされたコントローラーをビューモデルに渡す
+		/// </summary>
+		private void ListBox_Drop(object sender, DragEventArgs e)
+		{
+			((HLGMultiMonitorTabPageVm)DataContext).ItemDropCommand.Execute(e);
 		}
 
 		/// <summary>

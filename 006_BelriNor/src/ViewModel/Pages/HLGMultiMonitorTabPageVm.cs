@@ -60,13 +60,13 @@ namespace BelriNor.ViewModel.Pages
         public List<MultiMonitorItem> DeletedItems { get; } = new List<MultiMonitorItem>();
 
         /// <summary>
-        /// 監視アイテムリスト
+        /// 監視アイテムリスト (empty until EnterPage sets the device, as the page binds before that)
         /// </summary>
         public List<MultiMonitorItem> Items
         {
             get
             {
-                return this.MonitoringObject.Items;
+                return this.MonitoringObject?.Items ?? new List<MultiMonitorItem>();
             }
         }
 
@@ -517,6 +517,8 @@ namespace BelriNor.ViewModel.Pages
             // Raising all properties refreshes bindings after ConetDevice has changed, since Items
             // and the other properties derive from it.
             this.RaiseAllPropertyChanged();
+            this.MeasuredValueGraphStartCommand.RaiseCanExecuteChanged();
+            this.RecieveWaveCSVOutputCommand.RaiseCanExecuteChanged();
         }
 
         /// <summary>

@@ -27,8 +27,8 @@ namespace BelriNor.ViewModel.Pages
         public ObservableCollection<IOLinkMasterPortSettingItem> Items { get; } = new ObservableCollection<IOLinkMasterPortSettingItem>();
 
         /// <summary>
-        /// Stays null until EnterPage runs, so IsOnline and the CanExecute checks throw if they are
-        /// evaluated before then.
+        /// Stays null until EnterPage runs; the page binds the commands before that, so IsOnline
+        /// reads it as offline until EnterPage refreshes the commands.
         /// </summary>
         IOLinkMasterLG2 master;
 
@@ -47,7 +47,7 @@ namespace BelriNor.ViewModel.Pages
         /// オンライン
         /// </summary>
         public bool IsOnline
-        { get{ return master.DeviceInfo != null; } }
+        { get{ return master?.DeviceInfo != null; } }
         
 
        
@@ -89,6 +89,8 @@ namespace BelriNor.ViewModel.Pages
                 Items.Add(new IOLinkMasterPortSettingItem(port));
             }
             OnPropertyChanged(()=> Items);
+            ReadCommand.RaiseCanExecuteChanged();
+            WriteCommand.RaiseCanExecuteChanged();
            
         }
 
