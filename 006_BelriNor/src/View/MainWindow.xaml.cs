@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Input;
 using CommonUI.UserControls.DeviceTree;
 using BelriNor.Model;
 using BelriNor.ViewModel;
@@ -16,6 +17,11 @@ namespace BelriNor.View
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// デバイスツリーでマウスを押した位置(ドラッグ開始の判定用)
+        /// </summary>
+        private Point dragStartPoint;
 
         private MainWindowVm Vm => (MainWindowVm)DataContext;
 
@@ -34,6 +40,29 @@ namespace BelriNor.View
             if (!Vm.SelectDevice(e.NewValue as ConetDevice) && e.OldValue is IDeviceTreeItem oldItem)
             {
                 oldItem.IsSelected = true;
+            }
+        }
+
+        private void DeviceTree_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            dragStartPoint = e.GetPosition(null);
+        }
+
+        /// <summary>
+        /// デバイスをツリーから監視画面のリストへドラッグする(ドロップ先はデバイスの型でデータを取り出す)
+        /// </summary>
+        private void DeviceTree_PreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            var distance = e.GetPosition(null) - dragStartPoint;
+            if (e.LeftButton != MouseButtonState.Pressed
+                || (Math.Abs(distance.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(distance.Y) < SystemParameters.MinimumVerticalDragDistance))
+            {
+                return;
+            }
+
+            if ((e.OriginalSource as FrameworkElement)?.DataContext is ConetDevice device)
+            {
+                DragDrop.DoDragDrop((DependencyObject)sender, device, DragDropEffects.Copy);
             }
         }
 
