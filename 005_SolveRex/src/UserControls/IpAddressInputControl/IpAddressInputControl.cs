@@ -1,5 +1,6 @@
 namespace SolveRex.UserControls.IpAddressInputControl
 {
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
 
@@ -8,6 +9,15 @@ namespace SolveRex.UserControls.IpAddressInputControl
     /// </summary>
     public class IpAddressInputControl : UserControl
     {
+        /// <summary>
+        /// The address as dotted text, e.g. "192.168.0.1"; bound two-way by default.
+        /// </summary>
+        public static readonly DependencyProperty IpAddressProperty = DependencyProperty.Register(
+            nameof(IpAddress),
+            typeof(string),
+            typeof(IpAddressInputControl),
+            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, IpAddressChanged));
+
         private readonly TextBox[] octets = new TextBox[4];
 
         /// <summary>
@@ -23,9 +33,20 @@ namespace SolveRex.UserControls.IpAddressInputControl
                     panel.Children.Add(new TextBlock { Text = ".", VerticalAlignment = VerticalAlignment.Bottom });
                 }
                 this.octets[i] = new TextBox { MaxLength = 3, Width = 36, HorizontalContentAlignment = HorizontalAlignment.Right };
+                // An octet is taken into the address when it loses the focus.
+                this.octets[i].LostFocus += (sender, e) => this.IpAddress = string.Join(".", this.octets.Select(octet => octet.Text));
                 panel.Children.Add(this.octets[i]);
             }
             this.Content = panel;
+        }
+
+        /// <summary>
+        /// Gets or sets the address as dotted text.
+        /// </summary>
+        public string IpAddress
+        {
+            get { return (string)GetValue(IpAddressProperty); }
+            set { SetValue(IpAddressProperty, value); }
         }
 
         /// <summary>
@@ -34,6 +55,16 @@ namespace SolveRex.UserControls.IpAddressInputControl
         public void SetFocus()
         {
             this.octets[0].Focus();
+        }
+
+        private static void IpAddressChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (IpAddressInputControl)d;
+            var parts = ((string)e.NewValue ?? string.Empty).Split('.');
+            for (int i = 0; i < control.octets.Length; i++)
+            {
+                control.octets[i].Text = i < parts.Length ? parts[i] : string.Empty;
+            }
         }
     }
 }
