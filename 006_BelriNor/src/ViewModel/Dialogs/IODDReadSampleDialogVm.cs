@@ -111,7 +111,7 @@ namespace BelriNor.ViewModel.Dialogs
         /// <summary>
         /// 選択アイテム取得用プロパティ
         /// </summary>
-        public string SelectedItem { get; private set; }
+        public string SelectedItem { get; set; }
 
         /// <summary>
         /// ダイアログ表示時の処理
@@ -214,8 +214,6 @@ namespace BelriNor.ViewModel.Dialogs
         /// </summary>
         private void ExecuteDeleteCommand()
         {
-            // SelectedItem has a private setter and nothing shown assigns it, so it is null here
-            // unless set elsewhere.
             if (SelectedItem != null)
             {
                 if (ShowMessageDialog(string.Format(Resources.IOLinkIODDImportDeleteCheck, SelectedItem), MessageTypes.YesNo) != MessageBoxResult.Yes)

@@ -478,6 +478,7 @@ namespace BelriNor.ViewModel.Dialogs
                     DstNetworkNo = networkNoForConnectionNode;
                     // ノード番号
                     DstNodeNoRangeItems = nodeNoRangeItemsForConnectionNode;
+                    OnPropertyChanged(() => DstNodeNoRangeItems);
                     SelectedDstNodeNoRange = DstNodeNoRangeItems[0];
                 }
                 // 接続ノード以外を指定した場合 
@@ -491,6 +492,7 @@ namespace BelriNor.ViewModel.Dialogs
                     }
                     // ノード番号
                     DstNodeNoRangeItems = nodeNoRangeItemsForOtherThanConnectionNode;
+                    OnPropertyChanged(() => DstNodeNoRangeItems);
                     // 一時保管した値をノード番号に代入
                     if (DstNodeNo != DstNodeNoValueAssign)
                     {
@@ -512,9 +514,6 @@ namespace BelriNor.ViewModel.Dialogs
                         SelectedDstNodeNoRange = DstNodeNoRangeItems[0];
                     }
                 }
-                // DstNodeNoRangeItems has a private setter with no notification, so the list
-                // change is announced here, after the selection has already been set.
-                OnPropertyChanged(() => DstNodeNoRangeItems);
             }
         }
 
@@ -953,6 +952,7 @@ namespace BelriNor.ViewModel.Dialogs
                     ServerNetworkNo = networkNoForConnectionNode;
                     // ノード番号
                     ServerNodeNoRangeItems = nodeNoRangeItemsForConnectionNode;
+                    OnPropertyChanged(() => ServerNodeNoRangeItems);
                     SelectedServerNodeNoRange = ServerNodeNoRangeItems[0];
                 }
                 // 接続ノード以外を指定した場合 
@@ -966,6 +966,7 @@ namespace BelriNor.ViewModel.Dialogs
                     }
                     // ノード番号
                     ServerNodeNoRangeItems = nodeNoRangeItemsForOtherThanConnectionNode;
+                    OnPropertyChanged(() => ServerNodeNoRangeItems);
                     // 一時保管した値をノード番号に代入
                     if (ServerNodeNo != ServerNodeNoValueAssign)
                     {
@@ -987,7 +988,6 @@ namespace BelriNor.ViewModel.Dialogs
                         SelectedServerNodeNoRange = ServerNodeNoRangeItems[0];
                     }
                 }
-                OnPropertyChanged(() => ServerNodeNoRangeItems);
             }
         }
 
