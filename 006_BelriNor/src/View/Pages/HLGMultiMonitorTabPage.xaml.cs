@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using BelriNor.Model;
 using BelriNor.ViewModel.Pages;
 
 namespace BelriNor.View.Pages
@@ -36,11 +37,14 @@ namespace BelriNor.View.Pages
 		}
 
 		/// <summary>
-		/// ドロップされたコントローラーをビューモデルに渡す
+		/// ドロップされたHL-G2コントローラーをビューモデルに渡す(他のデバイスは受け付けない)
 		/// </summary>
 		private void ListBox_Drop(object sender, DragEventArgs e)
 		{
-			((HLGMultiMonitorTabPageVm)DataContext).ItemDropCommand.Execute(e);
+			if (e.Data.GetDataPresent(typeof(HLGController)))
+			{
+				((HLGMultiMonitorTabPageVm)DataContext).ItemDropCommand.Execute(e);
+			}
 		}
 
 		/// <summary>
