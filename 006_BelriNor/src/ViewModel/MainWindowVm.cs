@@ -261,6 +261,19 @@ namespace BelriNor.ViewModel
         }
 
         /// <summary>
+        /// スプラッシュを表示したまま、デバイスとの通信を画面のスレッドの外で行います。
+        /// </summary>
+        /// <returns>通信の結果</returns>
+        private async Task<bool> RunWithSplash(string message, Func<bool> communication)
+        {
+            ShowSplash(message);
+            var communicationTask = Task.Run(communication);
+            await Task.WhenAll(communicationTask, WaitSplash());
+            CloseSplash(true);
+            return communicationTask.Result;
+        }
+
+        /// <summary>
         /// 起動メニューを表示し、選択に従って新規作成、ファイルを開く、デバイスの読み込みを行います。
         /// </summary>
         public void ShowStartupDialog()
@@ -534,11 +547,7 @@ namespace BelriNor.ViewModel
             devices.ForEach(AppManager.Instance.AddDevice);
             UpdateDevices();
 
-            ShowSplash(Resources.MsgReadingSetting);
-            var readTask = Task.Run(() => devices.Select(AppManager.Instance.UpdateDeviceOf).ToList().All(isRead => isRead));
-            await Task.WhenAll(readTask, WaitSplash());
-            CloseSplash(true);
-            if (!readTask.Result)
+            if (!await RunWithSplash(Resources.MsgReadingSetting, () => devices.Select(AppManager.Instance.UpdateDeviceOf).ToList().All(isRead => isRead)))
             {
                 ShowMessageDialog(Resources.MsgComErrorSensor, MessageTypes.Warning);
             }
@@ -619,11 +628,7 @@ namespace BelriNor.ViewModel
             AppManager.Instance.AddDevice(onlineDevice);
             UpdateDevices();
 
-            ShowSplash(Resources.MsgReadingSetting);
-            var readTask = Task.Run(() => AppManager.Instance.UpdateDeviceOf(onlineDevice));
-            await Task.WhenAll(readTask, WaitSplash());
-            CloseSplash(true);
-            if (!readTask.Result)
+            if (!await RunWithSplash(Resources.MsgReadingSetting, () => AppManager.Instance.UpdateDeviceOf(onlineDevice)))
             {
                 ShowMessageDialog(Resources.MsgComErrorSensor, MessageTypes.Warning);
             }
@@ -632,11 +637,7 @@ namespace BelriNor.ViewModel
                 && ShowMessageDialog(Resources.MsgConnectSendSetting, MessageTypes.YesNo) == MessageBoxResult.Yes)
             {
                 offlineSetting.Paste(onlineDevice);
-                ShowSplash(Resources.MsgWritingSetting);
-                var writeTask = Task.Run(() => ((ISetting)onlineDevice).WriteSettings());
-                await Task.WhenAll(writeTask, WaitSplash());
-                CloseSplash(true);
-                if (!writeTask.Result)
+                if (!await RunWithSplash(Resources.MsgWritingSetting, ((ISetting)onlineDevice).WriteSettings))
                 {
                     ShowMessageDialog(onlineDevice.GetComErrorMessage(), MessageTypes.Warning);
                 }
