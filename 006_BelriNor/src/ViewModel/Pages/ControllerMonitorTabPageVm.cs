@@ -459,7 +459,6 @@ namespace BelriNor.ViewModel.Pages
                 await Task.Delay(100);
 
                 this.HlgController?.ClearLoggingValue();
-
                 this.HgController?.ClearLoggingValue();
                 this.LoggingItems.Clear();
             }
