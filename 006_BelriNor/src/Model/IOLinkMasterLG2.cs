@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
@@ -10,12 +12,14 @@ using Solriro.Models;
 using Solriro.Models.Managers;
 using Solriro.Types;
 using CommonUI.UserControls.DeviceTree;
+using BelriNor.Model.Managers;
 
 namespace BelriNor.Model
 {
     /// <summary>
     /// IOLinkマスターLG2
     /// </summary>
+    [DataContract(IsReference = true)]
     public class IOLinkMasterLG2 : ConetDevice, IDeviceTreeItem, IMonitor, IMaintenance
     {
         /// <summary>ProcessDataエリア先頭アドレス(マスターから見て)</summary>
@@ -393,6 +397,23 @@ namespace BelriNor.Model
                 Ports.Add(port);
             }
 
+            ConnectionType = ConetEnums.ConnectionTypes.EtherNetIp;
+            IsEnabled = true;
+        }
+
+        /// <summary>
+        /// デシリアライズで復帰したときの読み込み完了事象ハンドラ
+        /// </summary>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            // No constructor runs on deserialization, so the master is built as an offline one
+            // around its saved label.
+            Id = GetUniqueId();
+            isExpanded = true;
+            DeviceImage = AppManager.Instance.GetDeviceImage(ProductInfo.Thumbnail);
+            VendorImage = new BitmapImage(new Uri(@"/Images/Lorvolin-logo.png", UriKind.Relative));
+            Ports = Enumerable.Range(0, PortNum).Select(portNo => new IOLinkPort(portNo)).ToList();
             ConnectionType = ConetEnums.ConnectionTypes.EtherNetIp;
             IsEnabled = true;
         }

@@ -30,36 +30,37 @@ namespace BelriNor.Model
 
         private bool isSelected;
         #region Office2013ExcelライブラリでのExcelデータ出力用定義
+        // Getters rather than initialized fields, since a deserialized object runs no initializers.
         /// <summary>受光波形出力用エクセルフォーマットファイル名</summary>
-        private readonly string fileNameMultiReceivedLightIntensity = "MultiReceivedLightIntensityFormat.xlsx";
+        private string fileNameMultiReceivedLightIntensity => "MultiReceivedLightIntensityFormat.xlsx";
         /// <summary>複数受光波形データ出力Excel処理用行開始位置</summary>
-        private readonly uint multiRecievedValueExcelGuidStartRowIndex = 27;
+        private uint multiRecievedValueExcelGuidStartRowIndex => 27;
         /// <summary>複数受光波形データ出力Excel処理用列開始位置</summary>
-        private readonly uint multiRecievedValueExcelGuidStartColumnIndex = 2;
+        private uint multiRecievedValueExcelGuidStartColumnIndex => 2;
         /// <summary>複数受光波形データ出力Excel処理用列シリアル№位置</summary>
-        private readonly uint multiRecievedValueExcelGuidSerialNoColumnIndex = 3;
+        private uint multiRecievedValueExcelGuidSerialNoColumnIndex => 3;
         /// <summary>複数受光波形データ出力Excel処理用列ラベル位置</summary>
-        private readonly uint multiRecievedValueExcelGuidLabelColumnIndex = 4;
+        private uint multiRecievedValueExcelGuidLabelColumnIndex => 4;
         /// <summary>複数受光波形データ出力Excel処理用列ピーク値位置</summary>
-        private readonly uint multiRecievedValueExcelGuidPeakValueColumnIndex = 11;
+        private uint multiRecievedValueExcelGuidPeakValueColumnIndex => 11;
         /// <summary>複数受光波形データ出力Excel処理用列ピークセル位置</summary>
-        private readonly uint multiRecievedValueExcelGuidPeakCellColumnIndex = 12;
+        private uint multiRecievedValueExcelGuidPeakCellColumnIndex => 12;
         /// <summary>複数受光波形データ出力Excel処理用列ピークステート位置</summary>
-        private readonly uint multiRecievedValueExcelGuidPeakStatColumnIndex = 13;
+        private uint multiRecievedValueExcelGuidPeakStatColumnIndex => 13;
         /// <summary>複数受光波形データ出力Excel処理用列データ開始位置</summary>
-        private readonly uint multiRecievedValueExcelDataStartColumnIndex = 2;
+        private uint multiRecievedValueExcelDataStartColumnIndex => 2;
         /// <summary>複数受光波形データ出力Excel処理用列データ終端位置</summary>
-        private readonly uint multiRecievedValueExcelDataEndColumnIndex = 9;
+        private uint multiRecievedValueExcelDataEndColumnIndex => 9;
         /// <summary>複数受光波形データ出力Excel処理用列ヘッダ波形位置</summary>
-        private readonly uint multiRecievedValueExcelDataHeaderWaveRowIndex = 7;
+        private uint multiRecievedValueExcelDataHeaderWaveRowIndex => 7;
         /// <summary>複数受光波形データ出力Excel処理用列波形位置</summary>
-        private readonly uint multiRecievedValueExcelDataWaveRowIndex = 8;
+        private uint multiRecievedValueExcelDataWaveRowIndex => 8;
         /// <summary>複数受光波形データ出力Excel処理用列サイズ最大値</summary>
-        private readonly uint multiRecievedValueExcelGuidMax = 8;
+        private uint multiRecievedValueExcelGuidMax => 8;
         /// <summary>測定値ロギング出力用エクセルフォーマットファイル名</summary>
-        private readonly string fileNameMultiMeasuredValue = "MultiMeasuredLoggingExcelFormat.xlsx";
+        private string fileNameMultiMeasuredValue => "MultiMeasuredLoggingExcelFormat.xlsx";
         /// <summary>受光波形出力用エクセルフォーマット受光波形シートID</summary>
-        private readonly string sheetIdReceivedLightIntensityData = "2";
+        private string sheetIdReceivedLightIntensityData => "2";
         #endregion
         #endregion
 
@@ -88,6 +89,18 @@ namespace BelriNor.Model
                 this.DeviceImage = AppManager.Instance.GetDeviceImage(this.ProductInfo.Thumbnail);
             });
             this.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// デシリアライズで復帰したときの読み込み完了事象ハンドラ
+        /// </summary>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            // No constructor runs on deserialization; the monitored items are not saved.
+            this.Id = GetUniqueId();
+            this.DeviceImage = AppManager.Instance.GetDeviceImage(this.ProductInfo.Thumbnail);
+            this.Items = new List<MultiMonitorItem>();
         }
 
         #endregion

@@ -26,11 +26,12 @@ namespace BelriNor.View
         private MainWindowVm Vm => (MainWindowVm)DataContext;
 
         /// <summary>
-        /// 初回表示後に起動メニューを表示する
+        /// 初回表示後にメインページに入り(デバイスがなければ非表示)、起動メニューを表示する
         /// </summary>
         private void Window_ContentRendered(object sender, EventArgs e)
         {
             ContentRendered -= Window_ContentRendered;
+            Vm.CurrentPageVm.EnterPage();
             Vm.ShowStartupDialog();
         }
 
@@ -69,6 +70,8 @@ namespace BelriNor.View
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             e.Cancel = !Vm.Exit();
+            // 閉じるのを拒否されたら、言語変更の再起動も取り消す
+            App.RestartAfterExit &= !e.Cancel;
         }
     }
 }

@@ -94,6 +94,10 @@ namespace BelriNor.ViewModel
             NotificationCommand = DeviceCommand(() => ShowDialogWindow(new NotificationDialogVm(SelectedDevice)), () => SelectedDevice != null);
             BankInitCommand = DeviceCommand(() => ShowDialogWindow(new BankInitDialogVm()), () => SelectedDevice is HLGController && SelectedDevice.IsOnline);
             SLMPSettingCommand = DeviceCommand(() => ShowDialogWindow(new SLMPSettingDialogVm()), () => SelectedDevice is HLGController);
+
+            // メイン画面がある間、全デバイスのツリーの値とエラー、アラームを読む
+            PollingManager.Instance.ReadAllTreeValue++;
+            PollingManager.Instance.ReadAllDeviceErrorAndAlarm++;
         }
 
         #region プロパティ
@@ -246,7 +250,7 @@ namespace BelriNor.ViewModel
             dialogVm.ShowMessageDialog = ShowMessageDialog;
             dialogVm.ShowWarningDialog = ShowWarningDialog;
             dialogVm.ShowSplash = ShowSplash;
-            dialogVm.CloseSplash = () => CloseSplash();
+            dialogVm.CloseSplash = () => CloseSplash(true);
             dialogVm.WaitSplash = () => WaitSplash();
             dialogVm.ShowDialogWindow = ShowDialogWindow;
 
@@ -469,6 +473,8 @@ namespace BelriNor.ViewModel
                 return false;
             }
 
+            PollingManager.Instance.ReadAllTreeValue--;
+            PollingManager.Instance.ReadAllDeviceErrorAndAlarm--;
             AppManager.Instance.AppManagerEnd();
             return true;
         }

@@ -624,7 +624,9 @@ namespace BelriNor.Model.Managers
                         typeof(HGController),
                         typeof(PXController),
                         typeof(HLGController),
-                        typeof(HLGControllerSetting)
+                        typeof(HLGControllerSetting),
+                        typeof(MonitoringObject),
+                        typeof(IOLinkMasterLG2)
                     },
                     filePath ?? string.Empty,
                     AldaTia.Utilities.Helpers.FileHelper.SerializeFormat.Gzip,
@@ -798,7 +800,9 @@ namespace BelriNor.Model.Managers
                             typeof(HGController),
                             typeof(PXController),
                             typeof(HLGController),
-                            typeof(HLGControllerSetting)
+                            typeof(HLGControllerSetting),
+                            typeof(MonitoringObject),
+                            typeof(IOLinkMasterLG2)
                         },
                         FileHelper.SerializeFormat.Gzip,
                         ProjectFileVersion);

@@ -153,9 +153,7 @@ namespace BelriNor.ViewModel.Pages
             // CurrentTabPageVm setter.
             private set
             {
-                // Every assignment, even of the same value, shifts the old value into preTabType;
-                // ExecuteTabClickCommand compares clicks against preTabType and relies on this
-                // copy.
+                // Every assignment, even of the same value, shifts the old value into preTabType.
                 this.preTabType = this.currentTabType;
                 this.currentTabType = value;
             }
@@ -580,12 +578,9 @@ namespace BelriNor.ViewModel.Pages
         private void ExecuteTabClickCommand(object sender)
         {
             //今立っているタブを選択した場合使うことはない
-            if (this.preTabType == (PageTypes)sender)
+            if (this.CurrentTabType == (PageTypes)sender)
             {
-                // Reassigning through the setter makes preTabType equal the current tab, so the
-                // history stays consistent, and the notification lets the view reselect the tab it
-                // already shows.
-                this.CurrentTabType = this.preTabType;
+                // The notification lets the view reselect the tab it already shows.
                 this.OnPropertyChanged(() => this.CurrentTabType);
 
                 return;
@@ -594,9 +589,7 @@ namespace BelriNor.ViewModel.Pages
             //タブの移動確認(画面によって何かあればfalseが帰ってくる)
             if (this.currentTabPageVm != null && !this.currentTabPageVm.ExitPage())
             {
-                // The setter copies the current value into preTabType before assigning, so after
-                // this line preTabType holds the refused target, not the page still shown.
-                this.CurrentTabType = this.preTabType;
+                // The tab shown stays; the notification puts the view's check back on it.
                 this.OnPropertyChanged(() => this.CurrentTabType);
 
                 //確認取らない場合ずっと入ってしまうのでpreTabTypeは今のタブを入れとく
@@ -604,8 +597,7 @@ namespace BelriNor.ViewModel.Pages
                 return;
             }
 
-            // This setter is the only step that moves the clicked tab into preTabType's comparison
-            // role for the next click; ExitPage has already agreed to leave.
+            // ExitPage has already agreed to leave.
             this.CurrentTabType = (PageTypes)sender;
 
             var device = AppManager.Instance.SelectedDevice;
