@@ -258,10 +258,14 @@ namespace BelriNor.Model
         }
 
         /// <summary>
-        /// 親機と異なる測定モードか。
-        /// コントローラーは自分のユニットの親機を知らないので、判定できない(常にfalse)。
+        /// ユニットの親機(コントローラー番号0)。HGUnit.AddControllerが渡す。
         /// </summary>
-        public bool IsIncorrectMeasureMode { get; }
+        public HGController ParentController { get; set; }
+
+        /// <summary>
+        /// 親機と異なる測定モードか
+        /// </summary>
+        public bool IsIncorrectMeasureMode => ParentController != null && ParentController.Settings.MeasureMode != Settings.MeasureMode;
 
         /// <summary>
         /// エラー一覧
@@ -406,9 +410,9 @@ namespace BelriNor.Model
         }
 
         /// <summary>
-        /// 接続方式。コマンドはユニットの通信を通るので、コントローラー自身は持たない。
+        /// 接続方式。コマンドはユニットの通信を通るので、ユニットの接続方式(HGUnitが渡す)。
         /// </summary>
-        public ConnectionTypes ConnectionType => ConnectionTypes.Unknown;
+        public ConnectionTypes ConnectionType { get; set; }
 
         /// <summary>
         /// IDeviceTreeItemのDeviceTreeItemType値を取得
@@ -1234,6 +1238,11 @@ namespace BelriNor.Model
         /// <returns>trueなら成功</returns>
         public bool ReadRecievedWave()
         {
+            if (!IsOnline)
+            {
+                return true;
+            }
+
             var wave = ReadWave(WaveTypes.NormalWave);
             if (wave == null)
             {
@@ -1284,6 +1293,11 @@ namespace BelriNor.Model
         /// <returns>trueなら成功</returns>
         public bool ReadReferenceWave()
         {
+            if (!IsOnline)
+            {
+                return true;
+            }
+
             var info = new ComReferenceWaveInfo();
             if (!SendCommand(info))
             {

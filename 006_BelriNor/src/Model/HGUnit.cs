@@ -190,6 +190,7 @@ namespace BelriNor.Model
                     AldaTia.Logs.ConetLog.Print(AldaTia.Logs.LogLevels.ERROR, AldaTia.Logs.LogTypes.ERROR, "Productが取れていて、ここで非対応と判断されるのは、設計上ありえない。");
                 }
                 ConnectionType = connectionType;
+                Children_.ForEach(controller => controller.ConnectionType = ConnectionType);
             }
         }
 
@@ -589,6 +590,9 @@ namespace BelriNor.Model
             }
 
             Children_.Add(controller);
+            // コントローラーは番号順に追加されるので、親機(番号0)は最初に入っている。
+            controller.ParentController = Children_.FirstOrDefault(child => child.ControllerNo == 0);
+            controller.ConnectionType = ConnectionType;
             OnPropertyChanged(() => Children);
         }
 
@@ -791,6 +795,7 @@ namespace BelriNor.Model
                 foreach (var child in Children_)
                 {
                     HGController controller = child as HGController;
+                    controller.ConnectionType = ConnectionType;
                     controller.UpdateFileVersion(version);
                 }
             }
