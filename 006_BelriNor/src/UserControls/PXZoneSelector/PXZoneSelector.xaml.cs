@@ -136,9 +136,9 @@ namespace BelriNor.UserControls.PXZoneSelector
         }
 
         /// <summary>
-        /// The list box is moved to SelectedIndex only when IsFiltered is true; otherwise the bound
-        /// value is kept and the list box selection stays as it was. An index outside the list
-        /// leaves SelectedItem null when ScrollIntoView is called.
+        /// The list box follows SelectedIndex through its two-way binding; only when IsFiltered is
+        /// true is it also set here and scrolled into view. An index outside the list leaves
+        /// SelectedItem null when ScrollIntoView is called.
         /// </summary>
         private void SelectedIndexChanged()
         {

@@ -543,13 +543,19 @@ namespace BelriNor.ViewModel.Pages
             {
                 e.Handled = true;
                 UndoButtonFocusSetted?.Invoke(this, EventArgs.Empty);
-                UndoCommand.Execute(null);
+                if (UndoCommand.CanExecute(null))
+                {
+                    UndoCommand.Execute(null);
+                }
             }
             else if (e.Key == Key.Y)
             {
                 e.Handled = true;
                 RedoButtonFocusSetted?.Invoke(this, EventArgs.Empty);
-                RedoCommand.Execute(null);
+                if (RedoCommand.CanExecute(null))
+                {
+                    RedoCommand.Execute(null);
+                }
             }
         }
 
