@@ -190,7 +190,11 @@ namespace BelriNor.Model
                     AldaTia.Logs.ConetLog.Print(AldaTia.Logs.LogLevels.ERROR, AldaTia.Logs.LogTypes.ERROR, "Productが取れていて、ここで非対応と判断されるのは、設計上ありえない。");
                 }
                 ConnectionType = connectionType;
-                Children_.ForEach(controller => controller.ConnectionType = ConnectionType);
+                Children_.ForEach(controller =>
+                {
+                    controller.ConnectionType = ConnectionType;
+                    controller.ParentController = Children_.FirstOrDefault(child => child.ControllerNo == 0);
+                });
             }
         }
 
