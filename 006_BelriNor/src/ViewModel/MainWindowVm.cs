@@ -92,8 +92,8 @@ namespace BelriNor.ViewModel
             PasteCommand = DeviceCommand(ExecutePasteCommand, CanExecutePasteCommand);
             SelectAndPasteCommand = DeviceCommand(() => ExecuteSelectAndPasteCommand(), CanExecutePasteCommand);
             NotificationCommand = DeviceCommand(() => ShowDialogWindow(new NotificationDialogVm(SelectedDevice)), () => SelectedDevice != null);
-            BankInitCommand = DeviceCommand(() => ShowDialogWindow(new BankInitDialogVm()), () => SelectedDevice is HLGController && SelectedDevice.IsOnline);
-            SLMPSettingCommand = DeviceCommand(() => ShowDialogWindow(new SLMPSettingDialogVm()), () => SelectedDevice is HLGController);
+            BankInitCommand = DeviceCommand(() => { ShowDialogWindow(new BankInitDialogVm()); RefreshPage(); }, () => SelectedDevice is HLGController && SelectedDevice.IsOnline);
+            SLMPSettingCommand = DeviceCommand(() => ShowDialogWindow(new SLMPSettingDialogVm()), () => SelectedDevice is HLGController && SelectedDevice.IsOnline);
         }
 
         #region プロパティ
