@@ -333,8 +333,9 @@ namespace BelriNor.Model
             var startRegister = new ComSLMPStartRegister();
             var writeDataSelection = new ComSLMPWriteDataSelection();
             var serverNetworkSetting = new ComSLMPServerNetworkSetting();
+            var label = new ComLabel();
             foreach (CommandBase command in new CommandBase[] { dstIpAddress, dstPortNo, dstProcessorNo, dstNetworkNoAndNodeNo, srcPortNo,
-                                                                writeCycle, bootAutoWriting, startRegister, writeDataSelection, serverNetworkSetting })
+                                                                writeCycle, bootAutoWriting, startRegister, writeDataSelection, serverNetworkSetting, label })
             {
                 if (!SendCommand(command))
                 {
@@ -355,6 +356,7 @@ namespace BelriNor.Model
             SLMPSettings.ServerNetworkNo = serverNetworkSetting.NetworkNo;
             SLMPSettings.ServerNodeNo = serverNetworkSetting.NodeNo;
             SLMPSettings.ServerPortNo = serverNetworkSetting.PortNo;
+            SLMPSettings.LabelValidDataLength = label.ValidDataLength;
             SLMPDisplaySettings = DeepCopyHelper.DeepCopy(SLMPSettings);
             return true;
         }
