@@ -1,8 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using CommonUI.UserControls.DeviceTree;
+using SolveRex.Utilities.Helpers;
 using BelriNor.Model;
 using BelriNor.ViewModel;
 
@@ -22,6 +24,11 @@ namespace BelriNor.View
         /// デバイスツリーでマウスを押した位置(ドラッグ開始の判定用)
         /// </summary>
         private Point dragStartPoint;
+
+        /// <summary>
+        /// マウスを押したデバイス(ドラッグを始めずに離したら選択する)
+        /// </summary>
+        private IDeviceTreeItem pressedItem;
 
         private MainWindowVm Vm => (MainWindowVm)DataContext;
 
@@ -46,6 +53,19 @@ namespace BelriNor.View
         private void DeviceTree_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             dragStartPoint = e.GetPosition(null);
+            // 押した時に選択するとページが切り替わり、ドラッグ先がなくなるため、選択は離した時に行う(展開ボタン、ダブルクリックはそのまま)
+            pressedItem = e.ClickCount == 1 && TreeHelper.FindVisualParent<ToggleButton>((DependencyObject)e.OriginalSource) == null
+                ? (e.OriginalSource as FrameworkElement)?.DataContext as IDeviceTreeItem : null;
+            e.Handled = pressedItem != null;
+        }
+
+        private void DeviceTree_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (pressedItem != null && (e.OriginalSource as FrameworkElement)?.DataContext == pressedItem)
+            {
+                pressedItem.IsSelected = true;
+            }
+            pressedItem = null;
         }
 
         /// <summary>
@@ -62,6 +82,7 @@ namespace BelriNor.View
 
             if ((e.OriginalSource as FrameworkElement)?.DataContext is ConetDevice device)
             {
+                pressedItem = null;
                 DragDrop.DoDragDrop((DependencyObject)sender, device, DragDropEffects.Copy);
             }
         }
