@@ -70,12 +70,15 @@ CREATE TABLE products (
 );
 
 -- HL-G2 controllers (AppManager.Hlg2xx*ProductId, HLGController.ConvertProductIdToProductType): LAN (Modbus TCP) and RS-485.
-INSERT INTO products (Key, Name, Protocol, CanChangeIp) VALUES
-    (0x6310, 'HLG-203 (LAN)', 0, 1),
-    (0x6311, 'HLG-205 (LAN)', 0, 1),
-    (0x6312, 'HLG-208 (LAN)', 0, 1),
-    (0x6313, 'HLG-212 (LAN)', 0, 1),
-    (0x6314, 'HLG-225 (LAN)', 0, 1);
+-- The LAN ones answer the WD search in its version 2 form (CommandVersion 2): WdSearchCommand looks up the family code of the
+-- reply (0x6300) for the model code, lock state and serial number, and ConetManager.SetMainIpv4 sends them the lock-code frame.
+INSERT INTO products (Key, Name, Protocol, CanChangeIp, CommandVersion) VALUES
+    (0x6300, 'HL-G2 (LAN)', 0, 1, 2),
+    (0x6310, 'HLG-203 (LAN)', 0, 1, 2),
+    (0x6311, 'HLG-205 (LAN)', 0, 1, 2),
+    (0x6312, 'HLG-208 (LAN)', 0, 1, 2),
+    (0x6313, 'HLG-212 (LAN)', 0, 1, 2),
+    (0x6314, 'HLG-225 (LAN)', 0, 1, 2);
 INSERT INTO products (Key, Name) VALUES
     (0x34010, 'HLG-203 (RS-485)'),
     (0x34011, 'HLG-205 (RS-485)'),
