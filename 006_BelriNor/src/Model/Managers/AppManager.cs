@@ -404,15 +404,24 @@ namespace BelriNor.Model.Managers
                 {
                     ConetDevice device = null;
                     // HL-G2 IDs create a controller: 0x6310 to 0x6314 for IPv4 and 0x34010 to
-                    // 0x34014 for RS485. So 0x34012 qualifies and 0x33000 does not. The IO-Link
-                    // master creates its master. Any other unseen device is skipped by the continue
-                    // below and never reaches the miss-count check.
+                    // 0x34014 for RS485. So 0x34012 qualifies and 0x33000 does not. The HG unit
+                    // IDs, the PX ID and the IO-Link master create theirs, as AddOfflineDevice does.
+                    // Any other unseen device is skipped by the continue below and never reaches
+                    // the miss-count check.
                     if ((AppManager.Hlg203jIPv4ProductId <= info.DeviceId.ProductId
                         && info.DeviceId.ProductId <= AppManager.Hlg225jIPv4ProductId)
                         || (AppManager.Hlg203Rs485ProductId <= info.DeviceId.ProductId
                         && info.DeviceId.ProductId <= AppManager.Hlg225Rs485ProductId))
                     {
                         device = new HLGController(info);
+                    }
+                    else if (info.DeviceId.ProductId == AppManager.HgtUsbProductId || info.DeviceId.ProductId == AppManager.HgtRs485ProductId)
+                    {
+                        device = new HGUnit(info);
+                    }
+                    else if (info.DeviceId.ProductId == AppManager.Px300UsbProductId)
+                    {
+                        device = new PXController(info);
                     }
                     else if (info.DeviceId.ProductId == AppManager.ScLg2CefProductId)
                     {
