@@ -170,7 +170,9 @@ namespace Solriro.Types {
 			Unknown		= 0x0000,
 			Mode			= 0x4000,
 			IOLinkRs485		= 0x10000,
-			TypeCutoffUsb	= 0x20000,
+			/// <summary>Rs485 と同じ</summary>
+			[ConetEnumDisplayName("EnumConnectionTypesRs485")]
+			TypeCutoffUsb	= Rs485,
 			PC_HLG_DLT		= 0x40000,
 			HLGController	= 0x80000
 		}

@@ -212,8 +212,8 @@ namespace BelriNor.ViewModel.Dialogs
             List<ConetDevice> removeDevices = AppManager.Instance.FoundDevices
                 .Where(foundDevice => !foundDevice.DeviceInfo.ConnectionInfo.Type.Equals(ConnectionTypes.TypeCutoffUsb))
                 .ToList();
-            // Found devices of any other connection type are dropped, so only cut-off USB devices
-            // carry over into the first scan.
+            // Found devices of any other connection type are dropped, so only RS-485 devices
+            // (TypeCutoffUsb is Rs485) carry over into the first scan.
             foreach (var removeDevice in removeDevices)
             {
                 AppManager.Instance.ClearFoundDevice(removeDevice);
