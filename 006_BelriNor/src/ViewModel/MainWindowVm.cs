@@ -87,7 +87,7 @@ namespace BelriNor.ViewModel
             RemoveDeviceCommand = DeviceCommand(ExecuteRemoveDeviceCommand, () => AppManager.Instance.IsDeviceContains(SelectedDevice?.Id ?? string.Empty));
             ConfigurationCommand = DeviceCommand(ExecuteConfigurationCommand, () => SelectedDevice is HGUnit && !SelectedDevice.IsOnline);
             GoOnlineCommand = DeviceCommand(ExecuteGoOnlineCommand, () => SelectedDevice is IDeviceTreeItem && !SelectedDevice.IsOnline
-                && (SelectedDevice is HGUnit || SelectedDevice is PXController || SelectedDevice is HLGController || SelectedDevice is IOLinkMasterLG2));
+                && (SelectedDevice is HGUnit || SelectedDevice is PXController || SelectedDevice is HLGController));
             CopyCommand = DeviceCommand(ExecuteCopyCommand, () => SelectedDevice is ISetting setting && setting.CanCopy() != CopyStatus.Impossible);
             PasteCommand = DeviceCommand(ExecutePasteCommand, CanExecutePasteCommand);
             SelectAndPasteCommand = DeviceCommand(() => ExecuteSelectAndPasteCommand(), CanExecutePasteCommand);
