@@ -10,6 +10,7 @@ namespace Tests
     using System.Threading;
 
     using AldaTia.Utilities.Helpers;
+    using DordeLin;
     using RelaySocketClient;
     using Solriro.Drivers.Solriro;
     using Solriro.Models;
@@ -109,6 +110,36 @@ namespace Tests
             devs = this.manager.UpdateDevices(ConetManager.UpdateTypes.IPv4 | ConetManager.UpdateTypes.ConetEconet);
             Assert.Equal(1u, devs[wd.DeviceId.DeviceCodeString].NotFoundCnt);
             Assert.Equal(1u, devs[conet.DeviceId.DeviceCodeString].NotFoundCnt);
+        }
+
+        [Fact]
+        public void WdSearchReplyOfAnHlg2_WithTheShippedDatabase_GivesModelAndSerialNumber()
+        {
+            var database = new Database(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "System", "Cache"));
+            Assert.True(database.Open("Default.db"));
+            this.manager.ProductInfo = database.GetProducts();
+            database.Close();
+
+            // Version 2 reply of family 0x63: after the UTF-8 name "HL" come port 2, revision, model 0x12 and the serial number.
+            var reply = new List<byte> { 0x88, 0xC0, 0x00, 0x00, 192, 168, 0, 10, 255, 255, 255, 0, 192, 168, 0, 1 };
+            reply.AddRange(Mac);
+            reply.AddRange(new byte[] { 0x10, 0x00, 0x01, 0xF6, 0x01, 0x63, 0x01, 0x00, 0x00, 3, 0x02, (byte)'H', (byte)'L', 0x01, 0xF6, 0x00, 0x12 });
+            reply.AddRange(Encoding.ASCII.GetBytes("12345678"));
+
+            var command = new WdSearchCommand(reply.ToArray(), DateTime.Now);
+
+            Assert.Equal(0x6312, command.DeviceId.ProductId);
+            Assert.Equal("12345678", command.HardwareInfo.SerialNo);
+        }
+
+        [Fact]
+        public void UpdateDevices_PlcSearch_FindsTheIOLinkMaster()
+        {
+            var devs = this.manager.UpdateDevices(ConetManager.UpdateTypes.IOLinkLG2);
+
+            var master = devs.Values.Single(x => x.DeviceId.ProductId == 0x0C0F02);
+            Assert.Equal(ConetEnums.ConnectionTypes.CCLinkIEField, master.ConnectionInfo.Type);
+            Assert.Equal("0C0F020000000A1B2C3D4E5F", master.DeviceId.DeviceCodeString);
         }
 
         [Theory]

@@ -1,10 +1,13 @@
 // Stand-in for EZSocketWrapper, the PLC communication middleware, which is not served.
 // The communication objects reach one in-memory PLC: reads answer with what was written.
-// No PLC is present on a network, so searches find nothing; a CPU opened directly answers
-// with the data its CPUINFO carries.
+// A search on Ethernet finds that PLC: a Q-series CPU with its product number and type, whose
+// CC-Link IE Field master unit (slot 0, I/O 0) lists one IO-Link master station (SC-LG2-CEF,
+// station 1); the station's dual-port memory holds its serial number. A CPU opened directly
+// answers with the data its CPUINFO carries.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
 
 namespace EZSocketWrapper
 {
@@ -19,7 +22,27 @@ namespace EZSocketWrapper
     /// <summary>Communication object: opens one CPU and holds its device memory.</summary>
     public class ESWCommunication
     {
+        /// <summary>The in-memory PLC as a search finds it.</summary>
+        private static readonly CPUINFO Plc = new CPUINFO
+        {
+            ProductNum = "0000000000000001",
+            CpuName = "Q06CPU",
+            ConnectType = ConnectType.Ether,
+            UnitList = { new PlcUnitInfo { UnitType = PlcUnitType.QJ71GF11T2, SlaveInfos = { new CcSlaveInfo { StationNum = 1, ccSlave = CcSlave.SC_LG2_CEF } } } },
+        };
+
         private readonly Dictionary<string, ulong> memory = new Dictionary<string, ulong>();
+
+        public ESWCommunication()
+        {
+            // The station's identification area (0x01000000): the serial number at word 280,
+            // two ASCII characters a word, low byte first.
+            var serial = Encoding.ASCII.GetBytes("0A1B2C3D4E5F");
+            for (int i = 0; i < serial.Length; i += 2)
+            {
+                dualPortMemory[Station(0, 1, 0) + (0x01000000u + 280 + (uint)i / 2)] = (ushort)(serial[i] | serial[i + 1] << 8);
+            }
+        }
 
         internal CPUINFO OpenCpu { get; private set; }
 
@@ -42,13 +65,14 @@ namespace EZSocketWrapper
 
         public int SearchCpuListOnEther(int timeout, ref int count)
         {
-            count = 0;
+            // The PLC is no iQ-R CPU: only the communication object of its series finds it.
+            count = this is ESWCommunicationW ? 0 : 1;
             return Rc.Ok;
         }
 
         public int GetCpuListOnEther(int count, ref List<CPUINFO> list)
         {
-            list = new List<CPUINFO>();
+            list = count > 0 ? new List<CPUINFO> { Plc } : new List<CPUINFO>();
             return Rc.Ok;
         }
 
