@@ -170,6 +170,10 @@ namespace BelriNor.Model
             };
             var device = new Device(deviceId, string.Empty, connectionInfo, new HardwareInfo(), new DeviceStatus());
             Device = new IOLinkDevice(sendCommand, device, iodd, string.Empty, PortNo);
+
+            // ベンダー名と品番は、オフラインでIODDを選んだときと同じくポートのIODDとデバイスから
+            Settings.VendorName = DisplaySettings.VendorName = iodd?.CurrentDescription.DeviceIdentity.VendorName;
+            Settings.ProductName = DisplaySettings.ProductName = iodd == null ? null : Device.ModelName;
         }
 
         /// <summary>
