@@ -1139,6 +1139,8 @@ namespace BelriNor.Model
                             ConetLog.Print(LogLevels.Error, LogTypes.IOLink, string.Format("could not write {0}, Index={1}, Subindex={2}", item.Name, item.Identity.Index, item.Identity.Subindex), 2);
                             return false;
                         }
+                        //変更検知のリセット: 書き込んだ項目は、次の書込みで送り直さない
+                        item.ResetValueChanged();
                     }
                     catch (Exception)
                     {
@@ -1159,10 +1161,19 @@ namespace BelriNor.Model
         /// 編集後の値を書込みデータにする。
         /// Numeric and enum items hold their raw value in the type chosen from the datatype's bit
         /// length; it goes out big-endian, the reverse of how the ISDU replies above are read.
-        /// Other items give no data.
+        /// Bool and string items are put into bytes by the BitExtractors that read process data
+        /// (a string in its own character order). Other items give no data.
         /// </summary>
         private static byte[] GetParameterData(PropertyGridItemBase item)
         {
+            var extractor = item is PropertyGridItemBool ? new BitExtractorBoolean(0)
+                : item is PropertyGridItemString ? new BitExtractorString(Math.Max(1, Encoding.UTF8.GetByteCount((string)item.DisplayValue)), 0, Encoding.UTF8) : (BitExtractorBase)null;
+            if (extractor != null)
+            {
+                extractor.SetValue(item.DisplayValue);
+                return extractor.Data;
+            }
+
             // The numeric editor stores value / Gradient as a double, so the value is brought back
             // to the item's type first.
             var value = item.GetType().IsGenericType

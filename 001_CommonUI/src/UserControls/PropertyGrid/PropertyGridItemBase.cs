@@ -164,6 +164,15 @@ namespace CommonUI.UserControls.PropertyGrid
         public abstract object Clone();
 
         /// <summary>
+        /// 表示値を機器の設定値にして、変更なしにする（書込み後）
+        /// </summary>
+        public void ResetValueChanged()
+        {
+            SettingValue = DisplayValue;
+            this.OnPropertyChanged(() => IsValueChanged);
+        }
+
+        /// <summary>
         /// シリアライズで使う派生型
         /// </summary>
         private static IEnumerable<Type> GetKnownTypes()
