@@ -190,11 +190,7 @@ namespace BelriNor.Model
                     AldaTia.Logs.ConetLog.Print(AldaTia.Logs.LogLevels.ERROR, AldaTia.Logs.LogTypes.ERROR, "Productが取れていて、ここで非対応と判断されるのは、設計上ありえない。");
                 }
                 ConnectionType = connectionType;
-                Children_.ForEach(controller =>
-                {
-                    controller.ConnectionType = ConnectionType;
-                    controller.ParentController = Children_.FirstOrDefault(child => child.ControllerNo == 0);
-                });
+                Children_.ForEach(HandOnToController);
             }
         }
 
@@ -594,10 +590,18 @@ namespace BelriNor.Model
             }
 
             Children_.Add(controller);
-            // コントローラーは番号順に追加されるので、親機(番号0)は最初に入っている。
+            HandOnToController(controller);
+            OnPropertyChanged(() => Children);
+        }
+
+        /// <summary>
+        /// コントローラーに親機(番号0)とユニットの接続方式を渡す。
+        /// コントローラーは番号順に追加されるので、親機は最初に入っている。
+        /// </summary>
+        private void HandOnToController(HGController controller)
+        {
             controller.ParentController = Children_.FirstOrDefault(child => child.ControllerNo == 0);
             controller.ConnectionType = ConnectionType;
-            OnPropertyChanged(() => Children);
         }
 
         public void UpdateOfflineSetting()
@@ -799,7 +803,7 @@ namespace BelriNor.Model
                 foreach (var child in Children_)
                 {
                     HGController controller = child as HGController;
-                    controller.ConnectionType = ConnectionType;
+                    HandOnToController(controller);
                     controller.UpdateFileVersion(version);
                 }
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Text;
@@ -12,7 +11,6 @@ using Solriro.Models;
 using Solriro.Models.Managers;
 using Solriro.Types;
 using CommonUI.UserControls.DeviceTree;
-using BelriNor.Model.Managers;
 
 namespace BelriNor.Model
 {
@@ -370,8 +368,28 @@ namespace BelriNor.Model
         /// <param name="productInfo"></param>
         public IOLinkMasterLG2(Product productInfo) : base(productInfo)
         {
-            this.Id = GetUniqueId();
             this.Label = string.Empty;
+            BuildOffline();
+        }
+
+        /// <summary>
+        /// デシリアライズで復帰したときの読み込み完了事象ハンドラ
+        /// </summary>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            // No constructor runs on deserialization, so the master is built as an offline one
+            // around its saved label.
+            isExpanded = true;
+            BuildOffline();
+        }
+
+        /// <summary>
+        /// オフラインのマスターとして画像、ポート、接続種別を構築する
+        /// </summary>
+        private void BuildOffline()
+        {
+            this.Id = GetUniqueId();
 
             Application.Current.Dispatcher.Invoke(() =>
             {
@@ -397,23 +415,6 @@ namespace BelriNor.Model
                 Ports.Add(port);
             }
 
-            ConnectionType = ConetEnums.ConnectionTypes.EtherNetIp;
-            IsEnabled = true;
-        }
-
-        /// <summary>
-        /// デシリアライズで復帰したときの読み込み完了事象ハンドラ
-        /// </summary>
-        [OnDeserialized]
-        private void OnDeserialized(StreamingContext context)
-        {
-            // No constructor runs on deserialization, so the master is built as an offline one
-            // around its saved label.
-            Id = GetUniqueId();
-            isExpanded = true;
-            DeviceImage = AppManager.Instance.GetDeviceImage(ProductInfo.Thumbnail);
-            VendorImage = new BitmapImage(new Uri(@"/Images/Lorvolin-logo.png", UriKind.Relative));
-            Ports = Enumerable.Range(0, PortNum).Select(portNo => new IOLinkPort(portNo)).ToList();
             ConnectionType = ConetEnums.ConnectionTypes.EtherNetIp;
             IsEnabled = true;
         }
