@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using CommonUI.UserControls.DeviceTree;
@@ -65,6 +66,11 @@ namespace BelriNor.View
             if (pressedItem != null && (e.OriginalSource as FrameworkElement)?.DataContext == pressedItem)
             {
                 pressedItem.IsSelected = true;
+                // 選択が通ったら、矢印キーで移れるようにその項目にフォーカスを移す
+                if (pressedItem.IsSelected)
+                {
+                    TreeHelper.FindVisualParent<TreeViewItem>((DependencyObject)e.OriginalSource)?.Focus();
+                }
             }
             pressedItem = null;
         }

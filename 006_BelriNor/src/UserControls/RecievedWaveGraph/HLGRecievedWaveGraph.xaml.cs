@@ -571,8 +571,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
         private void LaserSwitch_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             e.Handled = true;
-            // Throws if LaserSwitchCommand was never set.
-            this.LaserSwitchCommand.Execute(e != null);
+            this.LaserSwitchCommand?.Execute(e != null);
         }
 
         /// <summary>
@@ -595,7 +594,7 @@ namespace BelriNor.UserControls.RecievedWaveGraph
             {
                 case Key.Space:
                     e.Handled = true;
-                    this.LaserSwitchCommand.Execute(e != null);
+                    this.LaserSwitchCommand?.Execute(e != null);
                     break;
                 case Key.Add:
                 case Key.Subtract:
