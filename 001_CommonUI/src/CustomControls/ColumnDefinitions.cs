@@ -45,11 +45,11 @@ namespace CommonUI.CustomControls
                 {
                     return;
                 }
-                // The same ColumnDefinition instances are added, not copies, so afterwards they
-                // sit in this grid's own collection.
+                // Copies of the ColumnDefinition instances are added, so the same Source can be
+                // shared by several grids.
                 foreach (ColumnDefinition column in columns)
                 {
-                    grid.ColumnDefinitions.Add(column);
+                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = column.Width, MinWidth = column.MinWidth, MaxWidth = column.MaxWidth, SharedSizeGroup = column.SharedSizeGroup });
                 }
             }
         }
