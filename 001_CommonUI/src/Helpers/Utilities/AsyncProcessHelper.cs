@@ -54,6 +54,8 @@ namespace CommonUI.Helpers.Utilities
                 System.Threading.Thread.Sleep(10);
                 AsyncProcessHelper.DoEvents();
             }
+
+            vAsyncCaller.EndInvoke(iAsyncRst);
         }
     }
 }
