@@ -101,7 +101,7 @@ namespace CommonUI.UserControls.Graph
             "ViewRange",
             typeof(Rect),
             typeof(Graph),
-            new PropertyMetadata(null));
+            new PropertyMetadata(new Rect()));
 
         /// <summary> 表示波形データ </summary>
         public static readonly DependencyProperty WaveformDataProperty = DependencyProperty.Register(
@@ -712,6 +712,7 @@ namespace CommonUI.UserControls.Graph
                 // keeps the cursor point fixed, so hitting the cap does not make the view jump.
                 // With M11 = 12, for example, the factor is 10 / 12 and M11 ends at 10.
                 matrix.ScaleAt(SCALEUPLIMIT / matrix.M11, SCALEDOWNLIMIT, centerX, centerY);
+                matrix.M11 = SCALEUPLIMIT;
             }
 
             //matrix.M22縦軸拡大率
