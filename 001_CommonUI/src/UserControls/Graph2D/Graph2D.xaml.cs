@@ -158,7 +158,11 @@ namespace CommonUI.UserControls.Graph2D
             Graph2D ThisControl = d as Graph2D;
             if (ThisControl != null)
             {
+                if (ThisControl.DrawMaxValueXSubtractQuantity >= ThisControl.MaxValueX) ThisControl.DrawMaxValueXSubtractQuantity = 0;
+                if (ThisControl.DrawMaxValueYSubtractQuantity >= ThisControl.MaxValueY) ThisControl.DrawMaxValueYSubtractQuantity = 0;
                 ThisControl.DrawGridLines();
+                ThisControl.DrawData();
+                ThisControl.DrawWorkAreaDisplay();
             }
         }
 
