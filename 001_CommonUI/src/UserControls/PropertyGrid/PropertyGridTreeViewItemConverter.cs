@@ -55,8 +55,8 @@ namespace CommonUI.UserControls.PropertyGrid
 			var parent = VisualTreeHelper.GetParent(item);
 
 			// Climbs past the template's inner visuals until a TreeViewItem or the TreeView
-			// itself; an item not under a TreeView walks to a null parent and fails.
-			while (!(parent is TreeViewItem || parent is TreeView))
+			// itself; an item not under a TreeView stops at a null parent.
+			while (parent != null && !(parent is TreeViewItem || parent is TreeView))
 			{
 				parent = VisualTreeHelper.GetParent(parent);
 			}
