@@ -71,6 +71,10 @@ namespace CommonUI.View.Behaviors
             if (behavior != null && behavior.AssociatedObject != null)
             {
                 var binding = e.NewValue as KeyBinding;
+                if (binding == null)
+                {
+                    return;
+                }
 
                 // Only command and gesture text are refreshed on change; the command parameter
                 // keeps the value set when attached.
