@@ -289,12 +289,14 @@ namespace RelaySocketClient
             delegate ()
             {
                 if (this.socket == null) { return; }
-                CancellationToken tkn = this.cancelSource.Token;
+                CancellationTokenSource src = this.cancelSource;
+                BlockingCollection<CRelaySocketCommand> queue = this.commandQueue;
+                CancellationToken tkn = src.Token;
                 while (this.socket != null)
                 {
                     try
                     {
-                        CRelaySocketCommand queueData = this.commandQueue.Take(tkn);
+                        CRelaySocketCommand queueData = queue.Take(tkn);
                         byte[] b = queueData.toByteArray();
                         lock (this.lockSocket)
                         {
@@ -316,14 +318,17 @@ namespace RelaySocketClient
                         break;
                     }
                 }
-                this.Close();
                 lock (this.lockResource)
                 {
-                    if (this.commandQueue != null)
+                    if (this.cancelSource == src)
                     {
-                        this.commandQueue.Dispose();
+                        this.Close();
+                    }
+                    if (this.commandQueue == queue)
+                    {
                         this.commandQueue = null;
                     }
+                    queue.Dispose();
                 }
             });
         }
