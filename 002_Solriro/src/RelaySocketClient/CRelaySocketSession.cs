@@ -119,7 +119,7 @@ namespace RelaySocketClient
         {
             lock (this)
             {
-                if (this.State == ESessionState.SESSION_STARTED)
+                if (this.State == ESessionState.SESSION_STARTED && isSameSession(msg))
                 {
                     return new List<CRelaySocketCommand> { msg };
                 }
@@ -153,8 +153,8 @@ namespace RelaySocketClient
                             // The callback runs while the lock is held, and it re-enters
                             // HandleUserDataCommand on this same thread; this works because C#
                             // locks are reentrant.
-                            this.startCallback(clone);
                             this.RequestToDevice = null;
+                            this.startCallback(clone);
                             result = true;
                         }
                         break;
