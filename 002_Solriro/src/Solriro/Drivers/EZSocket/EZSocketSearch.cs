@@ -204,6 +204,18 @@ namespace Solriro.Drivers.EZSocket
                         pidm[1] = QJ61bt11ProductID2;
                         pidm[2] = QJ61bt11ProductID3;
                     }
+                    else if (master.UnitType == PlcUnitType.LJ71GF11T2)
+                    {
+                        pidm[0] = LJ71gf11ProductID1;
+                        pidm[1] = LJ71gf11ProductID2;
+                        pidm[2] = LJ71gf11ProductID3;
+                    }
+                    else if (master.UnitType == PlcUnitType.LJ61Bt11)
+                    {
+                        pidm[0] = LJ61bt11ProductID1;
+                        pidm[1] = LJ61bt11ProductID2;
+                        pidm[2] = LJ61bt11ProductID3;
+                    }
                     var n2 = 4;
                     // Unlike the CPU path, the master serial length is not checked, so a serial
                     // longer than 16 hex digits overruns pidm and throws IndexOutOfRangeException.
