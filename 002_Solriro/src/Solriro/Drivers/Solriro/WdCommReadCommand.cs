@@ -257,7 +257,7 @@ namespace Solriro.Drivers.Solriro
                 return;
             }
             //パスワード
-            wdResult.password = EthernetCommon.GetString(response, wdResult.unitNameLength + 11, wdResult.passwordLength);
+            wdResult.password = EthernetCommon.GetString(response, wdResult.unitNameLength + 12, wdResult.passwordLength);
             // Fixed fields below are offsets from the start of the reply, shifted by the combined
             // text lengths. For example, with a 5-byte name and a 3-byte password, dhcp is at 8 +
             // 12 = 20.
