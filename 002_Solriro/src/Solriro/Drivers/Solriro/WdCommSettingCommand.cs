@@ -134,11 +134,11 @@ namespace Solriro.Drivers.Solriro
             wdCommand.macAddress = v1;
 
             Byte[] v2 = null;
-            EthernetCommon.ConvMacAddr(unitName, ref v2, 0);
+            v2 = EthernetCommon.GetBytes(unitName);
             wdCommand.unitName = v2;
 
             Byte[] v3 = null;
-            EthernetCommon.ConvMacAddr(password, ref v3, 0);
+            v3 = EthernetCommon.GetBytes(password);
             wdCommand.password = v3;
 
             wdCommand.dhcp = dhcp;
