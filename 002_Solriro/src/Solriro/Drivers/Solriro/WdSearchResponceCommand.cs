@@ -55,11 +55,12 @@ namespace Solriro.Drivers.Solriro
         /// <returns></returns>
         public override byte[] GetBytes()
         {
-            byte[] cBuffer = new byte[64];
             Encoding enc = Encoding.GetEncoding("Shift_JIS");
             int index = 32;
 
             byte[] bName = enc.GetBytes(dev.Name);
+            // A name longer than 30 bytes makes the frame longer than 64 bytes, so Port2 still fits.
+            byte[] cBuffer = new byte[Math.Max(64, index + bName.Length + 2)];
             byte[] TcpIp = Ipv4ToBytes(dev.ConnectionInfo.IPv4[0]);
 
             cBuffer[0] = 0x88;
@@ -67,8 +68,10 @@ namespace Solriro.Drivers.Solriro
             cBuffer[2] = 0x00;
             Array.Copy(TcpIp, 0, cBuffer, 3, 13);
 
+            // MAC address and port number: the firmware version at 22-23 stays zero.
+            Array.Copy(TcpIp, 22, cBuffer, 16, 6);
             // ポート番号の値をセット
-            Array.Copy(TcpIp, 23, cBuffer, 18, 10);
+            Array.Copy(TcpIp, 28, cBuffer, 24, 2);
 
             // 型コードをセット
             cBuffer[27] = dev.DeviceId.DeviceCode[1];
@@ -86,7 +89,7 @@ namespace Solriro.Drivers.Solriro
             }
 
             // Port2が未サポートでも機器固有予約部としてバックエンド部が動くようにヌルを送る。
-            Array.Copy(TcpIp, 24, cBuffer, index, 2);
+            Array.Copy(TcpIp, 30, cBuffer, index, 2);
 
             return cBuffer;
         }
