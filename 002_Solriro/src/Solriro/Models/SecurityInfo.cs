@@ -142,11 +142,11 @@ namespace Solriro.Models {
 						return this.FileSecurityDefinitions[path][code];
 					}
 				} else {
-					// The first key that is a prefix of path wins, in dictionary order, so
-					// overlapping prefixes do not pick the longest match, and a null path throws
+					// The longest key that is a prefix of path wins, so the most specific entry
+					// is used, and a null path throws
 					// here.
 					var selecedPath = this.FileSecurityDefinitions.Keys
-						.Where(x => !String.IsNullOrEmpty(x) && path.StartsWith(x)).FirstOrDefault();
+						.Where(x => !String.IsNullOrEmpty(x) && path.StartsWith(x)).OrderByDescending(x => x.Length).FirstOrDefault();
 					if(selecedPath != null ) {
 						if(this.FileSecurityDefinitions[selecedPath].ContainsKey(code)) {
 							return this.FileSecurityDefinitions[selecedPath][code];
