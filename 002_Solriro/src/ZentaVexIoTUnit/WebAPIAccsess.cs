@@ -166,8 +166,8 @@ namespace ZentaVexIoTUnit
                     fileLines.Add(responce);
 
                     // The path is plain concatenation, so filePath must end with a separator; the
-                    // whole body is written as one line followed by a newline.
-                    System.IO.File.WriteAllLines(filePath + downloadFileName, fileLines, System.Text.Encoding.UTF8);
+                    // body is written as the exact bytes received.
+                    System.IO.File.WriteAllBytes(filePath + downloadFileName, data);
                     Console.Write("ファイルをダウンロードしました");
                 }
                 catch (WebException we)
