@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Linq.Expressions;
+using System.Reflection;
 using System.Web.Script.Serialization;
 
 namespace AldaTia.Utilities.Helpers
@@ -66,11 +67,15 @@ namespace AldaTia.Utilities.Helpers
 		/// <param name="value"></param>
 		public static void SetPrivateProperty(Object instance, String propertyName, Object value)
 		{
+			var flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 			var propertyInfo = instance
 				.GetType()
-				.GetProperty(propertyName);
+				.GetProperty(propertyName, flags);
 
-			propertyInfo.SetValue(instance, value, null);
+			if (propertyInfo != null)
+				propertyInfo.SetValue(instance, value, null);
+			else
+				instance.GetType().GetField(propertyName, flags).SetValue(instance, value);
 		}
 		
 	}
