@@ -93,6 +93,17 @@ namespace SolveRex.CustomControls
                 if (e.OldValue != null)
                 {
                     (e.OldValue as ObservableCollection<CheckBox>).CollectionChanged -= customCheckBox.CheckBoxCollectionChanged;
+                    foreach (var item in (ObservableCollection<CheckBox>)e.OldValue)
+                    {
+                        // Children shared with the new collection keep their handlers.
+                        if (customCheckBox.ChildrenItemsSource != null && customCheckBox.ChildrenItemsSource.Contains(item))
+                        {
+                            continue;
+                        }
+                        item.Checked -= customCheckBox.ChildrenCheckBoxChanged;
+                        item.Unchecked -= customCheckBox.ChildrenCheckBoxChanged;
+                        item.IsVisibleChanged -= customCheckBox.CheckBox_IsVisibleChanged;
+                    }
                 }
                 if (e.NewValue != null)
                 {
