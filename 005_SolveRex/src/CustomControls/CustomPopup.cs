@@ -105,8 +105,16 @@ namespace SolveRex.CustomControls {
          // properties in sync.
          if(this.IsOpen) {
             this.IsOpen = false;
+         }
+
+         if(popupControlTimer != null) {
             popupControlTimer.Stop();
             popupControlTimer = null;
+         }
+
+         if(timer != null) {
+            timer.Stop();
+            timer = null;
          }
 
          base.OnClosed(e);
@@ -120,9 +128,8 @@ namespace SolveRex.CustomControls {
          //Popup内のオブジェクトを取得
          UIElement pt = popup.PlacementTarget;
 
-         // This cast throws if PlacementTarget is set to anything that is not a Grid, and it runs
-         // before the null check.
-         popup.ownerDockGrid = (Grid)pt;
+         // The target is kept only when it is a Grid, and this runs before the null check.
+         popup.ownerDockGrid = pt as Grid;
          if(pt == null) { return; }
 
          //オーナーウィンドウを取得し、イベントハンドラを付ける。
@@ -315,7 +322,7 @@ namespace SolveRex.CustomControls {
          if(ownerScrollViewer != null) {
             // Both points are taken in window coordinates, so their Y difference is the target's
             // top edge relative to the top of the scroll viewport.
-            Point ownerPoint = ownerDockGrid.TranslatePoint(new Point(0, 0), ownerWindow);
+            Point ownerPoint = (ownerDockGrid ?? pt).TranslatePoint(new Point(0, 0), ownerWindow);
             Point scrollPoint = ownerScrollViewer.TranslatePoint(new Point(0, 0), ownerWindow);
 
             //Popupの表示位置を更新
