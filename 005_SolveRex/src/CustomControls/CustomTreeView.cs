@@ -150,15 +150,18 @@ namespace SolveRex.CustomControls {
                    * */
 
                else {
-                  // These handlers are never removed, so each call adds another one and Load can
-                  // run again on later regenerations.
-                  tvItem.ItemContainerGenerator.StatusChanged += delegate {
+                  // Each handler removes itself once the containers are generated, so Load runs
+                  // only once for this child.
+                  EventHandler handler = null;
+                  handler = delegate {
                      if(tvItem.ItemContainerGenerator.Status ==
                            System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated) {
+                        tvItem.ItemContainerGenerator.StatusChanged -= handler;
                         TreeViewItem itm = tvItem.ItemContainerGenerator.ContainerFromItem(child) as TreeViewItem;
                         Load(itm);
                      }
                   };
+                  tvItem.ItemContainerGenerator.StatusChanged += handler;
                }
             }
          }
