@@ -274,7 +274,7 @@ namespace SolveRex.CustomControls
             // The separator is looked up in the current culture's ToString output, so value and
             // separator must come from the same culture.
             int digit = value.ToString().IndexOf(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-            if (digit == -1)
+            if (digit == -1 || value.ToString().Contains("E"))
             {
                 return value.ToString("F" + decimalDigit.ToString());
             }
@@ -499,7 +499,8 @@ namespace SolveRex.CustomControls
                     this.InputValidationError(this, inputValue, e);
                 }
             }
-            else if (newValue < this.Minimum || this.Maximum < newValue)
+            else if (newValue < this.Minimum || this.Maximum < newValue
+                || (DecimalPlaces == 0 && !IsLongValue && (newValue < int.MinValue || int.MaxValue < newValue)))
             {
                 // A value outside Minimum..Maximum is rejected the same way, restoring the old
                 // text and raising InputRageError.
