@@ -62,11 +62,13 @@ using System.Windows.Media.Media3D;
     protected override void OnManipulationDelta(ManipulationDeltaEventArgs e) {
       base.OnManipulationDelta(e);
       // In swipe mode every delta goes to ManipulationDoubleTapSwipe and is marked handled, and
-      // the pending double tap is cancelled.
+      // the pending double tap is cancelled once the finger moves beyond the 10 px tolerance.
       if (isDoubleTapSwipe) {
         var entry = ManipulationDoubleTapSwipe;
         if (entry != null) entry(this, e);
-        isDoubleTap = false;
+        if (Math.Abs(e.CumulativeManipulation.Translation.X) > DoubleTapTranslationRange || Math.Abs(e.CumulativeManipulation.Translation.Y) > DoubleTapTranslationRange) {
+          isDoubleTap = false;
+        }
         e.Handled = true;
         return;
       }
