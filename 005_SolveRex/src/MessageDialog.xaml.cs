@@ -515,6 +515,7 @@ namespace SolveRex {
 					break;
 			}
 			if (icon != null){
+				icon = (System.Drawing.Icon)icon.Clone();
 				// Copies the icon into a WPF BitmapSource so the drawing icon can be disposed
 				// right after.
 				dialog.Icon_1.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
