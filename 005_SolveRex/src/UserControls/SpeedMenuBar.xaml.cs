@@ -74,15 +74,33 @@ namespace SolveRex.UserControls
                     var item in
                         SpeedButtonItems)
                 {
-                    // handledEventsToo is true so these handlers still run after MenuItem has
-                    // marked the mouse event as handled. They are attached only to the items
-                    // present in the collection when it is assigned.
-                    item.AddHandler(PreviewMouseLeftButtonDownEvent,
-                                    new MouseButtonEventHandler(SpeedMenuItem_MouseLeftButtonDown),
-                                    true);
-                    item.AddHandler(PreviewMouseLeftButtonUpEvent,
-                                    new MouseButtonEventHandler(SpeedMenuItem_MouseLeftButtonUp),
-                                    true);
+                    AttachDragHandlers(item);
+                }
+            }
+        }
+        private void AttachDragHandlers(MenuItem item)
+        {
+            // handledEventsToo is true so these handlers still run after MenuItem has
+            // marked the mouse event as handled. They are removed first so an item never
+            // carries them twice.
+            item.RemoveHandler(PreviewMouseLeftButtonDownEvent,
+                               new MouseButtonEventHandler(SpeedMenuItem_MouseLeftButtonDown));
+            item.RemoveHandler(PreviewMouseLeftButtonUpEvent,
+                               new MouseButtonEventHandler(SpeedMenuItem_MouseLeftButtonUp));
+            item.AddHandler(PreviewMouseLeftButtonDownEvent,
+                            new MouseButtonEventHandler(SpeedMenuItem_MouseLeftButtonDown),
+                            true);
+            item.AddHandler(PreviewMouseLeftButtonUpEvent,
+                            new MouseButtonEventHandler(SpeedMenuItem_MouseLeftButtonUp),
+                            true);
+        }
+        private void SpeedButtonItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if(e.NewItems != null)
+            {
+                foreach(var item in e.NewItems.OfType<MenuItem>())
+                {
+                    AttachDragHandlers(item);
                 }
             }
         }
@@ -133,6 +151,12 @@ namespace SolveRex.UserControls
                 // additions and removals.
                 speedMenuBar.SpeedButtonItems.CollectionChanged -= CustomMenuItemsCollectionChanged;
                 speedMenuBar.SpeedButtonItems.CollectionChanged += CustomMenuItemsCollectionChanged;
+                speedMenuBar.SpeedButtonItems.CollectionChanged -= speedMenuBar.SpeedButtonItemsCollectionChanged;
+                speedMenuBar.SpeedButtonItems.CollectionChanged += speedMenuBar.SpeedButtonItemsCollectionChanged;
+                foreach(var item in speedMenuBar.SpeedButtonItems.OfType<MenuItem>())
+                {
+                    speedMenuBar.AttachDragHandlers(item);
+                }
                 speedMenuBar.SetCustomMenu();
             }
         }
