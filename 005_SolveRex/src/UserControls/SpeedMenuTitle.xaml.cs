@@ -1306,6 +1306,34 @@ namespace SolveRex.UserControls
                             currentHiddenButtonMenu.Remove(hiddenButtonFristItem);
                             currentSpeedButtonMenu.Add(item);
 
+                            item.ContextMenu = new ContextMenu() { Resources = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Resources, Style = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Style };
+                            item.IsChecked = false;
+
+                            ObservableCollection<Control> menuCollction = new ObservableCollection<Control>();
+
+                            if (item.Items.Count > 0)
+                            {
+                                foreach (Control control in new ObservableCollection<Control>((ObservableCollection<Control>)item.ItemsSource))
+                                {
+                                    if (control is MenuItem)
+                                    {
+                                        MenuItem tempItem = new MenuItem() { Header = ((MenuItem)control).Header, Command = ((MenuItem)control).Command };
+                                        menuCollction.Add(tempItem);
+                                    }
+                                    else if (control is Separator)
+                                    {
+                                        menuCollction.Add(new Separator());
+                                    }
+                                    else
+                                    {
+                                        menuCollction.Add(control);
+                                    }
+                                }
+                            }
+
+                            item.ContextMenu.ItemsSource = menuCollction;
+                            item.ContextMenu.Closed += new RoutedEventHandler(this.SpeedButtonContextMenuClosed);
+
                             // Overflow and toolbar items use different mouse handlers. Each move
                             // removes one pair and adds the other, so an item never drags while it
                             // sits in the popup.
