@@ -68,7 +68,12 @@ namespace SolveRex.View.Behaviors
             {
                 // With no scope set, the window's root content becomes the scope. Drag positions
                 // and the overlay are then measured against the whole window.
-                DragScope = Window.GetWindow(AssociatedObject).Content as FrameworkElement;
+                // Before the element is in a window, the lookup is repeated when it loads.
+                Window window = Window.GetWindow(AssociatedObject);
+                if (window != null)
+                {
+                    DragScope = window.Content as FrameworkElement;
+                }
             }
             if (DragSource == null)
             {
@@ -132,6 +137,15 @@ namespace SolveRex.View.Behaviors
         /// </summary>
         private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
+            if (DragScope == null)
+            {
+                Window window = Window.GetWindow(AssociatedObject);
+                if (window != null)
+                {
+                    DragScope = window.Content as FrameworkElement;
+                }
+            }
+
             if (!IsEnabled) return;
 
             // IsEnabledプロパティの初期値がfalseの時に、FrameworkElementのイベントが登録されていないため、下記のイベント追加ロジック追加
