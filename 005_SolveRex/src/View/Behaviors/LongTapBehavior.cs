@@ -114,6 +114,7 @@ namespace SolveRex.View.Behaviors
             startPoint = e.GetTouchPoint(AssociatedObject).Position;
             // Each touch down starts a new timer. TouchUp, movement past the threshold, the tick
             // itself, or unload stops it.
+            StopTimer();
             longTapTimer = new DispatcherTimer();
             longTapTimer.Interval = TimeSpan.FromMilliseconds(longTapTime);
             longTapTimer.Tick += ExecuteLongTap;
