@@ -108,8 +108,14 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns></returns>
         public override byte[] GetData()
         {
-            // This always builds the 4-character write frame, whatever Code is. Only the low byte
+            // RD sends an empty frame. Otherwise this builds the 4-character write frame. Only the low byte
             // of BankNo goes to offsets 17-18, and "00" follows.
+            if (Code == CommandCodeTypes.RD)
+            {   //読み込み
+                var crRead = CreateCommandBuffer(0);
+                WriteFotter(ref crRead);
+                return crRead;
+            }
             var crData = CreateCommandBuffer(4);
             char[] cData = BitConverter.ToString((BitConverter.GetBytes((short)BankNo))).ToCharArray();
             crData[17] = (byte)cData[0];

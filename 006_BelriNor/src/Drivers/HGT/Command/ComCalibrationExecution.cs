@@ -96,7 +96,13 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns></returns>
         public override byte[] GetData()
         {
-            // This always builds a write frame carrying "0000", whatever Code is.
+            // RD sends an empty frame. Otherwise this builds a write frame carrying "0000".
+            if (Code == CommandCodeTypes.RD)
+            {   //読み込み
+                var crRead = CreateCommandBuffer(0);
+                WriteFotter(ref crRead);
+                return crRead;
+            }
             var crData = CreateCommandBuffer(4);
             crData[17] = (byte)'0';
             crData[18] = (byte)'0';
