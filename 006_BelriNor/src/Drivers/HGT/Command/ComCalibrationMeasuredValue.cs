@@ -115,8 +115,14 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns></returns>
         public override byte[] GetData()
         {
-            // This always builds the 8-character write frame, whatever Code is. The dashes from
+            // A write builds the 8-character write frame and a read an empty frame. The dashes from
             // ToString are skipped, so 100000 is sent as "A0860100".
+            if (Code == CommandCodeTypes.RD)
+            {   //読み込み
+                var crReadData = CreateCommandBuffer(0);
+                WriteFotter(ref crReadData);
+                return crReadData;
+            }
             var crData = CreateCommandBuffer(8);
             char[] cData = BitConverter.ToString((BitConverter.GetBytes(CalibrationMeasuredValue))).ToCharArray();
             crData[17] = (byte)cData[0];
