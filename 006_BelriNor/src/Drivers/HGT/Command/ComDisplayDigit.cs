@@ -118,9 +118,9 @@ namespace BelriNor.Drivers.HGT.Command
         /// <returns></returns>
         public override bool SetData(byte[] data)
         {
-            // Unlike the other settings, the value is decoded whatever the Code is, so a write
-            // reply also updates DisplayDigit.
+            // The value is decoded only for a read; a write reply leaves DisplayDigit as it is.
             if (!base.SetData(data)) return false;
+            if (this.Code == CommandCodeTypes.WD) return true;
 
             int offset = 6;
 
