@@ -20,11 +20,11 @@ namespace BelriNor.Drivers.HGT.Command
             this.Header = HeaderTypes.Normal;
             this.CommandDataCode = DataCodeTypes.Data;
             this.FirstWordNo = 1038;
-            this.LastWordNo = 1038;
+            this.LastWordNo = 1039;
             // StartAddres is FirstWordNo in hex: 1038 = 0x040E. Keep the two in step if either is
             // changed.
             this.StartAddres = 0x040E;
-            // Inclusive word range, so 1038..1038 gives one register.
+            // Inclusive word range, so 1038..1039 gives two registers.
             this.RegisterCount = (ushort)(this.LastWordNo - this.FirstWordNo + 1);
         }
 
