@@ -86,7 +86,7 @@ namespace BelriNor.Drivers.HGT.Command
                 var values = new ushort[3];
                 for (int i = 0; i < values.Length; i++)
                 {
-                    values[i] = BitConverter.ToUInt16(data, i * 2);
+                    values[values.Length - 1 - i] = BitConverter.ToUInt16(data, i * 2);
                 }
 
                 for (int i = 0; i < 15; i++)
