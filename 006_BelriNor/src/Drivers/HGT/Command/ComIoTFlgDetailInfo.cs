@@ -100,9 +100,9 @@ namespace BelriNor.Drivers.HGT.Command
             {
                 if (BitConverter.IsLittleEndian)
                 {
-                    // On little-endian hosts the caller's array is reversed in place, which also
-                    // swaps which word is read first.
-                    Array.Reverse(data);
+                    // On little-endian hosts each word of the caller's array is reversed in place.
+                    Array.Reverse(data, 0, 2);
+                    Array.Reverse(data, 2, 2);
                 }
 
                 var value = BitConverter.ToUInt16(data, 0);
