@@ -72,9 +72,9 @@ namespace BelriNor.Drivers.HGT.Command
             if (this.Code == CommandCodeTypes.RD)
             {
                 if (BitConverter.IsLittleEndian) Array.Reverse(data); //ネットワークバイトオーダー
-                // A signed 16-bit read, so values of 0x8000 or above come out negative through
-                // this path.
-                DelayTimer = BitConverter.ToInt16(data, 0);
+                // An unsigned 16-bit read, so values of 0x8000 or above stay positive, as SetData
+                // yields them.
+                DelayTimer = BitConverter.ToUInt16(data, 0);
             }
             return true;
         }

@@ -89,9 +89,9 @@ namespace BelriNor.Drivers.HGT.Command
                 {
                     Array.Reverse(data);
                 }
-                // Read as a signed 16-bit value, so counts of 32768 or more come out negative
-                // here, while SetData yields them as unsigned.
-                this.OperationTime = BitConverter.ToInt16(data, 0);
+                // Read as an unsigned 16-bit value, so counts of 32768 or more stay positive
+                // here, as SetData yields them.
+                this.OperationTime = BitConverter.ToUInt16(data, 0);
             }
             return true;
         }
