@@ -174,6 +174,18 @@ namespace Tests
         }
 
         [Fact]
+        public void HgStatusError_TextReplyGivesBothWords()
+        {
+            this.hg.Words[1002] = 0x0004;
+            this.hg.Words[1003] = 0x0100;
+            var status = new ComStatusError();
+
+            this.Exchange(status);
+
+            Assert.Equal(0x01000004, status.ErrorCode_);
+        }
+
+        [Fact]
         public void HgReply_WithBadBccOrNoCr_IsRejected()
         {
             this.hg.Words[1146] = 1;

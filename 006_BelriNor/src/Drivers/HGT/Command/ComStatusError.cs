@@ -76,8 +76,8 @@ namespace BelriNor.Drivers.HGT.Command
             {
                 return false;
             }
-            // The text path reads only the first word, taking the low byte first, so it yields
-            // just 16 bits. The binary path yields 32 bits.
+            // The text path reads both words, taking the low byte of each first, with word 1003
+            // as the high word, so it yields 32 bits like the binary path.
             int cnt = 6;
 
             var val1 = Convert.ToByte(Encoding.ASCII.GetString(data, cnt, 1), 16);
@@ -88,7 +88,17 @@ namespace BelriNor.Drivers.HGT.Command
             val2 <<= 4; cnt++;
             val2 |= Convert.ToByte(Encoding.ASCII.GetString(data, cnt, 1), 16);
 
-            ErrorCode_ = val2 << 8 | val1;
+            cnt++;
+
+            var val3 = Convert.ToByte(Encoding.ASCII.GetString(data, cnt, 1), 16);
+            val3 <<= 4; cnt++;
+            val3 |= Convert.ToByte(Encoding.ASCII.GetString(data, cnt, 1), 16); cnt++;
+
+            var val4 = Convert.ToByte(Encoding.ASCII.GetString(data, cnt, 1), 16);
+            val4 <<= 4; cnt++;
+            val4 |= Convert.ToByte(Encoding.ASCII.GetString(data, cnt, 1), 16);
+
+            ErrorCode_ = val4 << 24 | val3 << 16 | val2 << 8 | val1;
 
             return true;
         }
