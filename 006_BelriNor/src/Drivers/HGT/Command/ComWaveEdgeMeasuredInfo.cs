@@ -102,8 +102,8 @@ namespace BelriNor.Drivers.HGT.Command
                 // Values are only present when one or two edges were found.
                 if (EdgeInfo2 != EdgeStatus.Disabled && EdgeInfo2 != EdgeStatus.Undef)
                 {
-                    // ToInt32 here uses host byte order, unlike the swapped decoding in SetData.
-                    MeasuredValues.Add(BitConverter.ToInt32(data, 4));
+                    // Each register is byte-swapped and the first register is the lower word, as in SetData.
+                    MeasuredValues.Add(data[6] << 24 | data[7] << 16 | data[4] << 8 | data[5]);
                     MeasuredEdgePixels.Add(data[9]);
                     this.MeasuredEdgePixels.Add(data[8]);
                 }
