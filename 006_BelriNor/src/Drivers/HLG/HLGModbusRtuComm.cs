@@ -549,6 +549,7 @@ namespace BelriNor.Drivers.HLG
                 case 0x04:
                     // 機能コード　：　03,04
                     return (uint)(recvHead[2]) + 2;
+                case 0x05:
                 case 0x06:
                 case 0x10:
                     // 機能コード　：　06, 10

@@ -588,6 +588,7 @@ namespace BelriNor.Drivers.HGT.Command
                     {
                         return res[2] + 2U;
                     }
+                case 0x05:
                 case 0x06:
                 case 0x10:
                     {
