@@ -126,12 +126,12 @@ namespace BelriNor.Drivers.HLG.Command
             {
                 // The type is narrowed to a byte first, so only values 0 to 255 survive.
                 byte[] tmpType = BitConverter.GetBytes((ushort)(byte)Type);
-                // The (int) cast truncates toward zero, so 1.2345 sends 1234 and reads back as
-                // 1.234; more than three decimals are lost.
-                byte[] tmpAngle = BitConverter.GetBytes((int)(Angle * 1000));
-                byte[] tmpHorizontal = BitConverter.GetBytes((int)(Horizontal * 1000));
-                byte[] tmpVertical = BitConverter.GetBytes((int)(Vertical * 1000));
-                byte[] tmpHypotenuse = BitConverter.GetBytes((int)(Hypotenuse * 1000));
+                // The scaled value is rounded to the nearest integer, so 1.2346 sends 1235 and reads back as
+                // 1.235; more than three decimals are lost.
+                byte[] tmpAngle = BitConverter.GetBytes((int)Math.Round(Angle * 1000));
+                byte[] tmpHorizontal = BitConverter.GetBytes((int)Math.Round(Horizontal * 1000));
+                byte[] tmpVertical = BitConverter.GetBytes((int)Math.Round(Vertical * 1000));
+                byte[] tmpHypotenuse = BitConverter.GetBytes((int)Math.Round(Hypotenuse * 1000));
                 if (BitConverter.IsLittleEndian)
                 {
                     sendbuffer[ParameterIndex]      = tmpType[1];
