@@ -69,6 +69,9 @@ namespace Tests
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private TcpClient client;
 
+        /// <summary>Sends each reply in two TCP segments: the header and one byte, then the rest.</summary>
+        public bool SplitReplies;
+
         public ModbusTcpPeer()
         {
             this.listener.Start();
@@ -116,7 +119,13 @@ namespace Tests
                         ReadFull(stream, pdu);
                         var reply = this.Answer(pdu);
                         var frame = new byte[] { header[0], header[1], 0, 0, (byte)(reply.Length >> 8), (byte)reply.Length }.Concat(reply).ToArray();
-                        stream.Write(frame, 0, frame.Length);
+                        int first = this.SplitReplies ? 7 : frame.Length;
+                        stream.Write(frame, 0, first);
+                        if (first < frame.Length)
+                        {
+                            Thread.Sleep(100);
+                            stream.Write(frame, first, frame.Length - first);
+                        }
                     }
                 }
                 catch (Exception)
@@ -187,6 +196,10 @@ namespace Tests
             Assert.Equal(new[] { 123456, -2500, 70 }, new[] { threshold.HighValue, threshold.LowValue, threshold.Hysteresis });
             Assert.Equal(AverageTimeTypes.Average5, average.ResponseSpeed);
             Assert.Equal(BankNumbers.Bank3, bank.BankNumber);
+
+            this.peer.SplitReplies = true;
+            this.Send(threshold);
+            Assert.Equal(-2500, threshold.LowValue);
         }
 
         [Fact]

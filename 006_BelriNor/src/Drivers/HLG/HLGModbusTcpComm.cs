@@ -166,6 +166,12 @@ namespace BelriNor.Drivers.HLG {
 
         // 受信して得られたデータ数だけ、ダイレクトに以下のバイナリListに追加する。
         var resultLength = this.stream.Read(this.resultBytes, 0, this.resultBytes.Length);  // ここでタイムアウト発生で例外
+        while (resultLength > 0 && (resultLength < 6 || resultLength < 6 + GetDataLength(this.resultBytes))) {
+          var readLength = this.stream.Read(this.resultBytes, resultLength, this.resultBytes.Length - resultLength);
+          if (readLength == 0)
+            break;
+          resultLength += readLength;
+        }
 
         // 応答結果
         var result = new byte[resultLength];
