@@ -47,6 +47,8 @@ namespace BelriNor.Drivers.PX
         /// <returns>コマンド送信が成功した場合はTrue  コマンド送信が失敗した場合はFalse</returns>
         public bool SendCommand(BelriNor.Drivers.PX.Commnad.CommandBase command)
         {
+            lock (lockObject)
+            {
             if (port == null)
             {
                 // The connector is created once, with the first command's timeout. Later commands
@@ -202,6 +204,7 @@ namespace BelriNor.Drivers.PX
             }
 
             return true;
+            }
         }
     }
 }
