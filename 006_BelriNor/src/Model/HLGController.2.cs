@@ -558,7 +558,7 @@ namespace BelriNor.Model
 				});
 			}
 
-			return false;
+			return true;
 		}
 
 		/// <summary>
