@@ -453,13 +453,17 @@ namespace BelriNor.Model
         public bool WriteSettings()
         {
             // IOLinkポート設定を全ポート書き込む
+            var result = true;
             foreach (var port in Ports)
             {
-                // Each port's write result is ignored, so this always returns true.
-                port.WritePortConfig();
+                // Every port is written; any failed port makes this return false.
+                if (!port.WritePortConfig())
+                {
+                    result = false;
+                }
             }
 
-            return true;
+            return result;
         }
 
         /// <summary>
