@@ -53,9 +53,9 @@ namespace BelriNor.Model.Managers
         /// </summary>
         private static Type[] GetKnownTypes()
         {
-            // The library is loaded from the folder of the running assembly. If the file is not
-            // there, LoadFile throws and serialization cannot proceed.
-            var assembly = Assembly.LoadFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "TEConcept.IOLink.dll"));
+            // The library is the one already loaded for the description types, so the registered
+            // types match those in the graph.
+            var assembly = typeof(IOLinkDeviceDescription_t).Assembly;
 
             List<Type> serializableTypes = new List<Type>();
 
