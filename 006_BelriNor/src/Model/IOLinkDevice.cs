@@ -102,8 +102,8 @@ namespace BelriNor.Model
             if (this.IODD != null)
             {
                 // IODDがある場合は
-                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant.DeviceIcon);
-                string vendorImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.IODD.CurrentDescription.DeviceIdentity.VendorLogo);
+                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant.DeviceIcon ?? string.Empty);
+                string vendorImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.IODD.CurrentDescription.DeviceIdentity.VendorLogo ?? string.Empty);
                 // Bitmap images are created on the UI thread so the tree can bind to them. Invoke
                 // blocks the constructor until this is done.
                 Application.Current.Dispatcher.Invoke(() => 
@@ -168,8 +168,8 @@ namespace BelriNor.Model
             if (this.IODD != null)
             {
                 // IODDがある場合は
-                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant.DeviceIcon);
-                string vendorImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.IODD.CurrentDescription.DeviceIdentity.VendorLogo);
+                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant.DeviceIcon ?? string.Empty);
+                string vendorImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.IODD.CurrentDescription.DeviceIdentity.VendorLogo ?? string.Empty);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     if (System.IO.File.Exists(deviceImagePath))

@@ -254,6 +254,12 @@ namespace BelriNor.Model.Managers
         /// <returns>コピー成功したかどうか</returns>
         private static bool CopyImageFile(string sourceDirectory, string destinationDirectory, string fileName)
         {
+            // An omitted optional image has no file to copy.
+            if (fileName == null)
+            {
+                return true;
+            }
+
             // Names that resolve outside either directory, such as "..\x.png" or an absolute path,
             // give null and fail the registration.
             var sourcePath = CombineInside(sourceDirectory, fileName);
