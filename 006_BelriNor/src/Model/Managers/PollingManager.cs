@@ -116,12 +116,22 @@ namespace BelriNor.Model.Managers
         /// </summary>
         private async void StartPoling()
         {
-            // Task.Run keeps the endless loop off the caller's thread. The loop never returns, so
-            // this await never completes.
-            await Task.Run(() =>
+            // Task.Run keeps the endless loop off the caller's thread. The loop never returns
+            // normally; if a pass throws, the exception is logged and the loop is started again.
+            while (true)
             {
-                this.Execute();
-            });
+                try
+                {
+                    await Task.Run(() =>
+                    {
+                        this.Execute();
+                    });
+                }
+                catch (Exception ex)
+                {
+                    AldaTia.Logs.ConetLog.Print(AldaTia.Logs.LogLevels.Error, AldaTia.Logs.LogTypes.Error, ex);
+                }
+            }
         }
 
         /// <summary>
