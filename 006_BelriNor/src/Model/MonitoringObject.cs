@@ -656,7 +656,7 @@ namespace BelriNor.Model
                                 var endlist = new List<DateTime>();
                                 foreach (var item in this.Items)
                                 {
-                                    if (item.IsGraphVisible)
+                                    if (item.IsGraphVisible && item.HlgController.LoggingIndex > 0)
                                     {
                                         // Take(LoggingIndex) limits the range to entries that have
                                         // been logged. Later slots in LoggingDataList are ignored.
@@ -1010,7 +1010,8 @@ namespace BelriNor.Model
                     columnA.Add(new KeyValuePair<CellValues, string>(CellValues.String, Resources.OutputDataMeasurementStartDate));
                     columnA.Add(new KeyValuePair<CellValues, string>(CellValues.String, Resources.HLGOutputValueMeasureSamplingCycle));
                     //setting情報
-                    var date = this.Items.Where(monitorItem => monitorItem.IsGraphVisible).FirstOrDefault()?.HlgController.LoggingDataList.FirstOrDefault().AcquiredTime.ToShortDateString() ?? DateTime.Now.ToShortDateString();
+                    var firstVisibleItem = this.Items.Where(monitorItem => monitorItem.IsGraphVisible).FirstOrDefault();
+                    var date = (firstVisibleItem != null && firstVisibleItem.HlgController.LoggingIndex > 0) ? firstVisibleItem.HlgController.LoggingDataList[0].AcquiredTime.ToShortDateString() : DateTime.Now.ToShortDateString();
                     columnB.Add(new KeyValuePair<CellValues, string>(CellValues.String, date));
                     columnB.Add(new KeyValuePair<CellValues, string>(CellValues.Number, AppManager.Instance.SamplingCycle.ToString()));
                 }
