@@ -308,8 +308,8 @@ namespace BelriNor.Model
         /// <param name="graphDataPoints">表示用ポイント（格納先）</param>
         public static void ConvertPolygon(ObservableCollection<PXPoint> dataPoints, ObservableCollection<PXPoint> graphDataPoints)
         {
-            // Throws on an empty list because dataPoints[0] is read before the count check.
-            double th0 = dataPoints[0].Th0;
+            // dataPoints[0] is read only when the list is not empty.
+            double th0 = dataPoints.Count > 0 ? dataPoints[0].Th0 : 0;
             var graphPoints = graphDataPoints;
             graphPoints.Clear();
             for (int i = 0; i < dataPoints.Count; i++)
