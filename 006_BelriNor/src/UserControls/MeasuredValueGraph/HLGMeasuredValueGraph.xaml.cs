@@ -468,7 +468,10 @@ namespace BelriNor.UserControls.MeasuredValueGraph
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             // vm is set only when the DataContext was a ControllerMonitorTabPageVm on Loaded.
-            vm.HLGMeasuredValueGraphBackgroundUpdated -= EventMeasuredValueGraphBackgroundUpdated;
+            if (vm != null)
+            {
+                vm.HLGMeasuredValueGraphBackgroundUpdated -= EventMeasuredValueGraphBackgroundUpdated;
+            }
         }
 
         /// <summary>
