@@ -132,6 +132,7 @@ namespace BelriNor.UserControls.MeasuredValueGraph
         private readonly Color errorOrAlarmBackgroundColor = (Color)Application.Current.FindResource("ColorGraphAreaMeasureError");
         private readonly Color notAquiredBackgroundColor = (Color)Application.Current.FindResource("ColorGraphAreaIndefinite");
         private List<RectangleAnnotation> backgroundAnnotations = new List<RectangleAnnotation>();
+        private readonly List<HLGController> subscribedControllers = new List<HLGController>();
         public List<DataPoint> MeasuredValuesForGraph { get; private set; } = new List<DataPoint>();
 
         public HLGMultiMeasuredValueGraph()
@@ -416,6 +417,11 @@ namespace BelriNor.UserControls.MeasuredValueGraph
             this.vm = (HLGMultiMonitorTabPageVm)((MainPageVm)((MainWindowVm)Application.Current.MainWindow.DataContext).CurrentPageVm).CurrentTabPageVm;
             this.vm.MeasuredValueGraphUpdated += Updated;
             this.vm.MeasuredValueGraphBackgroundUpdated += BackgroundUpdated;
+            foreach (var controller in this.subscribedControllers)
+            {
+                controller.EventMeasuredValueGraphBackgroundUpdated -= HgController_EventMeasuredValueGraphBackgroundUpdated;
+                controller.EventMeasuredValueGraphBackgroundUpdated += HgController_EventMeasuredValueGraphBackgroundUpdated;
+            }
         }
 
         /// <summary>
@@ -426,6 +432,10 @@ namespace BelriNor.UserControls.MeasuredValueGraph
         {
             this.vm.MeasuredValueGraphUpdated -= Updated;
             this.vm.MeasuredValueGraphBackgroundUpdated -= BackgroundUpdated;
+            foreach (var controller in this.subscribedControllers)
+            {
+                controller.EventMeasuredValueGraphBackgroundUpdated -= HgController_EventMeasuredValueGraphBackgroundUpdated;
+            }
         }
 
         private void Updated(object sender, EventArgs e)
@@ -604,6 +614,7 @@ namespace BelriNor.UserControls.MeasuredValueGraph
                     // handler, and every sample would widen rectangles several times.
                     item.HlgController.EventMeasuredValueGraphBackgroundUpdated -= HgController_EventMeasuredValueGraphBackgroundUpdated;
                     item.HlgController.EventMeasuredValueGraphBackgroundUpdated += HgController_EventMeasuredValueGraphBackgroundUpdated;
+                    if (!this.subscribedControllers.Contains(item.HlgController)) this.subscribedControllers.Add(item.HlgController);
                     // Old shading is dropped together with the subscription reset, so the next
                     // span starts from an empty list.
                     item.BackgroundAnnotations.Clear();
