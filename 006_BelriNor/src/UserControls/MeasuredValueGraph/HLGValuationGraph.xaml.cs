@@ -144,7 +144,8 @@ namespace BelriNor.UserControls.MeasuredValueGraph
 			DependencyProperty.Register( "MeasuredValues",
 													typeof( List<DataPoint> ),
 													typeof( HLGValuationGraph ),
-													new FrameworkPropertyMetadata( null ) );
+													new FrameworkPropertyMetadata( null,
+																						new PropertyChangedCallback( SelectedRangeUpdateNeeded ) ) );
 
 		public double SelectedRangeStart
 		{
