@@ -31,6 +31,7 @@ namespace BelriNor.UserControls.MeasuredValueGraph
 		{
 			InitializeComponent();
 			mainGrid.DataContext = this;
+			Unloaded += UserControl_Unloaded;
 			// Same translucency as in the other graph: alpha 100 of 255, applied to the struct
 			// field inside the constructor.
 			errorOrAlarmBackgroundColor.A = 100;
@@ -228,6 +229,15 @@ namespace BelriNor.UserControls.MeasuredValueGraph
 			{
 				HgController.MeasuredValues.CollectionChanged += MeasuredValues_CollectionChanged;
 				HgController.EventMeasuredValueGraphBackgroundUpdated += HgController_EventMeasuredValueGraphBackgroundUpdated;
+			}
+		}
+
+		private void UserControl_Unloaded( object sender, RoutedEventArgs e )
+		{
+			if( HgController != null )
+			{
+				HgController.MeasuredValues.CollectionChanged -= MeasuredValues_CollectionChanged;
+				HgController.EventMeasuredValueGraphBackgroundUpdated -= HgController_EventMeasuredValueGraphBackgroundUpdated;
 			}
 		}
 
