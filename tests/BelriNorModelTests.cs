@@ -129,6 +129,12 @@ namespace Tests
             }
 
             Assert.Equal(new object[] { true, (byte)5, (short)-200, -300000, 2.5f, "AB" }, fields.Select(e => e.GetValue<object>()));
+
+            // A 32-bit field four bits into the data spans five bytes.
+            var wide = new BitExtractorInteger32(32, 4) { Data = new byte[5] };
+            wide.SetValue(-2);
+            Assert.Equal(new byte[] { 0xE0, 0xFF, 0xFF, 0xFF, 0x0F }, wide.Data);
+            Assert.Equal(-2, wide.GetValue<int>());
         }
 
         [Fact]
@@ -141,6 +147,7 @@ namespace Tests
 
             Assert.Equal(new DateTime(2000, 1, 1, 0, 0, 0, 500), new BitExtractorTime(0) { Data = data }.GetValue<DateTime>());
             Assert.Equal(new DateTime(2036, 2, 7, 6, 29, 56), new BitExtractorTime(64) { Data = data }.GetValue<DateTime>());
+
         }
 
         private sealed class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>

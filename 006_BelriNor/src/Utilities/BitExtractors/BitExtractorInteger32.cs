@@ -65,18 +65,18 @@ namespace BelriNor.Utilities.BitExtractors
             { 
                 byte[] tmpData = (byte[])Data.Clone();
 
-                // Copies from ByteOffset to the end of the buffer into at least 4 bytes, so a
+                // Copies from ByteOffset to the end of the buffer into at least 8 bytes, so a
                 // field near the end reads as if padded with zeros.
                 int idx = tmpData.Length - ByteOffset;
                 byte[] wkData;
 
-                if (idx > sizeof(int))
+                if (idx > sizeof(long))
                     wkData = new byte[idx];
                 else 
-                    wkData = new byte[sizeof(int)];
+                    wkData = new byte[sizeof(long)];
 
                 Buffer.BlockCopy(tmpData, ByteOffset, wkData, 0, idx);
-                int temp = BitConverter.ToInt32(wkData, 0);
+                long temp = BitConverter.ToInt64(wkData, 0);
 
                 int value = (int)((temp >> BitShift) & Mask);
 
@@ -101,16 +101,18 @@ namespace BelriNor.Utilities.BitExtractors
             }
 
             // 入力値のデータをBit数に合わせた上でビットシフトして32bitに合わせ、ByteのArrayに変換
-            var bytes = BitConverter.GetBytes((int)((value & Mask) << BitShift));
-            // Writes up to 4 bytes but stops at the end of the buffer, so a short buffer keeps
+            long fieldMask = (long)Mask & 0xFFFFFFFFL;
+            var bytes = BitConverter.GetBytes(((long)value & fieldMask) << BitShift);
+            var initBytes = BitConverter.GetBytes(~(fieldMask << BitShift));
+            // Writes up to 5 bytes but stops at the end of the buffer, so a short buffer keeps
             // only the low bytes.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < 5; i++)
             {
                 if ((ByteOffset + i) >= Data.Length)
                     break;
 
                 // ビット列のみ初期化値で埋め
-                Data[ByteOffset + i] &= InitBytes[i];
+                Data[ByteOffset + i] &= initBytes[i];
 
                 // 変換後のデータを指定したビット位置に挿入
                 Data[ByteOffset + i] |= bytes[i];

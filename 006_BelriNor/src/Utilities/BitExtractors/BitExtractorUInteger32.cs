@@ -85,21 +85,21 @@ namespace BelriNor.Utilities.BitExtractors
 			// Get data, copy
 			byte[] data = (byte[])this.Data.Clone();
 
-			// _En: Calculate the number of elements to copy. If length of bytes exceeds Data value, extend it to 4. (Exceeding value will be 0, except for invalid access.）
-			// _Jp: コピーする要素数を計算します。もしバイト長がDataにある値を超過した場合, 4まで拡張してください. （無効なアクセスを除き, 超過値は0となります.）
+			// _En: Calculate the number of elements to copy. If length of bytes exceeds Data value, extend it to 8. (Exceeding value will be 0, except for invalid access.）
+			// _Jp: コピーする要素数を計算します。もしバイト長がDataにある値を超過した場合, 8まで拡張してください. （無効なアクセスを除き, 超過値は0となります.）
 			int lenToCopy = data.Length - this.ByteOffset;
-			// At least 4 bytes are always allocated, so a field near the end of Data reads the
-			// missing upper bytes as zero.
-			byte[] processed = lenToCopy > 4 ? new byte[lenToCopy] : new byte[4];
+			// At least 8 bytes are always allocated, so a field near the end of Data reads the
+			// missing upper bytes as zero, and a field that spans five bytes is read whole.
+			byte[] processed = lenToCopy > 8 ? new byte[lenToCopy] : new byte[8];
 
 			// Copy to local array
 			Buffer.BlockCopy(data, this.ByteOffset, processed, 0, lenToCopy);
 
 			// Extract based on byte order
-			uint processedValue = BitConverter.ToUInt32(processed, 0);
+			ulong processedValue = BitConverter.ToUInt64(processed, 0);
 
 			// Shift to 0 and extract only the appropriate digit location.
-			long value = (processedValue >> this.BitShift) & this.Mask;
+			long value = (long)(processedValue >> this.BitShift) & this.Mask;
 
 			// Value confirmed
 			return (uint)value;
@@ -117,18 +117,18 @@ namespace BelriNor.Utilities.BitExtractors
 				throw new ArgumentException(string.Format("Invalid value specified, valid values are {0}~{1}", this.minValue, this.maxValue));
 			}
 
-			// With a 32-bit field and a shift above 0, bits pushed past bit 31 are lost from the
-			// uint.
-			byte[] valueBytes = BitConverter.GetBytes(value << this.BitShift);
+			// A 32-bit field with a shift above 0 spans five bytes, so the value is shifted as a ulong.
+			byte[] valueBytes = BitConverter.GetBytes((ulong)value << this.BitShift);
+			byte[] initBytes = BitConverter.GetBytes(~((ulong)this.Mask << this.BitShift));
 
 			// Bytes that would fall past the end of Data are skipped rather than written.
-			for (int i = 3; i >= 0; i--)
+			for (int i = 4; i >= 0; i--)
 			{
 				int currentIndex = this.ByteOffset + i;
 				if (currentIndex < this.Data.Length)
 				{
 					// 上書きデータのビットをクリアしておく
-					this.Data[currentIndex] &= this.InitBytes[i];
+					this.Data[currentIndex] &= initBytes[i];
 
 					// 上書きデータを書き込む
 					this.Data[currentIndex] |= valueBytes[i];
