@@ -148,6 +148,9 @@ namespace Tests
             Assert.Equal(new DateTime(2000, 1, 1, 0, 0, 0, 500), new BitExtractorTime(0) { Data = data }.GetValue<DateTime>());
             Assert.Equal(new DateTime(2036, 2, 7, 6, 29, 56), new BitExtractorTime(64) { Data = data }.GetValue<DateTime>());
 
+            var time = new BitExtractorTime(0) { Data = new byte[8] };
+            time.SetValue(new DateTime(2000, 1, 1, 0, 0, 0, 500));
+            Assert.InRange(time.GetValue<DateTime>(), new DateTime(2000, 1, 1, 0, 0, 0, 499), new DateTime(2000, 1, 1, 0, 0, 0, 500));
         }
 
         private sealed class RoundedComparer : System.Collections.Generic.IEqualityComparer<double>

@@ -63,9 +63,9 @@ namespace BelriNor.Utilities.BitExtractors
             // Exactly MaxTicks is stored as the fixed pattern below, not as a converted time.
             if (date.Ticks != MaxTicks)
             {
-                // Cuts to whole milliseconds. The lost sub-millisecond ticks go into the fraction
+                // Cuts to whole seconds. The lost sub-second ticks go into the fraction
                 // part.
-                DateTime roundedSecDate = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second, date.Millisecond);
+                DateTime roundedSecDate = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
                 // The base is chosen from seconds counted from 1900, using the same border as
                 // Extract.
                 long baseTicks = (ConvertTicksToIValue(date.Ticks - BaseTicks1900) < TimeTBorder) ? BaseTicks2036 : BaseTicks1900;
