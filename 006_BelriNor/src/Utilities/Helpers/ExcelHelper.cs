@@ -48,9 +48,11 @@ namespace BelriNor.Utilities.Helpers
             Cell refCell = null;
             foreach (Cell cell in row.Elements<Cell>())
             {
-                // Cells must stay in column order; this plain case-insensitive string compare puts
-                // "AA1" before "B1", so order holds only within one column-name length.
-                if (string.Compare(cell.CellReference.Value, cellReference, true) > 0)
+                // Cells must stay in column order; within one row a longer reference has a longer
+                // column name, so length is compared first, then the case-insensitive string.
+                if (cell.CellReference.Value.Length > cellReference.Length
+                    || (cell.CellReference.Value.Length == cellReference.Length
+                        && string.Compare(cell.CellReference.Value, cellReference, true) > 0))
                 {
                     refCell = cell;
                     break;
@@ -122,10 +124,10 @@ namespace BelriNor.Utilities.Helpers
 
                     foreach (Cell cell in refRow.Elements<Cell>())
                     {
-                        // Cells are renamed by their position from startMoveColumnIndex, not by
-                        // their old column, so an empty-gap cell shifts left. For example, start 2
-                        // on new row 5 gives B5, C5 and so on.
-                        cell.CellReference = ToColumnName(nextDelColNum) + colNum;
+                        // Cells keep their old column and take the new row number. For example,
+                        // D6 on new row 5 gives D5.
+                        string oldColumnName = new string(cell.CellReference.Value.TakeWhile(char.IsLetter).ToArray());
+                        cell.CellReference = oldColumnName + colNum;
                         nextDelColNum++;
                     }
                 }
