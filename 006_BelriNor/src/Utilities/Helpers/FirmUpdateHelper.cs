@@ -49,6 +49,11 @@ namespace BelriNor.Utilities.Helpers
                                 // characters gives n minus 1 data bytes.
                                 for (int i = 0; i < line.Length - 2; i += 2)
                                 {
+                                    // The padded size must still fit in fileSize.
+                                    if (fileSize >= 0xFFFC)
+                                    {
+                                        return FirmwareUpdateErrorTypes.Unknown;
+                                    }
                                     // Data bytes are appended in file order; the address field of
                                     // each record is not used for placement.
                                     data[fileSize++] = System.Convert.ToByte(line.Substring(i, 2), 16);
