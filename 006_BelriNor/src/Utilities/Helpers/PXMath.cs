@@ -68,7 +68,7 @@ namespace BelriNor.Utilities.Helpers
         //(修正コード2017.09.19) 変換ロジックを360°対応できるように修正
         public static short ConvertAngleToShort(decimal angle)
         {
-            decimal dig = Math.Truncate(angle);
+            decimal dig = Math.Floor(angle);
 
             short sh = (short)(Convert.ToInt16(dig) << 6);
 
