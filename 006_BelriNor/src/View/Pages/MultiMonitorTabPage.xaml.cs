@@ -73,7 +73,7 @@ namespace BelriNor.View.Pages
                 object dropItemData = GetItemData(itemsControl, e.OriginalSource as DependencyObject);
 
                 // 드러당하면 View에 Drag된 항목의 index를 넘겨주고 View에서 이동된 항목에 대한 값을 변경해줌 
-                if (dropItemData == null)
+                if (dropItemData == null || dragDataDevice == null)
                     return;
 
                 var dragDataList = new List<object>();
