@@ -46,7 +46,7 @@ namespace BelriNor.View.Pages
             {
                 // 그리드에다가 center align해서 넣음. 그리드의 레이아웃 변경시 propsstack의 column width도 변경되어서 처리가 꼬임
                 // 따라서, 직접 넓이 변경
-                double dX = propStack.ActualWidth - 2.0;
+                double dX = System.Math.Max(0.0, propStack.ActualWidth - 2.0);
 
                 ((ControllerSettingTabPageVm) DataContext).GridColWidthLeft =
                     new GridLength(dX*0.5, GridUnitType.Pixel);

@@ -32,7 +32,7 @@ namespace BelriNor.View.Pages
 			{
 				// Two pixels are taken off the stack width before it is halved; a stack of 202
 				// wide gives a left column of 100.
-				double w = propStack.ActualWidth - 2;
+				double w = System.Math.Max(0, propStack.ActualWidth - 2);
 				vm.GridColWidthLeft = new GridLength(w * 0.5, GridUnitType.Pixel);        // 左の列を固定
 			}
 		}
