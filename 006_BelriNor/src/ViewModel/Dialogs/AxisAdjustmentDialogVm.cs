@@ -147,9 +147,9 @@ namespace BelriNor.ViewModel.Dialogs
             // 受光波形のグラフの色を通常のものに戻す
             HgController.IsChangeColorRecievedWaveGraph = false;
 
-            // When the timer is already stopped, registration has taken over, so the mode restore
+            // When the timer is already stopped and registration has succeeded, the mode restore
             // below is skipped.
-            if (graphUpdateTimer.Enabled == false)
+            if (graphUpdateTimer.Enabled == false && isReferenceWaveRegisterd)
             {
                 // 本ダイアログでは、必ずタイマーが動いていいるはず。
                 ConetLog.Print(LogLevels.Error, LogTypes.View, "本ページでは、必ずタイマーが動いていいるはず。");
