@@ -547,11 +547,15 @@ namespace BelriNor.ViewModel.Dialogs
         {
             double firstTargetValue = double.Parse(FirstTarget);
             double secondTargetValue = double.Parse(SecondTarget);
-            // double.Parse throws on a reading of "------", and this method does not catch it. The
-            // enabled flags set in the timer handler are what keep such a reading from being
+            // A reading of "------" cannot be parsed, and the check then fails without a message.
+            // The enabled flags set in the timer handler are what keep such a reading from being
             // fixed.
-            double firstMeasureValue = double.Parse(MeasuredValue[0]);
-            double secondMeasureValue = double.Parse(MeasuredValue[1]);
+            double firstMeasureValue;
+            double secondMeasureValue;
+            if (!double.TryParse(MeasuredValue[0], out firstMeasureValue) || !double.TryParse(MeasuredValue[1], out secondMeasureValue))
+            {
+                return false;
+            }
 
             // 測定値が重複していないことの検査
             if (MeasuredValue[0] == MeasuredValue[1])
