@@ -251,9 +251,8 @@ namespace BelriNor.ViewModel.Dialogs
         {
             DialogResult = WF.DialogResult.Cancel;
 
-            // Cancel saves Items, which in favourite mode holds only favourites, so other rows
-            // lose their saved dates and flags. Decisione saves DataItems instead.
-            if (FileHelper.Serialize(Items, AppPath.Instance.IODDDeviceSelectItemsFilePath) == false)
+            // Cancel saves DataItems, so every row keeps its saved date and flag in any mode.
+            if (FileHelper.Serialize(DataItems, AppPath.Instance.IODDDeviceSelectItemsFilePath) == false)
             {
                 ConetLog.Assert(false, LogTypes.METHODIN, "シリアライズに失敗しました。");
             }
