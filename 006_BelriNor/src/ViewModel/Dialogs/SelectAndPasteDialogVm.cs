@@ -728,7 +728,10 @@ namespace BelriNor.ViewModel.Dialogs
                                 conetDeviceItem.IsChecked = false;
                             }
 
-                            TargetControllers.Add(conetDeviceItem);
+                            if (copyController.GetType() == pxController.GetType())
+                            {
+                                TargetControllers.Add(conetDeviceItem);
+                            }
                             break;
                         }
                     // A bare HGController at the top level is skipped; HG controllers are listed
@@ -749,7 +752,10 @@ namespace BelriNor.ViewModel.Dialogs
                                 conetDeviceItem.IsChecked = false;
                             }
 
-                            TargetControllers.Add(conetDeviceItem);
+                            if (copyController.GetType() == hlgController.GetType())
+                            {
+                                TargetControllers.Add(conetDeviceItem);
+                            }
                             break;
                         }
                     default:
