@@ -359,13 +359,13 @@ namespace BelriNor.ViewModel.Dialogs
         {
             get
             {
-                // If either device has an alarm delay count of 0, this always reports a
-                // difference, even when both output types are equal.
+                // If both devices have an alarm delay count of 0, the output type is irrelevant
+                // and never differs here.
                 bool delayCountZero = (this.HLGController1.DisplaySettings.AlarmDelayCount == 0)
-                                    || (this.HLGController2.DisplaySettings.AlarmDelayCount == 0);
+                                    && (this.HLGController2.DisplaySettings.AlarmDelayCount == 0);
                 if (delayCountZero)
                 {
-                    return true;
+                    return false;
                 }
 
                 return this.HLGController1.DisplaySettings.AlarmDigitalOutputType != this.HLGController2.DisplaySettings.AlarmDigitalOutputType;
