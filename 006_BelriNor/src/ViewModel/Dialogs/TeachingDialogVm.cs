@@ -750,6 +750,8 @@ namespace BelriNor.ViewModel.Dialogs
 
             IsThresholdAreaEnabled = false;
 
+            tempFixedWorkInsertDirection = WorkInsertDirections.Non;
+
             RecruitCommand.RaiseCanExecuteChanged();
         }
 
@@ -808,6 +810,7 @@ namespace BelriNor.ViewModel.Dialogs
                 {
                     //Point1
                     case TeachingModeType.Point1:
+                        tempFixedWorkInsertDirection = WorkInsertDirections.Non;
                         return;
 
                     //Point2
