@@ -889,9 +889,9 @@ namespace BelriNor.ViewModel.Dialogs
                                 }
                                 // isCommunicationSuccess holds the result of the last read that
                                 // ran: the label read when all three ran, otherwise the read that
-                                // failed. If cancellation broke the wait loop early, the task may
-                                // still be writing these captured locals while they are read here.
-                                if (isCommunicationSuccess == true && tempHLGUnit.IsHLGSeriesInfo(seriesInfo))
+                                // failed. If cancellation broke the wait loop early, these captured
+                                // locals are read only once the task has run to completion.
+                                if (tmpTask.Status == System.Threading.Tasks.TaskStatus.RanToCompletion && isCommunicationSuccess == true && tempHLGUnit.IsHLGSeriesInfo(seriesInfo))
                                 {
                                     Device tempDevice = this.MakeHLG2Device(op, productCode, serialNumber, label);
                                     AppManager.Instance.AppendRs485Device(tempDevice);
