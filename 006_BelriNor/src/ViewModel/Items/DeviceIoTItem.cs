@@ -64,8 +64,8 @@ namespace BelriNor.ViewModel.Items
 		public override int GetHashCode()
 		{
 			// Hashes the same fields Equals compares, so equal items hash alike. A null
-			// DisplayCode, Title, SerialNo or Label throws here, although Equals accepts nulls.
-			return this.Type.GetHashCode() ^ this.DisplayCode.GetHashCode() ^ this.Title.GetHashCode() ^ this.SerialNo.GetHashCode() ^ this.Label.GetHashCode();
+			// DisplayCode, Title, SerialNo or Label hashes as zero, matching Equals accepting nulls.
+			return this.Type.GetHashCode() ^ (this.DisplayCode?.GetHashCode() ?? 0) ^ (this.Title?.GetHashCode() ?? 0) ^ (this.SerialNo?.GetHashCode() ?? 0) ^ (this.Label?.GetHashCode() ?? 0);
 		}
 
 		#endregion
