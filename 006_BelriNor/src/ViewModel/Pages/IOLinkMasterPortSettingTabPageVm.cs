@@ -110,10 +110,15 @@ namespace BelriNor.ViewModel.Pages
 
 
             mainWindowVm.ShowSplash(Resources.MsgReadingSetting);
-            // The read result is not checked; items are refreshed even if the read failed.
+            // Items are refreshed only when the read succeeded.
             var succeeded = await Task.Run(() => master.ReadSettings());
             // The splash is closed before the items are refreshed.
             mainWindowVm.CloseSplash();
+            if (!succeeded)
+            {
+                mainWindowVm.ShowMessageDialog(Resources.MsgComErrorController, MessageTypes.Error);
+                return;
+            }
 
             foreach (var item in Items)
             {
@@ -137,6 +142,12 @@ namespace BelriNor.ViewModel.Pages
             var mainWindowVm2 = (MainWindowVm)mainWindow2.DataContext;
             mainWindowVm2.ShowSplash(Resources.MsgWritingSetting);
             var resultWrite = await Task.Run(() => master.WriteSettings());
+            if (!resultWrite)
+            {
+                mainWindowVm2.CloseSplash();
+                mainWindowVm2.ShowMessageDialog(Resources.MsgComErrorWriteSetting, MessageTypes.Error);
+                return;
+            }
             // This blocks the UI thread for 2 seconds between the write and the read-back, during
             // which the UI does not repaint.
             System.Threading.Thread.Sleep(2000);
