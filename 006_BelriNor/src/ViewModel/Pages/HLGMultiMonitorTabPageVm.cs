@@ -657,7 +657,7 @@ namespace BelriNor.ViewModel.Pages
             newItem.HlgController.ClearLoggingValue();
 
             // Additions and removals on Items take this lock. Readers on background threads take a
-            // snapshot with ToArray.
+            // snapshot with ToArray under it.
             lock (this.monitorLock)
             {
                 this.Items.Add(newItem);
@@ -859,8 +859,13 @@ namespace BelriNor.ViewModel.Pages
             }
 
             // 先に全ての読み込みを終わる
+            MultiMonitorItem[] snapshot;
+            lock (this.monitorLock)
+            {
+                snapshot = this.Items.ToArray();
+            }
             Parallel.ForEach(
-                this.Items.ToArray(),
+                snapshot,
                 item =>
                 {
                     if (item.IsGraphVisible && item.HlgController != null)
@@ -1338,8 +1343,13 @@ namespace BelriNor.ViewModel.Pages
             // takes a snapshot so that adding or deleting an item on the UI thread cannot break
             // this enumeration. isDataMax is only ever set to true, so if any single item reports
             // a full buffer, the whole page pauses.
+            MultiMonitorItem[] snapshot;
+            lock (this.monitorLock)
+            {
+                snapshot = this.Items.ToArray();
+            }
             Parallel.ForEach(
-                this.Items.ToArray(),
+                snapshot,
                 item =>
                 {
                     // Locking each item serializes overlapping timer ticks that touch the same

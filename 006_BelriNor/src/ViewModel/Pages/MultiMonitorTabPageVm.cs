@@ -336,7 +336,12 @@ namespace BelriNor.ViewModel.Pages
             if (arg.Running == false) return;
             // The handler reads an array snapshot, so edits to Items during a poll do not break
             // iteration; each device is read in parallel.
-            Parallel.ForEach(this.Items.ToArray(), item =>
+            MultiMonitorItem[] snapshot;
+            lock (monitorLock)
+            {
+                snapshot = this.Items.ToArray();
+            }
+            Parallel.ForEach(snapshot, item =>
             {
                 // HG.
                 //ミラーリング解消による基準波形取得不具合を起因とする改修(IOリンクに統一)
