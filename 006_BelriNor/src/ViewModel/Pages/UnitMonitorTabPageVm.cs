@@ -229,12 +229,13 @@ namespace BelriNor.ViewModel.Pages
 			}
 
 			// Rewrites the unit's list from Items under the lock so the polling thread never
-			// copies a half-built list. The placeholder is copied as well, with its HgController.
+			// copies a half-built list. The placeholder is skipped, as it holds no real controller.
 			lock (monitorLock)
 			{
 				hgUnit.MonitorControllers.Clear();
 				foreach (var item in this.Items)
-					hgUnit.MonitorControllers.Add(item.HgController);
+					if (!item.IsDummyItem)
+						hgUnit.MonitorControllers.Add(item.HgController);
 			}
 		}
 
