@@ -92,7 +92,7 @@ namespace IOLinkCore.Commons.BitExtractors
 
             if (date.Ticks != MaxTicks)
             {
-                var date1 = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second, date.Millisecond);
+                var date1 = new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
                 Int64 baseTime = ConvertTicksToIValue(date.Ticks) < TimeTBorder ? BaseTicks2036 : BaseTicks1900;
                 UInt32 iValue = ConvertTicksToIValue(date1.Ticks - baseTime);
                 UInt32 fValue = ConvertTicksToFValue(date.Ticks - date1.Ticks);
