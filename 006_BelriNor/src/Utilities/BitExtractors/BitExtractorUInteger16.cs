@@ -37,6 +37,7 @@ namespace BelriNor.Utilities.BitExtractors
                 throw new ArgumentException("Decimal values are not allowed");
             }
             else if (value is byte || value is ushort || value is uint || value is ulong ||
+                     value is sbyte || value is short || value is int || value is long ||
                      value is double || value is decimal)
             {
                 SetValue(Convert.ToUInt16(value));

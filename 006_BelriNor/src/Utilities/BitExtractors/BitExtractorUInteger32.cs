@@ -58,9 +58,8 @@ namespace BelriNor.Utilities.BitExtractors
 				throw new ArgumentException("Decimal values are not allowed");
 			}
 
-			// Signed types such as int fall through to the final throw, and so does null after an
-			// exception on GetType.
-			if (value is byte || value is ushort || value is uint || value is ulong || value is double || value is decimal)
+			// Null reaches the final throw after an exception on GetType.
+			if (value is byte || value is ushort || value is uint || value is ulong || value is sbyte || value is short || value is int || value is long || value is double || value is decimal)
 			{
 				this.SetValue(Convert.ToUInt32(value));
 				return;

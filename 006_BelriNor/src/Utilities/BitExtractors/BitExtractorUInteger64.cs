@@ -55,8 +55,7 @@ namespace BelriNor.Utilities.BitExtractors
 				throw new ArgumentException("Decimal values are not allowed");
 			}
 
-			// Signed types such as int or long are not listed and reach the final throw.
-			if (value is byte || value is ushort || value is uint || value is ulong || value is double || value is decimal)
+			if (value is byte || value is ushort || value is uint || value is ulong || value is sbyte || value is short || value is int || value is long || value is double || value is decimal)
 			{
 				this.SetValue(Convert.ToUInt64(value));
 				return;

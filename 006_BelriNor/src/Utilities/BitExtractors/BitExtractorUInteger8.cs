@@ -54,7 +54,7 @@ namespace BelriNor.Utilities.BitExtractors
 				throw new ArgumentException("Decimal values are not allowed");
 			}
 
-			if (value is byte || value is ushort || value is uint || value is ulong || value is double || value is decimal)
+			if (value is byte || value is ushort || value is uint || value is ulong || value is sbyte || value is short || value is int || value is long || value is double || value is decimal)
 			{
 				// Convert.ToByte throws OverflowException for values above 255 before the range
 				// check runs.

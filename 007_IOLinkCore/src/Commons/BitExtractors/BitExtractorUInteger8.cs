@@ -53,7 +53,7 @@ namespace IOLinkCore.Commons.BitExtractors
                 throw new ArgumentException("Decimal values are not allowed");
             }
 
-            if (value is Byte || value is UInt16 || value is UInt32 || value is UInt64 || value is Double || value is Decimal)
+            if (value is Byte || value is UInt16 || value is UInt32 || value is UInt64 || value is SByte || value is Int16 || value is Int32 || value is Int64 || value is Double || value is Decimal)
             {
                 this.SetValue(Convert.ToByte(value));
                 return;
