@@ -116,7 +116,10 @@ namespace IOLinkCore.Communications
 
             // After removal, datagrams from this IP are treated as search replies instead of
             // reaching this instance.
-            Masters.Remove(IP);
+            lock (Masters)
+            {
+                Masters.Remove(IP);
+            }
             IsConnected = false;
         }
 
@@ -128,7 +131,10 @@ namespace IOLinkCore.Communications
             }
 
             // Dictionary.Add throws if another instance with the same IP is already connected.
-            Masters.Add(IP, this);
+            lock (Masters)
+            {
+                Masters.Add(IP, this);
+            }
             IsConnected = true;
         }
 
@@ -141,9 +147,15 @@ namespace IOLinkCore.Communications
         {
             // A connected master takes precedence; only datagrams from unregistered addresses go
             // to search handling.
-            if (Masters.ContainsKey(point.Address))
+            EtherGWMaster master;
+            bool found;
+            lock (Masters)
             {
-                Masters[point.Address]?.OnDataReceived(data);
+                found = Masters.TryGetValue(point.Address, out master);
+            }
+            if (found)
+            {
+                master?.OnDataReceived(data);
             }
             else
             {
