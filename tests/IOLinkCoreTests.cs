@@ -242,7 +242,7 @@ namespace Tests
                 };
                 EtherGWMaster.Receiver.Open();
 
-                peer.SendToLibrary(IOLinkGatewayPeer.Frame(0x04, 1, 4, 0xC0, 0x30, 0, 0, 0x91, 0xFF));
+                peer.SendToLibrary(IOLinkGatewayPeer.Frame(0x04, 1, 4, 0xC0, 0x30, 0, 0, 0xFF, 0x91));
 
                 Assert.True(done.Wait(3000));
                 Assert.Equal(1, received.PortNum);

@@ -161,8 +161,8 @@ namespace IOLinkGateway
                     if (!eventSent)
                     {
                         eventSent = true;
-                        // instance APPLICATION, mode SINGLESHOT, type MESSAGE, PD valid, remote, code LE
-                        yield return Frame(0x04, portNum, 4, 0x40, 0x10, 0, 0, 0x91, 0xFF);
+                        // instance APPLICATION, mode SINGLESHOT, type MESSAGE, PD valid, remote, code BE
+                        yield return Frame(0x04, portNum, 4, 0x40, 0x10, 0, 0, 0xFF, 0x91);
                     }
                     break;
                 case 0x0A: // READPROCESSDATA: a counter in the first two bytes, valid only in IO-Link operate

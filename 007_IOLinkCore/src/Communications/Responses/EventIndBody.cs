@@ -60,15 +60,15 @@ namespace IOLinkCore.Communications.Responses
         /// <param name="body">受信したBodyの値（byte[]）</param>
         internal EventIndBody(byte[] body)
         {
-            // Needs at least 7 bytes. EventCode comes from bytes 5 and 6 in machine byte order,
-            // not in the big-endian order GetModeBody uses.
+            // Needs at least 7 bytes. EventCode comes from bytes 5 and 6 in big-endian order,
+            // the same order GetModeBody uses.
             this.Bytes = body;
             this.Instance = (EventInstance) body[0];
             this.Mode = (EventMode) body[1];
             this.Type = (EventType) body[2];
             this.PDValid = body[3];
             this.Local = (Local) body[4];
-            this.EventCode = System.BitConverter.ToUInt16(body, 5);
+            this.EventCode = (ushort) ((body[5] << 8) | body[6]);
         }
     }
 }
