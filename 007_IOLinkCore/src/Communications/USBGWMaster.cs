@@ -112,13 +112,22 @@ namespace IOLinkCore.Communications
 
                 //受信バッファからボディ分をbyte[]に読み込む
                 byte[] bodyBytes = new byte[length];
-                // Read may return fewer bytes than requested. Its count is not checked, so a short
-                // body stays zero-filled.
-                serialPort.Read(bodyBytes, 0, length);
+                // Read may return fewer bytes than requested, so it is repeated until the whole
+                // body has been read.
+                int bodyRead = 0;
+                while (bodyRead < length)
+                {
+                    bodyRead += serialPort.Read(bodyBytes, bodyRead, length - bodyRead);
+                }
 
                 // Passes the frame to the base master, which holds the per-port Results table that
                 // Request polls.
                 this.OnDataReceived(headerBytes, bodyBytes);
+
+                if (serialPort.BytesToRead >= Header.HeaderSize)
+                {
+                    this.OnDataReceived(sender, e);
+                }
             }
             catch (Exception ex)
             {
