@@ -104,9 +104,8 @@ namespace IOLinkCore.IODD
 
 		public ErrorType_t GetErrorType(ushort errorCode, ushort additionalCode) {
 			ErrorType_t e = null;
-			// This checks the cached field, not the property, so a catalog not yet parsed returns
-			// null here without loading the file.
-			if (iodd == null) {
+			// This checks the property, so a catalog not yet parsed loads the file here first.
+			if (Iodd == null) {
                 DebugLog.Output("IOLinkDeviceCatalog GetErrorType Iodd is null", AldaTia.Logs.LogLevels.Debug);
                 return e;
             }
