@@ -642,23 +642,23 @@ namespace BelriNor.ViewModel.Dialogs
                         // Point1 spreads the tolerance around one sample. For example, a sample of
                         // 10.000 with an allowance of 0.500 gives a high of 10.500 and a low of
                         // 9.500.
-                        double work = measure + Allowance;
-                        double weak = measure - Allowance;
+                        double high = measure + Allowance;
+                        double low = measure - Allowance;
 
                         // The else-if means at most one side is clamped per press. For example, a
                         // sample of 150.000 with an allowance of 100.000 gives a high of 199.999
                         // and a low of 50.000.
-                        if (work > HighValueMaximum)
+                        if (high > HighValueMaximum)
                         {
-                            work = HighValueMaximum;
+                            high = HighValueMaximum;
                         }
-                        else if (weak < LowValueMinimum)
+                        else if (low < LowValueMinimum)
                         {
-                            weak = LowValueMinimum;
+                            low = LowValueMinimum;
                         }
 
-                        HighValue = work;
-                        LowValue = weak;
+                        HighValue = high;
+                        LowValue = low;
 
                         IsThresholdAreaEnabled = true;
                     }
@@ -1196,12 +1196,12 @@ namespace BelriNor.ViewModel.Dialogs
                         // The pixel change is limited so the border width stays within its
                         // column's MinWidth and MaxWidth. The value then moves by the limited
                         // amount.
-                        var working = borderArea.ActualWidth + xchange;
-                        if (working < gridThresholdArea.ColumnDefinitions[0].MinWidth)
+                        var lowAreaWidth = borderArea.ActualWidth + xchange;
+                        if (lowAreaWidth < gridThresholdArea.ColumnDefinitions[0].MinWidth)
                         {
                             xchange = gridThresholdArea.ColumnDefinitions[0].MinWidth - borderArea.ActualWidth;
                         }
-                        else if (working > gridThresholdArea.ColumnDefinitions[0].MaxWidth)
+                        else if (lowAreaWidth > gridThresholdArea.ColumnDefinitions[0].MaxWidth)
                         {
                             xchange = gridThresholdArea.ColumnDefinitions[0].MaxWidth - borderArea.ActualWidth;
                         }
@@ -1227,12 +1227,12 @@ namespace BelriNor.ViewModel.Dialogs
                         // the sign makes the width math match the low case.
                         xchange *= -1;
 
-                        var wken = borderArea.ActualWidth + xchange;
-                        if (wken < gridThresholdArea.ColumnDefinitions[4].MinWidth)
+                        var highAreaWidth = borderArea.ActualWidth + xchange;
+                        if (highAreaWidth < gridThresholdArea.ColumnDefinitions[4].MinWidth)
                         {
                             xchange = gridThresholdArea.ColumnDefinitions[4].MinWidth - borderArea.ActualWidth;
                         }
-                        else if (wken > gridThresholdArea.ColumnDefinitions[4].MaxWidth)
+                        else if (highAreaWidth > gridThresholdArea.ColumnDefinitions[4].MaxWidth)
                         {
                             xchange = gridThresholdArea.ColumnDefinitions[4].MaxWidth - borderArea.ActualWidth;
                         }
