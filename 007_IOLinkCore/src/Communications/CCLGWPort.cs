@@ -192,16 +192,16 @@ namespace IOLinkCore.Communications
                 uint address = this.GetDualPortMemoryStartAddress(PortConfigBaseAddress);
                 //EZSocket.EZSocketManager.Instance.SLMP_DualPortMemoryWriteでアクセス事になるCPU上の書き込み/書き出し領域は一つのWORDが一つのアクセスポイントになる為
                 //1バイト単位のデータを送ろうとすると1バイト + 1バイトで2チャンネル必要になる為SLMP_DualPortMemoryWriteで送るパラメータのため変換が必要になる
-                byte[] nearlylData = new byte[32];
-                Array.Clear(nearlylData, 0, nearlylData.Length);
+                byte[] portConfigData = new byte[32];
+                Array.Clear(portConfigData, 0, portConfigData.Length);
                 // Skips the first 4 bytes of the request and takes the next 32 bytes, which is 16
                 // words, matching PortConfigLength. A request shorter than 36 bytes makes
                 // BlockCopy throw, and the catch below only logs it.
-                Buffer.BlockCopy(data, 4, nearlylData, 0, 32);
-                ushort[] sendData = ByteConvertTool.GetUShort(nearlylData);
+                Buffer.BlockCopy(data, 4, portConfigData, 0, 32);
+                ushort[] sendData = ByteConvertTool.GetUShort(portConfigData);
 
                 Array.Clear(sendData, 0, sendData.Length);
-                sendData = ByteConvertTool.GetUShort(nearlylData);
+                sendData = ByteConvertTool.GetUShort(portConfigData);
                 DebugLog.Output("CCLGWPort SetPortConfig SLMP_DualPortMemoryWrite dt:" + DebugLog.UShortCodeToString(sendData), LogLevels.Debug);
 
                 int writeTryCnt;

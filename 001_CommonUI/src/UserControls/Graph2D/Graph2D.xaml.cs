@@ -428,27 +428,27 @@ namespace CommonUI.UserControls.Graph2D
 
                 using (StreamGeometryContext DSGC = DisplayWorkAreaStreamGeometry.Open())
                 {
-                    Point Aindex = new Point(WidthData * EdgeA, Line);
-                    Point Bindex = new Point(WidthData * EdgeB, Line);
+                    Point edgeAPoint = new Point(WidthData * EdgeA, Line);
+                    Point edgeBPoint = new Point(WidthData * EdgeB, Line);
 
                     #region Line
-                    DSGC.BeginFigure(Aindex, true, false);
-                    DSGC.LineTo(Bindex, true, false);
+                    DSGC.BeginFigure(edgeAPoint, true, false);
+                    DSGC.LineTo(edgeBPoint, true, false);
                     #endregion Line
                     #region ArrowA
-                    DSGC.BeginFigure(Aindex, true, false);
+                    DSGC.BeginFigure(edgeAPoint, true, false);
                     // The arrowheads are fixed at 15 px long and 5 px to each side whatever the
                     // zoom, so the two heads overlap when the edges are closer than 30 px.
                     DSGC.LineTo(new Point(WidthData * EdgeA + 15, Line - 5), true, false);
 
-                    DSGC.BeginFigure(Aindex, true, false);
+                    DSGC.BeginFigure(edgeAPoint, true, false);
                     DSGC.LineTo(new Point(WidthData * EdgeA + 15, Line + 5), true, false);
                     #endregion ArrowA
                     #region ArrowB
-                    DSGC.BeginFigure(Bindex, true, false);
+                    DSGC.BeginFigure(edgeBPoint, true, false);
                     DSGC.LineTo(new Point(WidthData * EdgeB - 15, Line - 5), true, false);
 
-                    DSGC.BeginFigure(Bindex, true, false);
+                    DSGC.BeginFigure(edgeBPoint, true, false);
                     DSGC.LineTo(new Point(WidthData * EdgeB - 15, Line + 5), true, false);
                     #endregion ArrowB
 

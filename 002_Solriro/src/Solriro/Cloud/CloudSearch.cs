@@ -101,8 +101,8 @@ namespace Solriro.Cloud
                     var ConnectionInfo = new ConnectionInfo();
                     // connect_type is hex text; the Cloud flag is always added so the argument
                     // builder routes through loopback.
-                    var connectClown = Convert.ToUInt16(devInfo.connect_type, 16);
-                    ConnectionInfo.Type = (ConetEnums.ConnectionTypes)connectClown;
+                    var connectType = Convert.ToUInt16(devInfo.connect_type, 16);
+                    ConnectionInfo.Type = (ConetEnums.ConnectionTypes)connectType;
                     ConnectionInfo.Type |= ConetEnums.ConnectionTypes.Cloud;
                     ConnectionInfo.IPv4[0].IpAddress = devInfo.connect_info_ip;
                     ConnectionInfo.IPv4[0].Port1.Number = Convert.ToUInt16(devInfo.port_no);

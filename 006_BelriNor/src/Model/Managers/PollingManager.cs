@@ -48,12 +48,12 @@ namespace BelriNor.Model.Managers
         /// <summary>
         /// Slowストップウォッチ
         /// </summary>
-        private readonly Stopwatch slowStopStopwatch = new Stopwatch();
+        private readonly Stopwatch slowStopwatch = new Stopwatch();
 
         /// <summary>
         /// VerySlowストップウォッチ
         /// </summary>
-        private readonly Stopwatch verySlowStpoStopwatch = new Stopwatch();
+        private readonly Stopwatch verySlowStopwatch = new Stopwatch();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="PollingManager"/> class.
@@ -140,12 +140,12 @@ namespace BelriNor.Model.Managers
         private void Execute()
         {
             // ストップウォッチ開始
-            this.slowStopStopwatch.Start();
+            this.slowStopwatch.Start();
 
             // 一定期間待機させる
             System.Threading.Thread.Sleep(500);
 
-            this.verySlowStpoStopwatch.Start();
+            this.verySlowStopwatch.Start();
             while (true)
             {
                 // While disabled, no device is read, but Fast (about every 50 ms) and Slow (over 1
@@ -164,11 +164,11 @@ namespace BelriNor.Model.Managers
                     this.EventFast?.Invoke(this, e);
 
                     // Slow更新処理
-                    if (this.slowStopStopwatch.ElapsedMilliseconds > 1000)
+                    if (this.slowStopwatch.ElapsedMilliseconds > 1000)
                     {
                         // Slow更新処理
                         this.EventSlow?.Invoke(this, e);
-                        this.slowStopStopwatch.Restart();
+                        this.slowStopwatch.Restart();
                     }
 
                     System.Threading.Thread.Sleep(50);
@@ -253,7 +253,7 @@ namespace BelriNor.Model.Managers
                 this.EventFast?.Invoke(this, args);
 
                 // Slow更新処理
-                if (this.slowStopStopwatch.ElapsedMilliseconds > 1000)
+                if (this.slowStopwatch.ElapsedMilliseconds > 1000)
                 {
                     // ポーリング割合が 1以上ならば,すべてのデバイスにたして実行
                     if (this.ReadAllDeviceErrorAndAlarm > 0)
@@ -284,11 +284,11 @@ namespace BelriNor.Model.Managers
                     this.EventSlow?.Invoke(this, args);
                     // The watch restarts after the reads and the event, so read time is not
                     // counted. The period is 1 s plus one pass, plus the read time.
-                    this.slowStopStopwatch.Restart();
+                    this.slowStopwatch.Restart();
                 }
 
                 // VerySlow
-                if (this.verySlowStpoStopwatch.ElapsedMilliseconds > 10000)
+                if (this.verySlowStopwatch.ElapsedMilliseconds > 10000)
                 {
                     // ポーリング割合が 1以上ならば,すべてのデバイスにたして実行
                     if (this.ReadAllInfo > 0)
@@ -312,7 +312,7 @@ namespace BelriNor.Model.Managers
                     this.EventVerySlow?.Invoke(this, args);
                     // The VerySlow period is likewise just over 10 s plus read time. AppSettings
                     // is reloaded only when ReadAllInfo is above zero.
-                    this.verySlowStpoStopwatch.Restart();
+                    this.verySlowStopwatch.Restart();
                 }
 
                 // One fast pass takes 20 ms plus the time of its reads.

@@ -54,15 +54,15 @@ namespace BelriNor.Drivers.HGT.Command
             }
 
             int readIndex = 6;
-            var cnvthex = new byte[4];
+            var digitBytes = new byte[4];
 
             // Four ASCII digits follow the header and are parsed as decimal, not hex.
-            cnvthex[0] = data[readIndex];
-            cnvthex[1] = data[readIndex + 1];
-            cnvthex[2] = data[readIndex + 2];
-            cnvthex[3] = data[readIndex + 3];
+            digitBytes[0] = data[readIndex];
+            digitBytes[1] = data[readIndex + 1];
+            digitBytes[2] = data[readIndex + 2];
+            digitBytes[3] = data[readIndex + 3];
 
-            string str = System.Text.Encoding.ASCII.GetString(cnvthex);
+            string str = System.Text.Encoding.ASCII.GetString(digitBytes);
             int val;
             if (int.TryParse(str, out val))
             {
