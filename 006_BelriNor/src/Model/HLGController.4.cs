@@ -553,41 +553,41 @@ namespace BelriNor.Model
                 return false;
             }
 
-            HLGController sourceHLGController = sourceObject as HLGController;
+            HLGController pasteHLGController = sourceObject as HLGController;
             // A snapshot of the receiving object's settings is taken before they are overwritten.
             // It is used to restore TwoTuningMode and ZeroSet, and to compare against for the
             // out-of-range check.
-            HLGControllerSetting tmpSourceSettings = DeepCopyHelper.DeepCopy(sourceHLGController.DisplaySettings);
+            HLGControllerSetting tmpPasteSettings = DeepCopyHelper.DeepCopy(pasteHLGController.DisplaySettings);
             // The object passed in receives a deep copy of this controller's DisplaySettings, so
             // later edits on one side do not affect the other.
-            sourceHLGController.DisplaySettings = DeepCopyHelper.DeepCopy(this.DisplaySettings);
+            pasteHLGController.DisplaySettings = DeepCopyHelper.DeepCopy(this.DisplaySettings);
 
             // These two settings are not pasted; they keep the receiving controller's previous
             // values.
-            sourceHLGController.DisplaySettings.TwoTuningMode = tmpSourceSettings.TwoTuningMode;
-            sourceHLGController.DisplaySettings.ZeroSet = tmpSourceSettings.ZeroSet;
+            pasteHLGController.DisplaySettings.TwoTuningMode = tmpPasteSettings.TwoTuningMode;
+            pasteHLGController.DisplaySettings.ZeroSet = tmpPasteSettings.ZeroSet;
 
             // 測定設定画面:センサ群が指定する小数点桁数の足りない設定を送ると送信に失敗する
-            sourceHLGController.DisplaySettings.OffSet = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.OffSet
-                , sourceHLGController.MeasuredValueDecimalPlaces);
+            pasteHLGController.DisplaySettings.OffSet = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.OffSet
+                , pasteHLGController.MeasuredValueDecimalPlaces);
             // Each threshold-type value is cut to the receiving controller's own number of decimal
             // places, not this controller's.
-            sourceHLGController.DisplaySettings.HighValue = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.HighValue
-                , sourceHLGController.MeasuredValueDecimalPlaces);
-            sourceHLGController.DisplaySettings.LowValue = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.LowValue
-                , sourceHLGController.MeasuredValueDecimalPlaces);
-            sourceHLGController.DisplaySettings.Hysteresis = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.Hysteresis
-                , sourceHLGController.MeasuredValueDecimalPlaces);
-            sourceHLGController.DisplaySettings.TeachingTolerance = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.TeachingTolerance
-                , sourceHLGController.MeasuredValueDecimalPlaces);
+            pasteHLGController.DisplaySettings.HighValue = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.HighValue
+                , pasteHLGController.MeasuredValueDecimalPlaces);
+            pasteHLGController.DisplaySettings.LowValue = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.LowValue
+                , pasteHLGController.MeasuredValueDecimalPlaces);
+            pasteHLGController.DisplaySettings.Hysteresis = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.Hysteresis
+                , pasteHLGController.MeasuredValueDecimalPlaces);
+            pasteHLGController.DisplaySettings.TeachingTolerance = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.TeachingTolerance
+                , pasteHLGController.MeasuredValueDecimalPlaces);
 
             // 貼り付け設定を設定
-            this.PasteOutRangeParams = sourceHLGController.CheckOutOfRangePasteParameters(tmpSourceSettings);
+            this.PasteOutRangeParams = pasteHLGController.CheckOutOfRangePasteParameters(tmpPasteSettings);
             // Paste always succeeds once the type check passes. Values outside the allowed range
             // are recorded in PasteOutRangeParams rather than rejected.
             return true;
@@ -703,141 +703,141 @@ namespace BelriNor.Model
                 return false;
             }
 
-            HLGController sourceHLGController = pasteDevice as HLGController;
-            HLGControllerSetting tmpSourceSettings = DeepCopyHelper.DeepCopy(sourceHLGController.DisplaySettings);
+            HLGController pasteHLGController = pasteDevice as HLGController;
+            HLGControllerSetting tmpPasteSettings = DeepCopyHelper.DeepCopy(pasteHLGController.DisplaySettings);
 
             // Only the parameter groups in parameterList are copied. Some groups carry more than
             // one field, such as Span with its adjustment values, and HoldMode with both measure
             // mode and timing mode.
             if (parameterList.Contains(ParameterTypes.MeasuredValueReverse))
             {
-                sourceHLGController.DisplaySettings.MeasuredValueReversal = this.DisplaySettings.MeasuredValueReversal;
+                pasteHLGController.DisplaySettings.MeasuredValueReversal = this.DisplaySettings.MeasuredValueReversal;
             }
 
             if (parameterList.Contains(ParameterTypes.G2MeasureCycle))
             {
-                sourceHLGController.DisplaySettings.SamplingCycle = this.DisplaySettings.SamplingCycle;
+                pasteHLGController.DisplaySettings.SamplingCycle = this.DisplaySettings.SamplingCycle;
             }
 
             if (parameterList.Contains(ParameterTypes.G2Speed))
             {
-                sourceHLGController.DisplaySettings.ResponseSpeed = this.DisplaySettings.ResponseSpeed;
+                pasteHLGController.DisplaySettings.ResponseSpeed = this.DisplaySettings.ResponseSpeed;
             }
 
             if (parameterList.Contains(ParameterTypes.Span))
             {
-                sourceHLGController.DisplaySettings.Span = this.DisplaySettings.Span;
-                sourceHLGController.DisplaySettings.SpanAdjustmentType = this.DisplaySettings.SpanAdjustmentType;
-                sourceHLGController.DisplaySettings.SpanAdjustmentAngle = this.DisplaySettings.SpanAdjustmentAngle;
-                sourceHLGController.DisplaySettings.SpanAdjustmentVertical = this.DisplaySettings.SpanAdjustmentVertical;
-                sourceHLGController.DisplaySettings.SpanAdjustmentHorizontal = this.DisplaySettings.SpanAdjustmentHorizontal;
-                sourceHLGController.DisplaySettings.SpanAdjustmentHypotenuse = this.DisplaySettings.SpanAdjustmentHypotenuse;
+                pasteHLGController.DisplaySettings.Span = this.DisplaySettings.Span;
+                pasteHLGController.DisplaySettings.SpanAdjustmentType = this.DisplaySettings.SpanAdjustmentType;
+                pasteHLGController.DisplaySettings.SpanAdjustmentAngle = this.DisplaySettings.SpanAdjustmentAngle;
+                pasteHLGController.DisplaySettings.SpanAdjustmentVertical = this.DisplaySettings.SpanAdjustmentVertical;
+                pasteHLGController.DisplaySettings.SpanAdjustmentHorizontal = this.DisplaySettings.SpanAdjustmentHorizontal;
+                pasteHLGController.DisplaySettings.SpanAdjustmentHypotenuse = this.DisplaySettings.SpanAdjustmentHypotenuse;
             }
 
             if (parameterList.Contains(ParameterTypes.RevisionValue))
             {
-                sourceHLGController.DisplaySettings.OffSet = this.DisplaySettings.OffSet;
+                pasteHLGController.DisplaySettings.OffSet = this.DisplaySettings.OffSet;
                 // The copied value is cut to the receiving controller's decimal places, as in
                 // Paste.
-                sourceHLGController.DisplaySettings.OffSet = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.OffSet
-                , sourceHLGController.MeasuredValueDecimalPlaces);
+                pasteHLGController.DisplaySettings.OffSet = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.OffSet
+                , pasteHLGController.MeasuredValueDecimalPlaces);
             }
 
             if (parameterList.Contains(ParameterTypes.HoldMode))
             {
-                sourceHLGController.DisplaySettings.MeasureMode = this.DisplaySettings.MeasureMode;
-                sourceHLGController.DisplaySettings.TimingMode = this.DisplaySettings.TimingMode;
+                pasteHLGController.DisplaySettings.MeasureMode = this.DisplaySettings.MeasureMode;
+                pasteHLGController.DisplaySettings.TimingMode = this.DisplaySettings.TimingMode;
             }
 
             if (parameterList.Contains(ParameterTypes.G2HiSet))
             {
-                sourceHLGController.DisplaySettings.HighValue = this.DisplaySettings.HighValue;
-                sourceHLGController.DisplaySettings.HighValue = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.HighValue
-                , sourceHLGController.MeasuredValueDecimalPlaces);
+                pasteHLGController.DisplaySettings.HighValue = this.DisplaySettings.HighValue;
+                pasteHLGController.DisplaySettings.HighValue = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.HighValue
+                , pasteHLGController.MeasuredValueDecimalPlaces);
 
             }
 
             if (parameterList.Contains(ParameterTypes.G2LoSet))
             {
-                sourceHLGController.DisplaySettings.LowValue = this.DisplaySettings.LowValue;
-                sourceHLGController.DisplaySettings.LowValue = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.LowValue
-                , sourceHLGController.MeasuredValueDecimalPlaces);
+                pasteHLGController.DisplaySettings.LowValue = this.DisplaySettings.LowValue;
+                pasteHLGController.DisplaySettings.LowValue = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.LowValue
+                , pasteHLGController.MeasuredValueDecimalPlaces);
             }
 
             if (parameterList.Contains(ParameterTypes.Teach))
             {
-                sourceHLGController.DisplaySettings.TeachingMode = this.DisplaySettings.TeachingMode;
+                pasteHLGController.DisplaySettings.TeachingMode = this.DisplaySettings.TeachingMode;
             }
 
             if (parameterList.Contains(ParameterTypes.Tol))
             {
-                sourceHLGController.DisplaySettings.TeachingTolerance = this.DisplaySettings.TeachingTolerance;
-                sourceHLGController.DisplaySettings.TeachingTolerance = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.TeachingTolerance
-                , sourceHLGController.MeasuredValueDecimalPlaces);
+                pasteHLGController.DisplaySettings.TeachingTolerance = this.DisplaySettings.TeachingTolerance;
+                pasteHLGController.DisplaySettings.TeachingTolerance = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.TeachingTolerance
+                , pasteHLGController.MeasuredValueDecimalPlaces);
             }
 
             if (parameterList.Contains(ParameterTypes.G2Hyster))
             {
-                sourceHLGController.DisplaySettings.Hysteresis = this.DisplaySettings.Hysteresis;
-                sourceHLGController.DisplaySettings.Hysteresis = sourceHLGController.Truncate(
-                sourceHLGController.DisplaySettings.Hysteresis
-                , sourceHLGController.MeasuredValueDecimalPlaces);
+                pasteHLGController.DisplaySettings.Hysteresis = this.DisplaySettings.Hysteresis;
+                pasteHLGController.DisplaySettings.Hysteresis = pasteHLGController.Truncate(
+                pasteHLGController.DisplaySettings.Hysteresis
+                , pasteHLGController.MeasuredValueDecimalPlaces);
             }
 
             if (parameterList.Contains(ParameterTypes.OutJudge))
             {
-                sourceHLGController.DisplaySettings.DelayTimerType = this.DisplaySettings.DelayTimerType;
-                sourceHLGController.DisplaySettings.DelayTime = this.DisplaySettings.DelayTime;
+                pasteHLGController.DisplaySettings.DelayTimerType = this.DisplaySettings.DelayTimerType;
+                pasteHLGController.DisplaySettings.DelayTime = this.DisplaySettings.DelayTime;
             }
 
             if (parameterList.Contains(ParameterTypes.AlarmDeferredTimes))
             {
-                sourceHLGController.DisplaySettings.AlarmDelayCount = this.DisplaySettings.AlarmDelayCount;
+                pasteHLGController.DisplaySettings.AlarmDelayCount = this.DisplaySettings.AlarmDelayCount;
             }
 
             if (parameterList.Contains(ParameterTypes.AlarmDigitalOutputType))
             {
-                sourceHLGController.DisplaySettings.AlarmDigitalOutputType = this.DisplaySettings.AlarmDigitalOutputType;
+                pasteHLGController.DisplaySettings.AlarmDigitalOutputType = this.DisplaySettings.AlarmDigitalOutputType;
             }
 
             if (parameterList.Contains(ParameterTypes.BankSetting))
             {
-                sourceHLGController.DisplaySettings.BankSetting = this.DisplaySettings.BankSetting;
+                pasteHLGController.DisplaySettings.BankSetting = this.DisplaySettings.BankSetting;
             }
 
             if (parameterList.Contains(ParameterTypes.G2Digit))
             {
-                sourceHLGController.DisplaySettings.PanelDisplay = this.DisplaySettings.PanelDisplay;
+                pasteHLGController.DisplaySettings.PanelDisplay = this.DisplaySettings.PanelDisplay;
             }
 
             if (parameterList.Contains(ParameterTypes.G2Eco))
             {
-                sourceHLGController.DisplaySettings.IsEcoMode = this.DisplaySettings.IsEcoMode;
+                pasteHLGController.DisplaySettings.IsEcoMode = this.DisplaySettings.IsEcoMode;
             }
 
             if (parameterList.Contains(ParameterTypes.DisplayReverse))
             {
-                sourceHLGController.DisplaySettings.IsReverse = this.DisplaySettings.IsReverse;
+                pasteHLGController.DisplaySettings.IsReverse = this.DisplaySettings.IsReverse;
             }
 
             if (parameterList.Contains(ParameterTypes.KeyLock))
             {
-                sourceHLGController.DisplaySettings.IsKeyLock = this.DisplaySettings.IsKeyLock;
+                pasteHLGController.DisplaySettings.IsKeyLock = this.DisplaySettings.IsKeyLock;
             }
 
             if (parameterList.Contains(ParameterTypes.LanguageSetting))
             {
-                sourceHLGController.DisplaySettings.LanguageSetting = this.DisplaySettings.LanguageSetting;
+                pasteHLGController.DisplaySettings.LanguageSetting = this.DisplaySettings.LanguageSetting;
             }
 
             // 貼り付け設定を設定
-            sourceHLGController.PasteOutRangeParams.Clear();
-            sourceHLGController.PasteOutRangeParams.AddRange(
-                sourceHLGController.CheckOutOfRangePasteParameters(tmpSourceSettings));
+            pasteHLGController.PasteOutRangeParams.Clear();
+            pasteHLGController.PasteOutRangeParams.AddRange(
+                pasteHLGController.CheckOutOfRangePasteParameters(tmpPasteSettings));
 
             return true;
         }
