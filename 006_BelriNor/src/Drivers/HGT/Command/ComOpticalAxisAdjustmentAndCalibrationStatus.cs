@@ -15,7 +15,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// <summary>
         /// 光軸調整及び校正ステータス
         /// </summary>
-        public Status2 OpticalAxisAdjustmentAndCalibrationStatus { get; private set; }
+        public OpticalAxisAdjustmentAndCalibrationStatus OpticalAxisAdjustmentAndCalibrationStatus { get; private set; }
         #endregion
 
 
@@ -70,7 +70,7 @@ namespace BelriNor.Drivers.HGT.Command
                 }
                 // The full 16-bit register is cast to the enum here, but SetData keeps only the
                 // first byte.
-                this.OpticalAxisAdjustmentAndCalibrationStatus = (Status2)BitConverter.ToInt16(data, 0);
+                this.OpticalAxisAdjustmentAndCalibrationStatus = (OpticalAxisAdjustmentAndCalibrationStatus)BitConverter.ToInt16(data, 0);
             }
             return true;
         }
@@ -120,7 +120,7 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // Only the first transmitted byte is used, so status bits carried in the high byte
                 // are dropped.
-                this.OpticalAxisAdjustmentAndCalibrationStatus = (Status2)(param);
+                this.OpticalAxisAdjustmentAndCalibrationStatus = (OpticalAxisAdjustmentAndCalibrationStatus)(param);
             }
             return true;
         }
@@ -132,7 +132,7 @@ namespace BelriNor.Drivers.HGT.Command
         /// </summary>
         public override void DummyResponse()
         {
-            this.OpticalAxisAdjustmentAndCalibrationStatus = Status2.Non;
+            this.OpticalAxisAdjustmentAndCalibrationStatus = OpticalAxisAdjustmentAndCalibrationStatus.Non;
         }
         #endregion
     }

@@ -3,7 +3,7 @@ namespace BelriNor.Drivers.HGT.Command
     /// <summary>
     /// Controllerステータス
     /// </summary>
-    public enum Status2 : int
+    public enum OpticalAxisAdjustmentAndCalibrationStatus : int
     {
         /// <summary>
         /// 非実行中
