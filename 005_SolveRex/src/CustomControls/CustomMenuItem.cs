@@ -15,10 +15,8 @@ namespace SolveRex.CustomControls {
       this.Header = menuItem.Header;
       this.Icon = menuItem.Icon;
       this.Command = clickCommand;
-      var menu = menuItem ;
-      var mset = (object)menu ;
-      if( menu != null ) {
-        this.CommandParameter = mset ;
+      if( menuItem != null ) {
+        this.CommandParameter = menuItem ;
       }
       this.IsSelected = isSelected;
       this.HorizontalContentAlignment = HorizontalAlignment.Left;

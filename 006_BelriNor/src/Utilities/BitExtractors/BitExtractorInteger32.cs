@@ -101,7 +101,7 @@ namespace BelriNor.Utilities.BitExtractors
             }
 
             // 入力値のデータをBit数に合わせた上でビットシフトして32bitに合わせ、ByteのArrayに変換
-            long fieldMask = (long)Mask & 0xFFFFFFFFL;
+            long fieldMask = Mask & 0xFFFFFFFFL;
             var bytes = BitConverter.GetBytes(((long)value & fieldMask) << BitShift);
             var initBytes = BitConverter.GetBytes(~(fieldMask << BitShift));
             // Writes up to 5 bytes but stops at the end of the buffer, so a short buffer keeps

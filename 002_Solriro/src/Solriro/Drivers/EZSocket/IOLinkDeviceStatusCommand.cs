@@ -162,9 +162,8 @@ namespace Solriro.Drivers.EZSocket
 
             // Bytes 11 and 12 hold the request data length in little-endian order on a
             // little-endian host, because BitConverter follows the host byte order.
-            UInt16 sendLength2 = sendLength;
-            sendData[11] = BitConverter.GetBytes(sendLength2)[0];
-            sendData[12] = BitConverter.GetBytes(sendLength2)[1];
+            sendData[11] = BitConverter.GetBytes(sendLength)[0];
+            sendData[12] = BitConverter.GetBytes(sendLength)[1];
             //監視タイマ（0固定）
             sendData[13] = BitConverter.GetBytes((UInt16)0)[0];
             sendData[14] = BitConverter.GetBytes((UInt16)0)[1];

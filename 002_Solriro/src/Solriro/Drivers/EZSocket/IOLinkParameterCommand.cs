@@ -133,20 +133,19 @@ namespace Solriro.Drivers.EZSocket
                 {
 
                 }
-                UInt16 sendLength2 = sendLength;
                 // Bytes 11 and 12 take the length, 13 and 14 the zero timer, 15 and 16 command
                 // 0x5000, and 17 and 18 subcommand 2 for a read.
-                sendData[11] = BitConverter.GetBytes(sendLength2)[0];
-                sendData[12] = BitConverter.GetBytes(sendLength2)[1];
+                sendData[11] = BitConverter.GetBytes(sendLength)[0];
+                sendData[12] = BitConverter.GetBytes(sendLength)[1];
                 //監視タイマ（0固定）
                 sendData[13] = BitConverter.GetBytes((UInt16)0)[0];
                 sendData[14] = BitConverter.GetBytes((UInt16)0)[1];
 
-                sendData[15] = BitConverter.GetBytes((UInt16)0x5000)[0];//コマンド
-                sendData[16] = BitConverter.GetBytes((UInt16)0x5000)[1];
+                sendData[15] = BitConverter.GetBytes(CommandCode)[0];//コマンド
+                sendData[16] = BitConverter.GetBytes(CommandCode)[1];
 
-                sendData[17] = BitConverter.GetBytes((UInt16)ReadCommandSubCode)[0];//サブコマンド
-                sendData[18] = BitConverter.GetBytes((UInt16)ReadCommandSubCode)[1];
+                sendData[17] = BitConverter.GetBytes(ReadCommandSubCode)[0];//サブコマンド
+                sendData[18] = BitConverter.GetBytes(ReadCommandSubCode)[1];
             }
             else
             {
@@ -194,18 +193,17 @@ namespace Solriro.Drivers.EZSocket
                 {
 
                 }
-                UInt16 sendLength2 = sendLength;
-                sendData[11] = BitConverter.GetBytes(sendLength2)[0];
-                sendData[12] = BitConverter.GetBytes(sendLength2)[1];
+                sendData[11] = BitConverter.GetBytes(sendLength)[0];
+                sendData[12] = BitConverter.GetBytes(sendLength)[1];
                 //監視タイマ（0固定）
                 sendData[13] = BitConverter.GetBytes((UInt16)0)[0];
                 sendData[14] = BitConverter.GetBytes((UInt16)0)[1];
-                sendData[15] = BitConverter.GetBytes((UInt16)0x5000)[0];//コマンド
-                sendData[16] = BitConverter.GetBytes((UInt16)0x5000)[1];
+                sendData[15] = BitConverter.GetBytes(CommandCode)[0];//コマンド
+                sendData[16] = BitConverter.GetBytes(CommandCode)[1];
 
                 // Subcommand 3 selects a write; every other field matches the read frame.
-                sendData[17] = BitConverter.GetBytes((UInt16)WriteCommandSubCode)[0];//サブコマンド
-                sendData[18] = BitConverter.GetBytes((UInt16)WriteCommandSubCode)[1];
+                sendData[17] = BitConverter.GetBytes(WriteCommandSubCode)[0];//サブコマンド
+                sendData[18] = BitConverter.GetBytes(WriteCommandSubCode)[1];
             }
             // The ordinary ConetLog type check runs when the frame size falls below 15.
             return sendData.Concat(data).ToArray();

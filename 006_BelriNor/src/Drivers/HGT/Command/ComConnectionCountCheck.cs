@@ -142,10 +142,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // The value begins at character 6 of the reply as two ASCII hex digits. For
                 // example, "01" gives 0x01. Convert.ToByte throws on a non-hex character.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 // Any nonzero byte counts as enabled.
                 this.UseConnectionCountCheck = Convert.ToBoolean(tmp); //共有用変数に代入

@@ -105,16 +105,16 @@ namespace BelriNor.Drivers.HGT.Command
             int offset = 6;
 
             // The first hex pair, at characters 6 and 7, is used as the low byte.
-            byte tmph = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+            byte tmph = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
             tmph <<= 4;
             offset++;
-            tmph |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+            tmph |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
             offset++;
             // The second hex pair, at characters 8 and 9, is used as the high byte.
-            ushort temp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+            ushort temp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
             temp <<= 4;
             offset++;
-            temp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+            temp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
             // Combines the two pairs low byte first. For example, the reply text "3412" gives
             // 0x1234, which is 4660.

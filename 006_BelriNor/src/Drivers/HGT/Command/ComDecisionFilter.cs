@@ -127,10 +127,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // Characters 6 and 7 of the reply form the byte. For example, "19" gives 25. A
                 // non-hex character throws.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 this.DesicionFilter = tmp;
             }

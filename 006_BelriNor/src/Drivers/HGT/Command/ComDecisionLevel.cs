@@ -125,10 +125,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // The reply value is the hex pair at characters 6 and 7. For example, "19" gives
                 // 25.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 this.DesicionLevel = tmp;
             }

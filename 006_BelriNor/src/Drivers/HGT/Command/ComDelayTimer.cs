@@ -126,16 +126,16 @@ namespace BelriNor.Drivers.HGT.Command
                 int offset = 6;
 
                 // The hex pair at characters 6 and 7 is the low byte.
-                byte tmph = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmph = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmph <<= 4;
                 offset++;
-                tmph |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmph |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
                 offset++;
                 // The hex pair at characters 8 and 9 is the high byte.
-                ushort temp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                ushort temp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 temp <<= 4;
                 offset++;
-                temp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                temp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 // Because << binds tighter than |, this is tmph | (temp << 8). The ushort cast
                 // keeps the value between 0 and 65535. For example, "6400" gives 100.

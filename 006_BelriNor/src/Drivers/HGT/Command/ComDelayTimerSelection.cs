@@ -128,10 +128,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // Characters 6 and 7 give the enum byte as two hex digits. The cast does not check
                 // that it is a defined member.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 this.DelayTimerSelection = (DelayTimerTypes)tmp;//共有用変数に代入
             }

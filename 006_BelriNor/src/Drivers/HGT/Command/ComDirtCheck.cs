@@ -128,10 +128,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // Characters 6 and 7 hold the level as hex. Convert.ToByte throws on a non-hex
                 // character.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 // The cast accepts any byte, defined member or not.
                 this.DirtCheck = (DirtyCheckTypes)tmp; //共有用変数に代入

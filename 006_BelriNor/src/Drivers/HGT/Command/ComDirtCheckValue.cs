@@ -124,10 +124,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // Only the single hex pair at characters 6 and 7 is read, which limits the result
                 // to the range 0 to 255.
-                byte tmph = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmph = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmph <<= 4;
                 offset++;
-                tmph |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmph |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 DirtCheckValue = (int)tmph; //共有用変数に代入
             }

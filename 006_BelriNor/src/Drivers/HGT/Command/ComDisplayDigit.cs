@@ -126,10 +126,10 @@ namespace BelriNor.Drivers.HGT.Command
 
             // Characters 6 and 7 are parsed as one hex byte. Any byte is cast to DigitTypes
             // without a check.
-            byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+            byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
             tmp <<= 4;
             offset++;
-            tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+            tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
             this.DisplayDigit = (DigitTypes)tmp;//共有用変数に代入
             return true;

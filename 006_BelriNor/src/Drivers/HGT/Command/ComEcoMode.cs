@@ -127,10 +127,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // Characters 6 and 7 form the byte. Convert.ToBoolean treats any nonzero value as
                 // true.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 this.Enabled = Convert.ToBoolean(tmp); //共有用変数に代入
             }

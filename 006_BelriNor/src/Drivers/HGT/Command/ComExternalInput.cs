@@ -125,10 +125,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // The input function code is the hex pair at characters 6 and 7. There is no range
                 // check on the cast.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 this.ExternalInput = (InputFunctions)tmp;
             }

@@ -124,10 +124,10 @@ namespace BelriNor.Drivers.HGT.Command
 
                 // The output function code is the hex pair at characters 6 and 7, and it is not
                 // range-checked.
-                byte tmp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+                byte tmp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
                 tmp <<= 4;
                 offset++;
-                tmp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+                tmp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
                 this.ExternalOutput = (OutputFunctions)tmp;//共有用変数に代入
             }

@@ -111,16 +111,16 @@ namespace BelriNor.Drivers.HGT.Command
             int offset = 6;
 
             // Characters 6 and 7 form the low byte.
-            byte tmph = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+            byte tmph = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
             tmph <<= 4;
             offset++;
-            tmph |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+            tmph |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
             offset++;
             // Characters 8 and 9 form the high byte.
-            ushort temp = (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //上位バイト
+            ushort temp = Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //上位バイト
             temp <<= 4;
             offset++;
-            temp |= (byte)(Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16)); //下位バイト
+            temp |= Convert.ToByte(Encoding.ASCII.GetString(data, offset, 1), 16); //下位バイト
 
             // Low byte first, so "3412" gives 0x1234. The ushort cast keeps the result between 0
             // and 65535.

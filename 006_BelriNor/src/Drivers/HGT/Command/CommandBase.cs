@@ -715,7 +715,7 @@ namespace BelriNor.Drivers.HGT.Command
             byte[] dataBcc = CreateBCC(commandByte);
 
             //COMデータBCC書き込み
-            commandByte[commandByte.Length - 3] = dataBcc[0];
+            commandByte[commandByte.Length - FooterSize] = dataBcc[0];
             // The BCC is computed over the whole buffer, footer bytes included. Those bytes are
             // still zero at this point, so they leave the XOR unchanged.
             commandByte[commandByte.Length - 2] = dataBcc[1];
