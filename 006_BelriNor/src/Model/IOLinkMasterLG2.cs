@@ -24,7 +24,7 @@ namespace BelriNor.Model
         private const int ProcessDataStartBit = 4;
         /// <summary>ProcessDataOutputエリアのサイズ(ポート数*50ワード)</summary>
         
-        private const int ProcessDataOutputW = 8 * 50;
+        private const int ProcessDataOutputW = PortNum * 50;
 		/// <summary>ポート数</summary>
 		private const int PortNum = 8;
 		/// <summary>リモートレディビットマスク</summary>

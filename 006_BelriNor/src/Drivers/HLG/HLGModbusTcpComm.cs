@@ -166,7 +166,7 @@ namespace BelriNor.Drivers.HLG {
 
         // 受信して得られたデータ数だけ、ダイレクトに以下のバイナリListに追加する。
         var resultLength = this.stream.Read(this.resultBytes, 0, this.resultBytes.Length);  // ここでタイムアウト発生で例外
-        while (resultLength > 0 && (resultLength < 6 || resultLength < 6 + GetDataLength(this.resultBytes))) {
+        while (resultLength > 0 && (resultLength < Command.CommandBase.HeaderSize || resultLength < Command.CommandBase.HeaderSize + GetDataLength(this.resultBytes))) {
           var readLength = this.stream.Read(this.resultBytes, resultLength, this.resultBytes.Length - resultLength);
           if (readLength == 0)
             break;
@@ -178,18 +178,18 @@ namespace BelriNor.Drivers.HLG {
         Buffer.BlockCopy(this.resultBytes, 0, result, 0, resultLength);
 
         // 受信データの長さと後続のバイナリの長さが異なる場合
-        if (GetDataLength(result) != (uint)(result.Length - 6)) {
+        if (GetDataLength(result) != (uint)(result.Length - Command.CommandBase.HeaderSize)) {
           command.Result = Command.CommandBase.CommandResultTypes.DataLengthError;
           LogPrint(LogLevels.Critical, "データ長の異常発生", sendBytes);
           return false;
         }
 
         // プロトコルデータ除外
-        resBytes = new byte[result.Length - 6]; // プロトコル CE00 0000 0005 完の6バイト
+        resBytes = new byte[result.Length - Command.CommandBase.HeaderSize]; // プロトコル CE00 0000 0005 完の6バイト
         // resBytes[0] is the unit byte and resBytes[1] is the function code. An exception reply
         // echoes the sent code plus 0x80 (0x03 becomes 0x83), and the exception code is in
         // resBytes[2].
-        Buffer.BlockCopy(result, 6, resBytes, 0, resBytes.Length);
+        Buffer.BlockCopy(result, Command.CommandBase.HeaderSize, resBytes, 0, resBytes.Length);
 
         // 例外応答
         if (resBytes[1] == sendBytes[protocolHeader.Length + 1] + 0x80) {

@@ -8,7 +8,7 @@ namespace BelriNor.Utilities.BitExtractors
     public class BitExtractorFloat32 : BitExtractorBase
     {
         private const int FloatBitLength = 32;
-        public BitExtractorFloat32(int bitOffset, byte[] defaultData = null) : base(32, bitOffset, defaultData)
+        public BitExtractorFloat32(int bitOffset, byte[] defaultData = null) : base(FloatBitLength, bitOffset, defaultData)
         {
             if (bitOffset % 8 != 0)
             {

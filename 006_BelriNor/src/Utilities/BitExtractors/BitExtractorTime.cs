@@ -24,7 +24,7 @@ namespace BelriNor.Utilities.BitExtractors
         private const long MinTicks = 625773600000000000;           // 受け入れる内部形式date.Ticksの下限
         private const long MaxTicks = 668723272960000000;           // 受け入れる内部形式date.Ticksの上限
 
-        public BitExtractorTime(int bitOffset, byte[] defaultData = null) : base(64, bitOffset, defaultData)
+        public BitExtractorTime(int bitOffset, byte[] defaultData = null) : base(TimeBitLength, bitOffset, defaultData)
         {
             if (bitOffset % 8 != 0)
             {

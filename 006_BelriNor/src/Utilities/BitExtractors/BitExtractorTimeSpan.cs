@@ -13,7 +13,7 @@ namespace BelriNor.Utilities.BitExtractors
         // 2^32 = 4,294,967,296、（約４３億）の「小数秒未満」を表現可能
         private const double ConversionFactor = 4294967296.0;
 
-        public BitExtractorTimeSpan(int bitOffset, byte[] defaultData = null) : base(64, bitOffset, defaultData)
+        public BitExtractorTimeSpan(int bitOffset, byte[] defaultData = null) : base(TimeSpanBitLength, bitOffset, defaultData)
         {
             if (bitOffset % 8 != 0)
             {
