@@ -7,7 +7,7 @@ using IOLinkCore.Communications;
 namespace IOLinkExample
 {
     /// <summary>
-    /// Discovers an IO-Link Ethernet gateway and runs the port jobs on its first port.
+    /// Discovers an IO-Link Ethernet gateway and runs the port calls (mode, config, ISDU read/write, process data) on its first port.
     /// Argument: the broadcast address for the discovery (default 127.0.0.1, where the stand-in listens).
     /// </summary>
     internal class Program
