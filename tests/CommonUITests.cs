@@ -92,7 +92,7 @@ namespace Tests
         [Fact]
         public void ItemTreeSurvivesSerialization()
         {
-            // The way 006 IOLinkDevice saves and loads its parameter tree.
+            // The way BelriNor's IOLinkDevice saves and loads its parameter tree.
             var menu = new PropertyGridItemMenu(string.Empty, "Menu")
             {
                 Condition = new PropertyGridCondition("641", 1),
