@@ -169,6 +169,18 @@ namespace BelriNor.Model.Managers
         //新規要素の追加等、Fileの構造が変わった場合にアップする
         private static readonly System.Version ProjectFileVersion = new System.Version(1, 3, 0, 0);
 
+        // editDevicesに入り得る具象型。プロジェクトファイルの保存と読み込みが同じ一覧を使う
+        private static readonly List<Type> ProjectFileKnownTypes = new List<Type>
+        {
+            typeof(HGUnit),
+            typeof(HGController),
+            typeof(PXController),
+            typeof(HLGController),
+            typeof(HLGControllerSetting),
+            typeof(MonitoringObject),
+            typeof(IOLinkMasterLG2)
+        };
+
         #region シングルトン
         private static AppManager instance = null;
         #endregion
@@ -623,20 +635,9 @@ namespace BelriNor.Model.Managers
             lock (fileLockObject)
             {
                 var editDevices = this.editDevices;
-                // This known-type list must name every concrete type that can sit in editDevices
-                // and must match the list in ProjectFileOpen, or a saved file cannot be read back.
                 result = FileHelper.Serialize(
                     editDevices,
-                    new List<Type>
-                    {
-                        typeof(HGUnit),
-                        typeof(HGController),
-                        typeof(PXController),
-                        typeof(HLGController),
-                        typeof(HLGControllerSetting),
-                        typeof(MonitoringObject),
-                        typeof(IOLinkMasterLG2)
-                    },
+                    ProjectFileKnownTypes,
                     filePath ?? string.Empty,
                     AldaTia.Utilities.Helpers.FileHelper.SerializeFormat.Gzip,
                     ProjectFileVersion,
@@ -803,16 +804,7 @@ namespace BelriNor.Model.Managers
                 {
                     error = FileHelper.Deserialize<Dictionary<string, ConetDevice>>(
                         filePath, out obj,
-                        new List<Type>
-                        {
-                            typeof(HGUnit),
-                            typeof(HGController),
-                            typeof(PXController),
-                            typeof(HLGController),
-                            typeof(HLGControllerSetting),
-                            typeof(MonitoringObject),
-                            typeof(IOLinkMasterLG2)
-                        },
+                        ProjectFileKnownTypes,
                         FileHelper.SerializeFormat.Gzip,
                         ProjectFileVersion);
                 }
