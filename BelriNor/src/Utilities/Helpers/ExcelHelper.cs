@@ -120,7 +120,6 @@ namespace BelriNor.Utilities.Helpers
                     refRow.RowIndex.Value = refRow.RowIndex.Value - 1;
 
                     uint colNum = i - 1;
-                    uint nextDelColNum = startMoveColumnIndex;
 
                     foreach (Cell cell in refRow.Elements<Cell>())
                     {
@@ -128,7 +127,6 @@ namespace BelriNor.Utilities.Helpers
                         // D6 on new row 5 gives D5.
                         string oldColumnName = new string(cell.CellReference.Value.TakeWhile(char.IsLetter).ToArray());
                         cell.CellReference = oldColumnName + colNum;
-                        nextDelColNum++;
                     }
                 }
             }
