@@ -18,14 +18,15 @@ namespace BelriNor.Utilities.BitExtractors
         {
             if (bitLength < VALIDMINBITLENGTH || bitLength > ValidMaxBitLength)
             {
-                // The 17-to-32 range keeps the shifted mask within the int cast below.
+                // The field is 17 to 32 bits wide.
                 throw new ArgumentException(string.Format("For Integer32 type, specify {0}~{1} for BitLength. BitLength was {2}", VALIDMINBITLENGTH, ValidMaxBitLength, bitLength));
             }
 
             // ビットシフトされた列のビットを0に、それ以外のビットを1にしたByte[]
             // ビットシフトしない場合は17bit: 1111 1111 1111 1110 0000 0000 0000 0000、
             // 18bit: 1111 1111 1111 1100 0000 0000 0000 0000
-            InitBytes = BitConverter.GetBytes((int)~(Mask << BitShift));
+            // A 32-bit field with a shift above 0 spans five bytes, so the mask is kept as a long.
+            InitBytes = BitConverter.GetBytes(~(Mask << BitShift));
 
             // 符号付き最小値を求める
             minValue = CalcMinValue(bitLength);
@@ -101,9 +102,7 @@ namespace BelriNor.Utilities.BitExtractors
             }
 
             // 入力値のデータをBit数に合わせた上でビットシフトして32bitに合わせ、ByteのArrayに変換
-            long fieldMask = Mask & 0xFFFFFFFFL;
-            var bytes = BitConverter.GetBytes(((long)value & fieldMask) << BitShift);
-            var initBytes = BitConverter.GetBytes(~(fieldMask << BitShift));
+            var bytes = BitConverter.GetBytes(((long)value & Mask) << BitShift);
             // Writes up to 5 bytes but stops at the end of the buffer, so a short buffer keeps
             // only the low bytes.
             for (int i = 0; i < 5; i++)
@@ -112,7 +111,7 @@ namespace BelriNor.Utilities.BitExtractors
                     break;
 
                 // ビット列のみ初期化値で埋め
-                Data[ByteOffset + i] &= initBytes[i];
+                Data[ByteOffset + i] &= InitBytes[i];
 
                 // 変換後のデータを指定したビット位置に挿入
                 Data[ByteOffset + i] |= bytes[i];

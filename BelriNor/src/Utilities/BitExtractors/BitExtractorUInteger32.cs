@@ -38,7 +38,8 @@ namespace BelriNor.Utilities.BitExtractors
 
 			// InitBytes holds the field bits cleared and all other bits set, so ANDing a data byte
 			// with it clears just this field before a write.
-			this.InitBytes = BitConverter.GetBytes((uint)~(this.Mask << this.BitShift));
+			// It is kept as a ulong, since a 32-bit field with a shift above 0 spans five bytes.
+			this.InitBytes = BitConverter.GetBytes(~((ulong)this.Mask << this.BitShift));
 
 			// The range is fixed once here; SetValue checks every write against it.
 			this.minValue = this.CalcMinValue(bitLength);
@@ -118,7 +119,6 @@ namespace BelriNor.Utilities.BitExtractors
 
 			// A 32-bit field with a shift above 0 spans five bytes, so the value is shifted as a ulong.
 			byte[] valueBytes = BitConverter.GetBytes((ulong)value << this.BitShift);
-			byte[] initBytes = BitConverter.GetBytes(~((ulong)this.Mask << this.BitShift));
 
 			// Bytes that would fall past the end of Data are skipped rather than written.
 			for (int i = 4; i >= 0; i--)
@@ -127,7 +127,7 @@ namespace BelriNor.Utilities.BitExtractors
 				if (currentIndex < this.Data.Length)
 				{
 					// 上書きデータのビットをクリアしておく
-					this.Data[currentIndex] &= initBytes[i];
+					this.Data[currentIndex] &= this.InitBytes[i];
 
 					// 上書きデータを書き込む
 					this.Data[currentIndex] |= valueBytes[i];
