@@ -859,13 +859,8 @@ namespace BelriNor.ViewModel.Pages
             }
 
             // 先に全ての読み込みを終わる
-            MultiMonitorItem[] snapshot;
-            lock (this.monitorLock)
-            {
-                snapshot = this.Items.ToArray();
-            }
             Parallel.ForEach(
-                snapshot,
+                this.GetItemsSnapshot(),
                 item =>
                 {
                     if (item.IsGraphVisible && item.HlgController != null)
@@ -1343,13 +1338,8 @@ namespace BelriNor.ViewModel.Pages
             // takes a snapshot so that adding or deleting an item on the UI thread cannot break
             // this enumeration. isDataMax is only ever set to true, so if any single item reports
             // a full buffer, the whole page pauses.
-            MultiMonitorItem[] snapshot;
-            lock (this.monitorLock)
-            {
-                snapshot = this.Items.ToArray();
-            }
             Parallel.ForEach(
-                snapshot,
+                this.GetItemsSnapshot(),
                 item =>
                 {
                     // Locking each item serializes overlapping timer ticks that touch the same
@@ -1431,6 +1421,17 @@ namespace BelriNor.ViewModel.Pages
         #endregion
 
         #region Other Methods
+
+        /// <summary>
+        /// Itemsのスナップショット。追加と削除と同じロックの中で取るので、バックグラウンドの読み手が途中の状態を見ない
+        /// </summary>
+        private MultiMonitorItem[] GetItemsSnapshot()
+        {
+            lock (this.monitorLock)
+            {
+                return this.Items.ToArray();
+            }
+        }
 
         /// <summary>
         /// 画面状態の更新
