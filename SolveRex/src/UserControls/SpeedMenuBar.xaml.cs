@@ -67,16 +67,8 @@ namespace SolveRex.UserControls
         public ObservableCollection<MenuItem> SpeedButtonItems
         {
             get { return (ObservableCollection<MenuItem>)GetValue(SpeedButtonItemsProperty); }
-            set
-            {
-                SetValue(SpeedButtonItemsProperty, value);
-                foreach(
-                    var item in
-                        SpeedButtonItems)
-                {
-                    AttachDragHandlers(item);
-                }
-            }
+            // OnSpeedButonItemsChange attaches the drag handlers to the items.
+            set { SetValue(SpeedButtonItemsProperty, value); }
         }
         private void AttachDragHandlers(MenuItem item)
         {
