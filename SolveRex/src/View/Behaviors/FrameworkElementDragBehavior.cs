@@ -64,17 +64,7 @@ namespace SolveRex.View.Behaviors
             AssociatedObject.Loaded += AssociatedObject_Loaded;
             AssociatedObject.Unloaded += AssociatedObject_Unloaded;
 
-            if (DragScope == null)
-            {
-                // With no scope set, the window's root content becomes the scope. Drag positions
-                // and the overlay are then measured against the whole window.
-                // Before the element is in a window, the lookup is repeated when it loads.
-                Window window = Window.GetWindow(AssociatedObject);
-                if (window != null)
-                {
-                    DragScope = window.Content as FrameworkElement;
-                }
-            }
+            UseWindowContentAsDragScope();
             if (DragSource == null)
             {
                 DragSource = AssociatedObject;
@@ -83,6 +73,23 @@ namespace SolveRex.View.Behaviors
             // StartDrag turns manipulation off for the length of a drag and turns it back on in
             // its finally block.
             AssociatedObject.IsManipulationEnabled = true;
+        }
+
+        /// <summary>
+        /// With no scope set, the window's root content becomes the scope. Drag positions and the
+        /// overlay are then measured against the whole window. Before the element is in a window
+        /// there is none, so the lookup is repeated when it loads.
+        /// </summary>
+        private void UseWindowContentAsDragScope()
+        {
+            if (DragScope == null)
+            {
+                Window window = Window.GetWindow(AssociatedObject);
+                if (window != null)
+                {
+                    DragScope = window.Content as FrameworkElement;
+                }
+            }
         }
 
         private static void IsEnabledPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -137,14 +144,7 @@ namespace SolveRex.View.Behaviors
         /// </summary>
         private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
-            if (DragScope == null)
-            {
-                Window window = Window.GetWindow(AssociatedObject);
-                if (window != null)
-                {
-                    DragScope = window.Content as FrameworkElement;
-                }
-            }
+            UseWindowContentAsDragScope();
 
             if (!IsEnabled) return;
 
