@@ -284,6 +284,40 @@ namespace SolveRex.UserControls
             this.CustomButton.IsChecked = false;
         }
 
+        /// <summary>
+        /// Gives a toolbar button its own context menu that shares the style resource, and unchecks
+        /// it. Submenu entries are copied, so one control never has two parents.
+        /// </summary>
+        private void SetOwnContextMenu(MenuItem item)
+        {
+            item.ContextMenu = new ContextMenu() { Resources = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Resources, Style = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Style };
+            item.IsChecked = false;
+
+            ObservableCollection<Control> menuCollction = new ObservableCollection<Control>();
+
+            if (item.Items.Count > 0)
+            {
+                foreach (Control control in new ObservableCollection<Control>((ObservableCollection<Control>)item.ItemsSource))
+                {
+                    if (control is MenuItem)
+                    {
+                        MenuItem tempItem = new MenuItem() { Header = ((MenuItem)control).Header, Command = ((MenuItem)control).Command };
+                        menuCollction.Add(tempItem);
+                    }
+                    else if (control is Separator)
+                    {
+                        menuCollction.Add(new Separator());
+                    }
+                    else
+                    {
+                        menuCollction.Add(control);
+                    }
+                }
+            }
+
+            item.ContextMenu.ItemsSource = menuCollction;
+        }
+
         private void SpeedButtonContextMenuClosed(object sender, RoutedEventArgs e)
         {
             if (onSpeedButtonControl != null)
@@ -849,32 +883,7 @@ namespace SolveRex.UserControls
                             // Every toolbar button gets its own context menu that shares the style
                             // resource. Submenu entries are copied, so one control never has two
                             // parents.
-                            item.ContextMenu = new ContextMenu() { Resources = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Resources, Style = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Style };
-                            item.IsChecked = false;
-
-                            ObservableCollection<Control> menuCollction = new ObservableCollection<Control>();
-
-                            if (item.Items.Count > 0)
-                            {
-                                foreach (Control control in new ObservableCollection<Control>((ObservableCollection<Control>)item.ItemsSource))
-                                {
-                                    if (control is MenuItem)
-                                    {
-                                        MenuItem tempItem = new MenuItem() { Header = ((MenuItem)control).Header, Command = ((MenuItem)control).Command };
-                                        menuCollction.Add(tempItem);
-                                    }
-                                    else if (control is Separator)
-                                    {
-                                        menuCollction.Add(new Separator());
-                                    }
-                                    else
-                                    {
-                                        menuCollction.Add(control);
-                                    }
-                                }
-                            }
-
-                            item.ContextMenu.ItemsSource = menuCollction;
+                            SetOwnContextMenu(item);
 
                             speedButtonMenu.Add(item);
 
@@ -930,32 +939,7 @@ namespace SolveRex.UserControls
 
                         if (item != null)
                         {
-                            item.ContextMenu = new ContextMenu() { Resources = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Resources, Style = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Style };
-                            item.IsChecked = false;
-
-                            ObservableCollection<Control> menuCollction = new ObservableCollection<Control>();
-
-                            if (item.Items.Count > 0)
-                            {
-                                foreach (Control control in new ObservableCollection<Control>((ObservableCollection<Control>)item.ItemsSource))
-                                {
-                                    if (control is MenuItem)
-                                    {
-                                        MenuItem tempItem = new MenuItem() { Header = ((MenuItem)control).Header, Command = ((MenuItem)control).Command };
-                                        menuCollction.Add(tempItem);
-                                    }
-                                    else if (control is Separator)
-                                    {
-                                        menuCollction.Add(new Separator());
-                                    }
-                                    else
-                                    {
-                                        menuCollction.Add(control);
-                                    }
-                                }
-                            }
-
-                            item.ContextMenu.ItemsSource = menuCollction;
+                            SetOwnContextMenu(item);
 
                             speedButtonMenu.Add(item);
 
@@ -1083,32 +1067,7 @@ namespace SolveRex.UserControls
                     // is appended to the overflow menu, which keeps the visible-then-hidden order.
                     if (this.HiddenButton.Visibility == Visibility.Collapsed)
                     {
-                        item.ContextMenu = new ContextMenu() { Resources = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Resources, Style = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Style };
-                        item.IsChecked = false;
-
-                        ObservableCollection<Control> menuCollction = new ObservableCollection<Control>();
-
-                        if (item.Items.Count > 0)
-                        {
-                            foreach (Control control in new ObservableCollection<Control>((ObservableCollection<Control>)item.ItemsSource))
-                            {
-                                if (control is MenuItem)
-                                {
-                                    MenuItem tempItem = new MenuItem() { Header = ((MenuItem)control).Header, Command = ((MenuItem)control).Command };
-                                    menuCollction.Add(tempItem);
-                                }
-                                else if (control is Separator)
-                                {
-                                    menuCollction.Add(new Separator());
-                                }
-                                else
-                                {
-                                    menuCollction.Add(control);
-                                }
-                            }
-                        }
-
-                        item.ContextMenu.ItemsSource = menuCollction;
+                        SetOwnContextMenu(item);
 
                         currentSpeedButtonMenu.Add(item);
 
@@ -1306,32 +1265,7 @@ namespace SolveRex.UserControls
                             currentHiddenButtonMenu.Remove(hiddenButtonFristItem);
                             currentSpeedButtonMenu.Add(item);
 
-                            item.ContextMenu = new ContextMenu() { Resources = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Resources, Style = ((ContextMenu)Resources["SpeedMenuContextStyle"]).Style };
-                            item.IsChecked = false;
-
-                            ObservableCollection<Control> menuCollction = new ObservableCollection<Control>();
-
-                            if (item.Items.Count > 0)
-                            {
-                                foreach (Control control in new ObservableCollection<Control>((ObservableCollection<Control>)item.ItemsSource))
-                                {
-                                    if (control is MenuItem)
-                                    {
-                                        MenuItem tempItem = new MenuItem() { Header = ((MenuItem)control).Header, Command = ((MenuItem)control).Command };
-                                        menuCollction.Add(tempItem);
-                                    }
-                                    else if (control is Separator)
-                                    {
-                                        menuCollction.Add(new Separator());
-                                    }
-                                    else
-                                    {
-                                        menuCollction.Add(control);
-                                    }
-                                }
-                            }
-
-                            item.ContextMenu.ItemsSource = menuCollction;
+                            SetOwnContextMenu(item);
                             item.ContextMenu.Closed += new RoutedEventHandler(this.SpeedButtonContextMenuClosed);
 
                             // Overflow and toolbar items use different mouse handlers. Each move
