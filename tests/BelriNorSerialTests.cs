@@ -147,10 +147,25 @@ namespace Tests
             this.Exchange(new ComCalibrationMeasuredValue(false) { CalibrationMeasuredValue = 70000 }, CommandBase.CommandCodeTypes.WD);
             this.Exchange(new ComCalibrationExecution(false), CommandBase.CommandCodeTypes.WD);
             var target = new ComCalibrationTargetValue(false);
+            var measured = new ComCalibrationMeasuredValue(false);
             this.Exchange(target);
+            this.Exchange(measured);
 
             Assert.Equal(new ushort[] { 0x2F70, 0xFFFC, 0x1170, 1, 0 }, new[] { 1166, 1167, 2956, 2957, 1168 }.Select(w => this.hg.Words[w]));
             Assert.Equal(-250000, target.CalibrationTargetValue);
+            Assert.Equal(70000, measured.CalibrationMeasuredValue);
+        }
+
+        [Fact]
+        public void HgBankOperation_WritesThenReadsTheBankNumber()
+        {
+            this.hg.Words[1060] = 0;
+            this.Exchange(new ComBankOperation(true) { BankNo = Solriro.Models.BankNumbers.Bank3 }, CommandBase.CommandCodeTypes.WD);
+            var bank = new ComBankOperation(true);
+            this.Exchange(bank);
+
+            Assert.Equal(3, this.hg.Words[1060]);
+            Assert.Equal(Solriro.Models.BankNumbers.Bank3, bank.BankNo);
         }
 
         [Fact]

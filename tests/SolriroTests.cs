@@ -200,6 +200,15 @@ namespace Tests
         }
 
         [Fact]
+        public void FileDownloadReply_WithAFileError_KeepsItsStatus()
+        {
+            var reply = ConetReply(new byte[41], 0x13, new byte[] { 0x00, 0x00 }, new byte[] { (byte)ConetEnums.ConetFileErrorCode.Access });
+
+            Assert.True(ConetFileDownloadCommand.ValidResponse(reply));
+            Assert.Equal(ConetEnums.ConetFileErrorCode.Access, new ConetFileDownloadCommand(reply, DateTime.Now).RecvParameters.ResultStatus);
+        }
+
+        [Fact]
         public void RelaySocketFrame_EncodesAndDecodesAcrossTwoReads()
         {
             var bytes = CRelaySocketCommand.GetInstance(ECommandType.USERDATA, 1234, "dev-01", new byte[] { 1, 2, 3 }).toByteArray();

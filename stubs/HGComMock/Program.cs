@@ -56,7 +56,8 @@ namespace HGComMock
             com.GetHLG2WaveDataFunc = s => new int[1, 1, 514];
             com.GetHLG2PanelDisplayFunc = s => Get<int>(0, "HLG2PanelDisplay", s);
             com.SetHLG2PanelDisplayFunc = (s, v) => Set(v, "HLG2PanelDisplay", s);
-            com.GetHLG2BankNumberFunc = s => Get<int>(0, "HLG2BankNumber", s);
+            // Banks are numbered 1 to 4 (BankNumbers); a controller starts on bank 1.
+            com.GetHLG2BankNumberFunc = s => Get<int>(1, "HLG2BankNumber", s);
             com.SetHLG2BankNumberFunc = (s, v) => Set(v, "HLG2BankNumber", s);
             com.GetHLG2HighValueFunc = s => Get<int>(0, "HLG2HighValue", s);
             com.SetHLG2HighValueFunc = (s, v) => Set(v, "HLG2HighValue", s);

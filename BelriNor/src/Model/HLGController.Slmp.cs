@@ -577,9 +577,12 @@ namespace BelriNor.Model
                         else
                         {
                             var errInfo = new DeviceError(ProductInfo.Key, errorCommand.ErrorCode, int.MaxValue, null, DeviceNotifyTypes.Error);
-                            // Undefined codes are also recorded in the device status errors. On
-                            // each poll that still reports them, they are added again.
-                            DeviceInfo.Status.Errors.Add(errInfo);
+                            // Undefined codes are also recorded in the device status errors,
+                            // once while a poll still reports them.
+                            if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
+                            {
+                                DeviceInfo.Status.Errors.Add(errInfo);
+                            }
                             nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "ERROR", "Undefined Error", null));
                         }
                     }
@@ -587,7 +590,10 @@ namespace BelriNor.Model
                     else
                     {
                         var errInfo = new DeviceError(ProductInfo.Key, errorCommand.ErrorCode, int.MaxValue, null, DeviceNotifyTypes.Error);
-                        DeviceInfo.Status.Errors.Add(errInfo);
+                        if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
+                        {
+                            DeviceInfo.Status.Errors.Add(errInfo);
+                        }
                         nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "ERROR", "Undefined Error", null));
                     }
                 }
@@ -612,7 +618,10 @@ namespace BelriNor.Model
                         else
                         {
                             var errInfo = new DeviceError(ProductInfo.Key, alarmCommand.AlarmCode, int.MaxValue, null, DeviceNotifyTypes.Warning);
-                            DeviceInfo.Status.Errors.Add(errInfo);
+                            if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
+                            {
+                                DeviceInfo.Status.Errors.Add(errInfo);
+                            }
                             nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "WARNING", "Undefined Warning", null));
                         }
                     }
@@ -620,7 +629,10 @@ namespace BelriNor.Model
                     else
                     {
                         var errInfo = new DeviceError(ProductInfo.Key, alarmCommand.AlarmCode, int.MaxValue, null, DeviceNotifyTypes.Warning);
-                        DeviceInfo.Status.Errors.Add(errInfo);
+                        if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
+                        {
+                            DeviceInfo.Status.Errors.Add(errInfo);
+                        }
                         nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "WARNING", "Undefined Warning", null));
                     }
                 }

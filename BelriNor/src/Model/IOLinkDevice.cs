@@ -962,9 +962,11 @@ namespace BelriNor.Model
                         XyTop = this.XyTop,
                     };
 
-                    // The send result is not checked. processDataIn takes whatever Data the
-                    // command holds after the call.
-                    this.sendCommand(command);
+                    // A failed read keeps the last data and reports the failure.
+                    if (!this.sendCommand(command))
+                    {
+                        return false;
+                    }
                     this.processDataIn = command.Data;
                 }
 
@@ -980,7 +982,10 @@ namespace BelriNor.Model
                         XyTop = this.XyTop,
                     };
 
-                    this.sendCommand(command);
+                    if (!this.sendCommand(command))
+                    {
+                        return false;
+                    }
                     this.processDataOut = command.Data;
                 }
             }

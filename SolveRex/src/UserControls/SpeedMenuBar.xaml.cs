@@ -20,12 +20,6 @@ namespace SolveRex.UserControls
 {
     public partial class SpeedMenuBar
     {
-        /// <summary>
-        /// Holds the most recently constructed bar. The static collection-changed handlers below
-        /// act on this instance, whichever collection raised the event.
-        /// </summary>
-        private static SpeedMenuBar thisMenuBar;
-
         public static readonly DependencyProperty MenuItemsProperty = DependencyProperty.Register(
             "MenuItems", typeof(ObservableCollection<MenuItem>), typeof(SpeedMenuBar),
             new PropertyMetadata(null, OnMenuItemsChanged));
@@ -44,7 +38,6 @@ namespace SolveRex.UserControls
         {
             InitializeComponent();
             SwitchSelectedCommand = new DelegateCommand(ExecuteSwitchSelectedCommand);
-            thisMenuBar = this;
             MenuItems = new ObservableCollection<MenuItem>();
             CustomItems = new ObservableCollection<MenuItem>();
             SpeedButtonItems = new ObservableCollection<MenuItem>();
@@ -111,26 +104,23 @@ namespace SolveRex.UserControls
             var speedMenuBar = d as SpeedMenuBar;
             if(speedMenuBar != null && speedMenuBar.MenuItems != null)
             {
-                speedMenuBar.MenuItems.CollectionChanged -= MenuItemsCollectionChanged;
-                speedMenuBar.MenuItems.CollectionChanged += MenuItemsCollectionChanged;
+                speedMenuBar.MenuItems.CollectionChanged -= speedMenuBar.MenuItemsCollectionChanged;
+                speedMenuBar.MenuItems.CollectionChanged += speedMenuBar.MenuItemsCollectionChanged;
                 // The context menu displays the MenuItems collection directly.
                 speedMenuBar.MenuButton.ContextMenu.ItemsSource = speedMenuBar.MenuItems;
             }
         }
-        private static void MenuItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void MenuItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if(thisMenuBar != null)
-            {
-                thisMenuBar.MenuButton.ContextMenu.ItemsSource = thisMenuBar.MenuItems;
-            }
+            MenuButton.ContextMenu.ItemsSource = MenuItems;
         }
         private static void OnCustomItemsChange(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var speedMenuBar = d as SpeedMenuBar;
             if(speedMenuBar != null && speedMenuBar.CustomItems != null)
             {
-                speedMenuBar.CustomItems.CollectionChanged -= CustomMenuItemsCollectionChanged;
-                speedMenuBar.CustomItems.CollectionChanged += CustomMenuItemsCollectionChanged;
+                speedMenuBar.CustomItems.CollectionChanged -= speedMenuBar.CustomMenuItemsCollectionChanged;
+                speedMenuBar.CustomItems.CollectionChanged += speedMenuBar.CustomMenuItemsCollectionChanged;
                 speedMenuBar.SetCustomMenu();
             }
         }
@@ -141,8 +131,8 @@ namespace SolveRex.UserControls
             {
                 // Speed button changes also rebuild the custom menu so that its checkmarks follow
                 // additions and removals.
-                speedMenuBar.SpeedButtonItems.CollectionChanged -= CustomMenuItemsCollectionChanged;
-                speedMenuBar.SpeedButtonItems.CollectionChanged += CustomMenuItemsCollectionChanged;
+                speedMenuBar.SpeedButtonItems.CollectionChanged -= speedMenuBar.CustomMenuItemsCollectionChanged;
+                speedMenuBar.SpeedButtonItems.CollectionChanged += speedMenuBar.CustomMenuItemsCollectionChanged;
                 speedMenuBar.SpeedButtonItems.CollectionChanged -= speedMenuBar.SpeedButtonItemsCollectionChanged;
                 speedMenuBar.SpeedButtonItems.CollectionChanged += speedMenuBar.SpeedButtonItemsCollectionChanged;
                 foreach(var item in speedMenuBar.SpeedButtonItems.OfType<MenuItem>())
@@ -152,12 +142,9 @@ namespace SolveRex.UserControls
                 speedMenuBar.SetCustomMenu();
             }
         }
-        private static void CustomMenuItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void CustomMenuItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if(thisMenuBar != null)
-            {
-                thisMenuBar.SetCustomMenu();
-            }
+            SetCustomMenu();
         }
 
         #endregion

@@ -141,17 +141,21 @@ namespace BelriNor.ViewModel.Dialogs
                                         {
                                             var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Error);
                                             // Only undefined codes are also added to the device's
-                                            // own error list. This runs on every tick while the
-                                            // flag stays set, so that list grows by one entry per
-                                            // tick.
-                                            hlgDevice.DeviceInfo.Status.Errors.Add(error);
+                                            // own error list, once while the flag stays set.
+                                            if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
+                                            {
+                                                hlgDevice.DeviceInfo.Status.Errors.Add(error);
+                                            }
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, error, "Abnormal", "Undefined Abnormal", null));
                                         }
                                     }
                                     else
                                     {
                                         var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Error);
-                                        hlgDevice.DeviceInfo.Status.Errors.Add(error);
+                                        if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
+                                        {
+                                            hlgDevice.DeviceInfo.Status.Errors.Add(error);
+                                        }
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, error, "Abnormal", "Undefined Abnormal", null));
                                     }
                                 }
@@ -184,14 +188,20 @@ namespace BelriNor.ViewModel.Dialogs
                                             // Undefined warnings fall back to the WARNING type
                                             // with the generic "Caution" label.
                                             var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Warning);
-                                            hlgDevice.DeviceInfo.Status.Errors.Add(warning);
+                                            if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
+                                            {
+                                                hlgDevice.DeviceInfo.Status.Errors.Add(warning);
+                                            }
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, warning, "Caution", "Undefined Caution", null));
                                         }
                                     }
                                     else
                                     {
                                         var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Warning);
-                                        hlgDevice.DeviceInfo.Status.Errors.Add(warning);
+                                        if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
+                                        {
+                                            hlgDevice.DeviceInfo.Status.Errors.Add(warning);
+                                        }
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, warning, "Caution", "Undefined Caution", null));
                                     }
                                 }
@@ -224,14 +234,20 @@ namespace BelriNor.ViewModel.Dialogs
                                             // Undefined notices fall back to the NOTIFY type with
                                             // the generic "Notification" label.
                                             var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Notification);
-                                            hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
+                                            if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
+                                            {
+                                                hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
+                                            }
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, alarm, "Notification", "Undefined Notification", null));
                                         }
                                     }
                                     else
                                     {
                                         var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Notification);
-                                        hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
+                                        if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
+                                        {
+                                            hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
+                                        }
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, alarm, "Notification", "Undefined Notification", null));
                                     }
                                 }

@@ -107,7 +107,7 @@ namespace BelriNor.ViewModel.Dialogs
             this.CancelCommand = new SolveRex.ViewModel.DelegateCommand(ExecuteCancelCommand);
 
             // Only adapters that are up and are neither loopback nor tunnel are offered. With
-            // none, SelectedItem stays null and the OK command has no adapter to use.
+            // none, SelectedItem stays null and the OK command does nothing.
             this.Items = NetworkInterface.GetAllNetworkInterfaces()
                 .Where(w => w.OperationalStatus == OperationalStatus.Up && w.NetworkInterfaceType != NetworkInterfaceType.Loopback && w.NetworkInterfaceType != NetworkInterfaceType.Tunnel)
                 .ToList();
@@ -209,6 +209,11 @@ namespace BelriNor.ViewModel.Dialogs
         /// </summary>
         private async void ExecuteOkCommandAsync()
         {
+            if (selectedItem == null)
+            {
+                return;
+            }
+
             if (this.ShowMessageDialog(Resources.MsgPCEthernetSetting, SolveRex.MessageDialog.MessageTypes.YesNo) != MessageBoxResult.Yes)
             {
                 return;

@@ -291,9 +291,9 @@ namespace BelriNor.ViewModel.Items
 		/// <param name="ipInfos">UnicastIPAddressInformationのリストです。</param>
 		public void UpdateNeedIPWarning(ObservableCollection<DeviceSelectorItem> items, List<UnicastIPAddressInformation> ipInfos)
 		{
-			// Only Ethernet devices that are not already in the edit list get a warning; all other
-			// rows have their flags cleared.
-			if (this.Type == StyleType.Device && this.ConetDevice.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.IPv4) && !AppManager.Instance.IsDeviceContains(this.ConetDevice.Id))
+			// Only Ethernet devices with IPv4 settings that are not already in the edit list get a
+			// warning; all other rows have their flags cleared.
+			if (this.Type == StyleType.Device && this.ConetDevice.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.IPv4) && this.ConetDevice.DeviceInfo.ConnectionInfo.IPv4.Count != 0 && !AppManager.Instance.IsDeviceContains(this.ConetDevice.Id))
 			{
 				// LocalIpAddress is the PC's interface address used to reach the device, and its
 				// mask is found among this PC's unicast addresses.
@@ -393,7 +393,7 @@ namespace BelriNor.ViewModel.Items
 				.Where(item => item.ConetDevice.DeviceInfo.ConnectionInfo.Type.HasFlag(ConnectionTypes.IPv4))
 				.Where(item => item.ConetDevice != this.ConetDevice);
 
-			// Unlike the subnet check, this assumes IPv4[0] exists; an empty list throws.
+			// UpdateNeedIPWarning calls this only when IPv4[0] exists.
 			IPAddress deviceIPAddress = IPAddress.Parse(this.ConetDevice.DeviceInfo.ConnectionInfo.IPv4[0].IpAddress);
 
 			// 対象のデバイスがPCのIPアドレスと重複

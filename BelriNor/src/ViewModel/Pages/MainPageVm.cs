@@ -458,9 +458,9 @@ namespace BelriNor.ViewModel.Pages
 
         public bool ExitPage()
         {
-            // Returns whatever the current page decides; false means leaving is refused. Throws
-            // when no page is set, for example after EnterPage ran with no selected device.
-            return this.CurrentTabPageVm.ExitPage();
+            // Returns whatever the current page decides; false means leaving is refused. With no
+            // page set, for example after EnterPage ran with no selected device, leaving is allowed.
+            return this.CurrentTabPageVm?.ExitPage() ?? true;
         }
 
         #endregion

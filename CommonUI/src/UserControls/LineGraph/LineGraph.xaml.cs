@@ -153,11 +153,11 @@ namespace CommonUI.UserControls.LineGraph
                     ctx.BeginFigure(new Point(0, drawPoint), false, true);
                     ctx.LineTo(new Point(gridRootCanvas.RenderSize.Width, drawPoint), true, true);
                 }
-                // Frozen after the context closes the figures list, letting the geometry be shared
-                // cheaply with the renderer.
-                verticalLine.Freeze();
-                gridHorizontalLine.Data = verticalLine;
             }
+            // Frozen after the context closes the figures list, letting the geometry be shared
+            // cheaply with the renderer.
+            verticalLine.Freeze();
+            gridHorizontalLine.Data = verticalLine;
 
             // Draw vertical(X) line.
             StreamGeometry horizontalLine = new StreamGeometry();
@@ -174,9 +174,9 @@ namespace CommonUI.UserControls.LineGraph
                     ctx.BeginFigure(new Point(drawPoint, 0), false, true);
                     ctx.LineTo(new Point(drawPoint, gridRootCanvas.RenderSize.Height), true, true);
                 }
-                horizontalLine.Freeze();
-                gridVerticalLine.Data = horizontalLine;
             }
+            horizontalLine.Freeze();
+            gridVerticalLine.Data = horizontalLine;
         }
 
         #endregion

@@ -137,8 +137,14 @@ namespace BelriNor.Drivers.HGT.Command
             //ヘッダを確認
             if (!base.SetData(data))
             {
-                // The reply is only checked at the header. No value is read back.
                 return false;
+            }
+
+            if (Code == CommandCodeTypes.RD)
+            {   //読み出し
+                // The bank number is the low byte at offsets 6-7, in the order GetData writes.
+                // "0200" gives bank 2.
+                BankNo = (BankNumbers)Convert.ToByte(Encoding.ASCII.GetString(data, 6, 2), 16);
             }
 
             return true;

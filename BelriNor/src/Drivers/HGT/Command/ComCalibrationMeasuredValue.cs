@@ -148,9 +148,15 @@ namespace BelriNor.Drivers.HGT.Command
             //ヘッダを確認
             if (!base.SetData(data))
             {
-                // The reply is only checked at the header. CalibrationMeasuredValue is not updated
-                // from it.
                 return false;
+            }
+
+            if (Code == CommandCodeTypes.RD)
+            {   //読み出し
+                // In the response, the value text starts at offset 6, in the byte order GetData
+                // writes. "A0860100" gives 100000.
+                byte[] crData = Enumerable.Range(0, 4).Select(i => Convert.ToByte(Encoding.ASCII.GetString(data, 6 + i * 2, 2), 16)).ToArray();
+                CalibrationMeasuredValue = BitConverter.ToInt32(crData, 0);
             }
 
             return true;

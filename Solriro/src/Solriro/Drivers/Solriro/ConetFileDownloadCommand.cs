@@ -180,9 +180,8 @@ namespace Solriro.Drivers.Solriro
                     if( sumValue != 0 ){
                         param.ResultStatus = ConetEnums.ConetFileErrorCode.CheckSum;
                     }
-
-                    RecvParameters = param;
                 }
+                RecvParameters = param;
             }
         }
     }

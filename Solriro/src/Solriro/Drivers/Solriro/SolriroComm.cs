@@ -129,8 +129,11 @@ namespace Solriro.Drivers.Solriro
 
         public void EnqueueSendCommand(BroadcastCommand c)
         {
-            // Not locked; the worker thread dequeues from this queue concurrently.
-            sendQueue.Enqueue(c);
+            // Locked, since the worker thread dequeues from this queue concurrently.
+            lock (sendQueue)
+            {
+                sendQueue.Enqueue(c);
+            }
         }
 
         public BroadcastCommand DeqeueRecvQueue(ConetEnums.ConetCommandCode code)
@@ -178,6 +181,14 @@ namespace Solriro.Drivers.Solriro
         {
             recvQueues.Add(key, new Queue<BroadcastCommand>());
             recvQueueLockObjects.Add(key, new object());
+        }
+
+        private void EnqueueRecvQueue(ushort key, BroadcastCommand command)
+        {
+            lock (recvQueueLockObjects[key])
+            {
+                recvQueues[key].Enqueue(command);
+            }
         }
 
         /// <summary>
@@ -257,62 +268,64 @@ namespace Solriro.Drivers.Solriro
                         // dropped.
                         if (WdSearchCommand.ValidResponse(receive))
                         {
-                            // Enqueues without taking the key's lock object, while the Dequeue,
-                            // Count and Clear methods do take it.
-                            recvQueues[GetQueueAccessKey(ConetEnums.WdCommandCode.Search)]
-                                .Enqueue(new WdSearchCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.WdCommandCode.Search),
+                                new WdSearchCommand(receive, receiveTime));
                         }
                         else if (WdIpSettingCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.WdCommandCode.IpSetting)]
-                                .Enqueue(new WdIpSettingCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.WdCommandCode.IpSetting),
+                                new WdIpSettingCommand(receive, receiveTime));
                         }
                         else if (SolriroSearchCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.Search)]
-                                .Enqueue(new SolriroSearchCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.Search),
+                                new SolriroSearchCommand(receive, receiveTime));
                         }
                         else if (ConetSimpleSearchCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.SimpleSearch)]
-                                .Enqueue(new ConetSimpleSearchCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.SimpleSearch),
+                                new ConetSimpleSearchCommand(receive, receiveTime));
                         }
                         else if (SolriroRegisterWriteCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterWrite)]
-                                .Enqueue(new SolriroRegisterWriteCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterWrite),
+                                new SolriroRegisterWriteCommand(receive, receiveTime));
                         }
                         else if (SolriroRegisterReadCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterRead)]
-                                .Enqueue(new SolriroRegisterReadCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.RegisterRead),
+                                new SolriroRegisterReadCommand(receive, receiveTime));
                         }
                         else if (ConetFileGetListCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileGetList)]
-                                .Enqueue(new ConetFileGetListCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileGetList),
+                                new ConetFileGetListCommand(receive, receiveTime));
                         }
                         else if (ConetFileDownloadCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDownload)]
-                                .Enqueue(new ConetFileDownloadCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDownload),
+                                new ConetFileDownloadCommand(receive, receiveTime));
                         }
                         else if (ConetFileUploadCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileUpload)]
-                                .Enqueue(new ConetFileUploadCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileUpload),
+                                new ConetFileUploadCommand(receive, receiveTime));
                         }
                         else if (ConetFileDeleteCommand.ValidResponse(receive))
                         {
-                            recvQueues[GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDelete)]
-                                .Enqueue(new ConetFileDeleteCommand(receive, receiveTime));
+                            EnqueueRecvQueue(GetQueueAccessKey(ConetEnums.ConetCommandCode.FileDelete),
+                                new ConetFileDeleteCommand(receive, receiveTime));
                         }
 
                     }
 
                     if (sendQueue.Count != 0)
                     {
-                        var c = sendQueue.Dequeue() as BroadcastCommand;
+                        BroadcastCommand c;
+                        lock (sendQueue)
+                        {
+                            c = sendQueue.Dequeue();
+                        }
                         Broadcast(c.GetBytes());
                     }
                 }
