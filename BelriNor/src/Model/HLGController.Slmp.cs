@@ -579,10 +579,7 @@ namespace BelriNor.Model
                             var errInfo = new DeviceError(ProductInfo.Key, errorCommand.ErrorCode, int.MaxValue, null, DeviceNotifyTypes.Error);
                             // Undefined codes are also recorded in the device status errors,
                             // once while a poll still reports them.
-                            if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
-                            {
-                                DeviceInfo.Status.Errors.Add(errInfo);
-                            }
+                            DeviceInfo.Status.AddError(errInfo);
                             nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "ERROR", "Undefined Error", null));
                         }
                     }
@@ -590,10 +587,7 @@ namespace BelriNor.Model
                     else
                     {
                         var errInfo = new DeviceError(ProductInfo.Key, errorCommand.ErrorCode, int.MaxValue, null, DeviceNotifyTypes.Error);
-                        if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
-                        {
-                            DeviceInfo.Status.Errors.Add(errInfo);
-                        }
+                        DeviceInfo.Status.AddError(errInfo);
                         nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "ERROR", "Undefined Error", null));
                     }
                 }
@@ -618,10 +612,7 @@ namespace BelriNor.Model
                         else
                         {
                             var errInfo = new DeviceError(ProductInfo.Key, alarmCommand.AlarmCode, int.MaxValue, null, DeviceNotifyTypes.Warning);
-                            if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
-                            {
-                                DeviceInfo.Status.Errors.Add(errInfo);
-                            }
+                            DeviceInfo.Status.AddError(errInfo);
                             nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "WARNING", "Undefined Warning", null));
                         }
                     }
@@ -629,10 +620,7 @@ namespace BelriNor.Model
                     else
                     {
                         var errInfo = new DeviceError(ProductInfo.Key, alarmCommand.AlarmCode, int.MaxValue, null, DeviceNotifyTypes.Warning);
-                        if (!DeviceInfo.Status.Errors.Any(e => e.Code == errInfo.Code && e.Type == errInfo.Type))
-                        {
-                            DeviceInfo.Status.Errors.Add(errInfo);
-                        }
+                        DeviceInfo.Status.AddError(errInfo);
                         nowErrorAndAlarms.Add(new DeviceErrorItem(errInfo, "WARNING", "Undefined Warning", null));
                     }
                 }

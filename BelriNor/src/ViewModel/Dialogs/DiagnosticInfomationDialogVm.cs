@@ -142,20 +142,14 @@ namespace BelriNor.ViewModel.Dialogs
                                             var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Error);
                                             // Only undefined codes are also added to the device's
                                             // own error list, once while the flag stays set.
-                                            if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
-                                            {
-                                                hlgDevice.DeviceInfo.Status.Errors.Add(error);
-                                            }
+                                            hlgDevice.DeviceInfo.Status.AddError(error);
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, error, "Abnormal", "Undefined Abnormal", null));
                                         }
                                     }
                                     else
                                     {
                                         var error = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Error);
-                                        if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
-                                        {
-                                            hlgDevice.DeviceInfo.Status.Errors.Add(error);
-                                        }
+                                        hlgDevice.DeviceInfo.Status.AddError(error);
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, error, "Abnormal", "Undefined Abnormal", null));
                                     }
                                 }
@@ -188,20 +182,14 @@ namespace BelriNor.ViewModel.Dialogs
                                             // Undefined warnings fall back to the WARNING type
                                             // with the generic "Caution" label.
                                             var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Warning);
-                                            if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
-                                            {
-                                                hlgDevice.DeviceInfo.Status.Errors.Add(warning);
-                                            }
+                                            hlgDevice.DeviceInfo.Status.AddError(warning);
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, warning, "Caution", "Undefined Caution", null));
                                         }
                                     }
                                     else
                                     {
                                         var warning = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Warning);
-                                        if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
-                                        {
-                                            hlgDevice.DeviceInfo.Status.Errors.Add(warning);
-                                        }
+                                        hlgDevice.DeviceInfo.Status.AddError(warning);
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, warning, "Caution", "Undefined Caution", null));
                                     }
                                 }
@@ -234,20 +222,14 @@ namespace BelriNor.ViewModel.Dialogs
                                             // Undefined notices fall back to the NOTIFY type with
                                             // the generic "Notification" label.
                                             var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Notification);
-                                            if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
-                                            {
-                                                hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
-                                            }
+                                            hlgDevice.DeviceInfo.Status.AddError(alarm);
                                             iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, alarm, "Notification", "Undefined Notification", null));
                                         }
                                     }
                                     else
                                     {
                                         var alarm = new DeviceError(hlgDevice.ProductInfo.Key, code, int.MaxValue, null, Solriro.Types.ConetEnums.DeviceNotifyTypes.Notification);
-                                        if (!hlgDevice.DeviceInfo.Status.Errors.Any(e => e.Code == code))
-                                        {
-                                            hlgDevice.DeviceInfo.Status.Errors.Add(alarm);
-                                        }
+                                        hlgDevice.DeviceInfo.Status.AddError(alarm);
                                         iotItems.Add(new DeviceIoTItem(hlgDevice.SerialNo, hlgDevice.Label, alarm, "Notification", "Undefined Notification", null));
                                     }
                                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using AldaTia.Models.Managers;
@@ -101,6 +102,16 @@ namespace Solriro.Models{
 		/// </summary> 
 		
 		public List<DeviceError> Errors { get; set; }
+
+		/// <summary>
+		/// Adds the error unless one with the same code and type is listed already, so an error
+		/// that a device keeps reporting is listed once.
+		/// </summary>
+		public void AddError(DeviceError error) {
+			if (!this.Errors.Any(e => e.Code == error.Code && e.Type == error.Type)) {
+				this.Errors.Add(error);
+			}
+		}
 
 		/// <summary>
 		/// デバイスの現在見出されている警告の格納リスト
