@@ -102,7 +102,7 @@ namespace BelriNor.Model
             if (this.IODD != null)
             {
                 // IODDがある場合は
-                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant.DeviceIcon ?? string.Empty);
+                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant?.DeviceIcon ?? string.Empty);
                 string vendorImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.IODD.CurrentDescription.DeviceIdentity.VendorLogo ?? string.Empty);
                 // Bitmap images are created on the UI thread so the tree can bind to them. Invoke
                 // blocks the constructor until this is done.
@@ -168,7 +168,7 @@ namespace BelriNor.Model
             if (this.IODD != null)
             {
                 // IODDがある場合は
-                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant.DeviceIcon ?? string.Empty);
+                string deviceImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.DeviceVariant?.DeviceIcon ?? string.Empty);
                 string vendorImagePath = System.IO.Path.Combine(this.IODD.ImageFileDirectoryName, this.IODD.CurrentDescription.DeviceIdentity.VendorLogo ?? string.Empty);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
@@ -299,7 +299,7 @@ namespace BelriNor.Model
         {
             get
             {
-                if (this.IODD == null)
+                if (this.IODD == null || this.DeviceVariant == null)
                 {
                     return this.ProductInfo.Name;
                 }
@@ -1056,11 +1056,11 @@ namespace BelriNor.Model
             IOLinkDevice sourceDevice = sourceObject as IOLinkDevice;
             if (sourceDevice == null)
                 return PasteStatus.Impossible;
-            if (sourceDevice.IODD == null)
+            if (sourceDevice.IODD == null || this.IODD == null)
                 return PasteStatus.Impossible;
 
             // Pasting is allowed only between devices with the same vendor and device id in their
-            // description files. This device must have a description file, or this line throws.
+            // description files.
             if (IODD.CurrentDescription.DeviceIdentity.VendorId == sourceDevice.IODD.CurrentDescription.DeviceIdentity.VendorId
                 && IODD.CurrentDescription.DeviceIdentity.DeviceId == sourceDevice.IODD.CurrentDescription.DeviceIdentity.DeviceId)
                 return PasteStatus.Possibility;
@@ -1348,7 +1348,7 @@ namespace BelriNor.Model
                             valueComboItems.Add(PropertyGridItemBool.StringValueToBool(sv.Value), sv.Name.Value);
                         }
                     }
-                    item = new PropertyGridItemBool(id, model.GetName(), false, valueComboItems, "")
+                    item = new PropertyGridItemBool(id, model.GetName(), PropertyGridItemBool.StringValueToBool(model.GetValue()), valueComboItems, "")
                     {
                         IsEnabled = (model as AbstractParameterBase_t).CanWrite(),
                     };

@@ -131,6 +131,11 @@ namespace BelriNor.ViewModel.Pages
         }
         private async void ExecuteWriteCommand()
         {
+            if (AppSettings.Instance.IsWriteLock)
+            {
+                ((MainWindowVm)Application.Current.MainWindow.DataContext).ShowMessageDialog(Resources.MsgWriteLock, MessageTypes.OK);
+                return;
+            }
             if (!IsAutoCheck)
             {
                 var mainWindow = Application.Current.MainWindow;
